@@ -1,0 +1,32 @@
+using UnityEngine;
+using System;
+using Newtonsoft.Json;
+
+namespace CyviLin.Extension
+{
+    public class Vector3StringConverter : JsonConverter
+    {
+        public override bool CanConvert(Type objectType)
+        {
+            return objectType == typeof(Vector3);
+        }
+            
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            Vector3 v = (Vector3)value;
+            // Writes the vector as one "x,y,z" string, formatted with the current culture. A
+            // culture that uses a decimal comma would produce extra commas that ReadJson cannot
+            // split back.
+            writer.WriteValue(v.x+","+v.y +","+v.z);
+        }
+        
+        public override object ReadJson (JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            // Expects the "x,y,z" form that WriteJson produces. Fewer than three parts throws an
+            // index error, and a null token value throws before the split.
+            var vector = reader.Value.ToString().Split(',');
+            var v = new Vector3(float.Parse(vector[0]),float.Parse(vector[1]),float.Parse(vector[2]));
+            return v;
+        }
+    }
+}

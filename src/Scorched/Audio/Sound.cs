@@ -1,0 +1,61 @@
+namespace Scorched.Audio
+{
+  /// <summary>
+  /// Member names double as lookup keys for clips, so keep the names exact; ch_ entries pair with
+  /// ChallengeType members.
+  /// </summary>
+  public enum Sound
+  {
+    boxthump,
+    cardswish,
+    click,
+    clink,
+    coin_added,
+    coin_counted,
+    crash,
+    crashit,
+    explosion,
+    form_close,
+    form_open,
+    landslide,
+    panel,
+    parachute_close,
+    parachute_open,
+    rocket_explosion,
+    rocket_launch,
+    shotgun,
+    tank_crashlanding,
+    tank_empty,
+    tank_engine,
+    tank_enginesplutter,
+    tank_explosion,
+    tank_landing,
+    tank_shoot,
+    timer_clock,
+    voice_affirmative,
+    voice_copy,
+    voice_die,
+    voice_hereiam,
+    voice_iamhit,
+    voice_okiamhere,
+    voice_onmyway,
+    voice_ready,
+    voice_roger,
+    voice_takingfire,
+    ilsilenzio,
+    firework,
+    fanfare,
+    rattle,
+    bootyjoy,
+    starup,
+    stardown,
+    starswish,
+    ch_ammo,
+    ch_challenge,
+    ch_collect,
+    ch_destroy,
+    ch_multiplayer,
+    ch_survive,
+    ch_time
+  }
+}

@@ -1,0 +1,30 @@
+using System.Collections;
+using Scorched.Audio;
+using CyviLin.Util;
+using UnityEngine;
+
+namespace Scorched.Scenes.Battle {
+    public class Explosion : MonoBehaviour {
+
+        private ParticleSystem explosion;
+
+        private void Awake() {
+            explosion = GetComponent<ParticleSystem>();
+        }
+
+
+        public void Ignition(Color color) {
+            var main = explosion.main;
+            // Color.clear means keep the prefab's start color.
+            if(color!=Color.clear)main.startColor = color;
+            explosion.Play();
+            StartCoroutine(Recycle());
+        }
+
+        IEnumerator Recycle() {
+            // Returns to the pool after one cycle of the main duration.
+            yield return new WaitForSeconds(explosion.main.duration);
+            ObjectPool.Instance.Recycle(gameObject);
+        }
+    }
+}

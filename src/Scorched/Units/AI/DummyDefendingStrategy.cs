@@ -1,0 +1,17 @@
+using UnityEngine;
+using Scorched.Core;
+
+namespace Scorched.Units.AI
+{
+    public class DummyDefendingStrategy : Strategy
+    {
+        public override void Update()
+        {
+        }
+
+        public override void Notify(Notification notification, Vector3 position = default(Vector3))
+        {
+
+        }
+    }
+}
