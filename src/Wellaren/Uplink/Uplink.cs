@@ -190,17 +190,17 @@ namespace Wellaren.Uplink
             this.socket.OnMessage += (sender, e) =>
             {
                 // Binary frames hold QuickLZ-compressed UTF-8 JSON; text frames hold plain JSON.
-                if (e.Type == Opcode.Binary)
+                if (e.IsBinary)
                 {
                     this.ProcessBinaryMessage(e.RawData);
                 }
-                else if (e.Type == Opcode.Text)
+                else if (e.IsText)
                 {
                     this.ProcessTextMessage(e.Data);
                 }
                 else
                 {
-                    DebugLog("Uplink: Unprocessed message: " + e.Type);
+                    DebugLog("Uplink: Unprocessed message: " + e.Data);
                 }
             };
         }
