@@ -53,6 +53,19 @@ namespace UnityEngine
         public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
         public void SetPixels(Color[] colors) { for (int i = 0; i < pixels.Length; i++) pixels[i] = colors[i]; }
         public void SetPixels32(Color32[] colors) { Array.Copy(colors, pixels, pixels.Length); }
+        /// <summary>The block's pixels row by row from its bottom-left corner.</summary>
+        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+        {
+            var block = new Color[blockWidth * blockHeight];
+            for (int j = 0; j < blockHeight; j++)
+                for (int i = 0; i < blockWidth; i++) block[j * blockWidth + i] = GetPixel(x + i, y + j);
+            return block;
+        }
+        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
+        {
+            for (int j = 0; j < blockHeight; j++)
+                for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
+        }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Resize(int w, int h) { width = w; height = h; pixels = new Color32[w * h]; }

@@ -78,8 +78,8 @@ namespace UnityEngine
         public static float value { get { return (float)generator.NextDouble(); } }
         /// <summary>A float in [min, max].</summary>
         public static float Range(float min, float max) { return min + (float)generator.NextDouble() * (max - min); }
-        /// <summary>An int in [min, max), or min when max is not above it.</summary>
-        public static int Range(int min, int max) { return max <= min ? min : generator.Next(min, max); }
+        /// <summary>An int in [min, max); bounds the other way round give (max, min].</summary>
+        public static int Range(int min, int max) { return max < min ? generator.Next(max + 1, min + 1) : max == min ? min : generator.Next(min, max); }
         public static Vector2 insideUnitCircle
         {
             get { float a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); }

@@ -227,3 +227,19 @@ namespace UnityEngine
         public static void Label(Rect position, string text) { }
     }
 }
+
+namespace UnityEngine
+{
+    // Stand-in for the legacy Animation component: it records which clip plays; nothing moves.
+    public sealed class Animation : Behaviour
+    {
+        private string playing;
+        private float startedAt;
+        public float clipLength = 0.5f;
+        public bool isPlaying { get { return playing != null && Time.time - startedAt < clipLength; } }
+        public bool IsPlaying(string name) { return isPlaying && playing == name; }
+        public bool Play(string animation) { playing = animation; startedAt = Time.time; return true; }
+        public bool Play() { return Play("default"); }
+        public void Stop() { playing = null; }
+    }
+}

@@ -31,6 +31,6 @@ namespace UnityEngine.SceneManagement
 
         internal static void SetActive(string name) { active = new Scene { name = name }; }
         internal static void RaiseLoaded() { sceneLoaded?.Invoke(active, LoadSceneMode.Single); }
-        internal static void Reset() { active = default(Scene); sceneLoaded = null; }
+        internal static void Reset() { active = default(Scene); }
     }
 }

@@ -230,4 +230,18 @@ namespace CyviLin.Util
             StopTimer(true);
         }
     }
+
+    // The extension forms of Animaton's transparency setters
+    public static class AnimatonExtensions
+    {
+        public static void SetTransparency(this Text text, int value)
+        {
+            Animaton.SetTransparency(text, value);
+        }
+
+        public static void SetTransparency(this SpriteRenderer renderer, int value)
+        {
+            Animaton.SetTransparency(renderer, value);
+        }
+    }
 }

@@ -21,10 +21,13 @@ namespace CyviLin.Util
             random = new Random();
         }
 
-        // An int from min up to max, max excluded (so it serves as an index); min when max <= min
+        // An int from min up to max, max excluded (so it serves as an index). Bounds given the
+        // other way round give a value above max up to min.
         public static int Range(int min, int max)
         {
-            return max <= min ? min : random.Next(min, max);
+            if (max < min)
+                return random.Next(max + 1, min + 1);
+            return max == min ? min : random.Next(min, max);
         }
 
         // A float from min to max

@@ -94,7 +94,7 @@ namespace CyviLin.Util
         /// <param name="miny">Y Anchorの最小値</param>
         /// <param name="maxx">X Anchorの最大値</param>
         /// <param name="maxy">Y Anchorの最大値</param>
-        public static void SetAnchor(GameObject gobject, float minx, float miny, float maxx, float maxy)
+        public static void SetAnchor(this GameObject gobject, float minx, float miny, float maxx, float maxy)
         {
             // Same cast rule as the offset overload: the object must carry a RectTransform.
             SetAnchor((RectTransform)gobject.transform, minx, miny, maxx, maxy);
@@ -124,6 +124,14 @@ namespace CyviLin.Util
             // Both anchor vectors are written even when all four arguments were NC, in which case
             // the values are unchanged.
             transform.anchorMax = new Vector2(maxx, maxy);
+        }
+
+        /// <summary>
+        /// The renderer's size in world units, as it is drawn under this transform
+        /// </summary>
+        public static Vector3 GetWorldSize(this Transform transform, Renderer renderer)
+        {
+            return renderer.bounds.size;
         }
         #endregion // METHOD END
     } // TransformUtil END

@@ -201,7 +201,7 @@ namespace Scorched.Audio
 		{
 			// Picks one sound from the list and plays it with no pitch or volume variation.
 			Sound s = sounds[Rnd.Range(0, sounds.Length)];
-			PlaySound(s, 0);
+			PlaySound(s, 0f);
 		}
 
 		// Plays the sound on one of the AudioSources

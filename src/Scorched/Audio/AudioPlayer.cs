@@ -1,5 +1,5 @@
 using CyviLin.Util;
-using CyviLin.Util.Animaton;
+using static CyviLin.Util.Animaton;
 using UnityEngine;
 
 namespace Scorched.Audio

@@ -1,13 +1,9 @@
 using Newtonsoft.Json.Linq;
-using Wellaren.Uplink.Client;
-using Wellaren.Uplink.Client.Message;
-using Wellaren.Uplink.Client.Message.V2;
 using Wellaren.Uplink.Message;
 using CyviLin.Util;
 using Scorched.Core;
 using Scorched.Core.Data;
 using Scorched.Core.Player;
-using Scorched.Core.View.UI;
 using Scorched.Scenes.Hangar;
 using System;
 using System.Collections.Generic;

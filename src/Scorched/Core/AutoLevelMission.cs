@@ -29,7 +29,7 @@ namespace Scorched.Core
 		protected void SetCareerLevelSeed(int seed = 0)
 		{
 			// A seed of 0 means no seed was given, and the tick count is used instead.
-			this.CareerLevelSeed = seed == 0 ? Environment.TickCount : seed;
+			this.CareerLevelSeed = seed == 0 ? System.Environment.TickCount : seed;
 		}
 
 		protected Level GenerateBattle()
@@ -54,11 +54,11 @@ namespace Scorched.Core
 				do
 				{
 					order = EnumUtil.GetRandom<BattleOrder>();
-				} while (order == BattleOrder.Default);
+				} while (order == BattleOrder.Random);
 
 			}
 			else
-				order = Rnd.Range(0, 100) > 50 ? BattleOrder.Turned : BattleOrder.Timed;
+				order = Rnd.Range(0, 100) > 50 ? BattleOrder.Sequential : BattleOrder.Timed;
 			return order;
 		}
 
@@ -77,7 +77,7 @@ namespace Scorched.Core
 			level.ShortPitch = LangManager.GetText("Battle.CareerObjective");
 			
 			// GetOrder is called without a seed so it continues the seeded sequence.
-			level.Order = order == BattleOrder.Default ? GetOrder(this.Player.Rank) : order;
+			level.Order = order == BattleOrder.Random ? GetOrder(this.Player.Rank) : order;
 			if (level.Order == BattleOrder.Timed)
 				level.TurnLength = Rnd.Range(5, 20);
 
@@ -144,7 +144,7 @@ namespace Scorched.Core
 				}
 			}
 
-			level.Ground.Type = Rnd.Range(0, 100) > 70 ? GroundType.Procedural_Slopy : GroundType.Procedural_Flat;
+			level.Ground.Type = Rnd.Range(0, 100) > 70 ? GroundType.Bezier : GroundType.BalancedBezier;
 			level.Ground.InitialRange = Rnd.Range(50, 75);
 			level.Ground.GroundHigh = Rnd.Range(250, 350);
 			level.Ground.GroundLow = Rnd.Range(150, 200);
@@ -168,7 +168,7 @@ namespace Scorched.Core
 			level.Ground.Overlay = EnumUtil.GetRandom<Overlay>();
 
 			level.Landscape = new LandscapeDef();
-			level.Landscape.Landscape = EnumUtil.GetRandom<Landscape>();
+			level.Landscape.Landscape = EnumUtil.GetRandom<Core.Battle.Landscape>();
 			// Takes a point 30% to 70% of the way between the ground fill colours, then shifts it
 			// 30% to 50% toward white.
 			Color32 col = Color.Lerp(level.Ground.FillBegin, level.Ground.FillEnd, Rnd.Range(0.3f, 0.7f));
@@ -278,7 +278,7 @@ namespace Scorched.Core
 			def.ParachuteGrade = punit.ParachuteGrade;
 
 			//Armament
-			def.Weapons = new List<Units.Armament.Weapon>();
+			def.Weapons = new List<Units.Weapon>();
 			// Weapon grades are copied from the player's weapon in the same class slot.
 			if (def.Type == UnitType.Tank)
 			{

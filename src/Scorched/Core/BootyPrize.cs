@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using CyviLin.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Scorched.Core;

@@ -1,8 +1,6 @@
 using UnityEngine;
-using CyviLin.IO;
 using Scorched.Core;
 using Scorched.Core.Data;
-using Scorched.Core.Input;
 
 namespace Scorched.Core {
 	public class CameraSet : MonoBehaviour {

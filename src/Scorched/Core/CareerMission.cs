@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using CyviLin.IO;
-using CyviLin.Audio;
 using Scorched.Core;
 using Scorched.Core.Data;
 using Scorched.Core.Player;
@@ -61,7 +59,7 @@ namespace Scorched.Core {
 			this.ActiveLevel = this.GenerateBattle();
 			
 			// Recruits always get trajectory prediction, whatever the level sets.
-			if(Session.Instance.ActiveMission.Player.Rank == Rank.Recruit) {
+			if(Session.Instance.ActiveMission.Player.Rank == Rank.Private) {
 				this.ActiveLevel.TrajectoryPrediction = true;
 			}
 		}
@@ -85,7 +83,7 @@ namespace Scorched.Core {
 			
 			prize.Earning = earning;
 			
-			if (Objective.Instance.Result == ObjectiveResult.Victory) {
+			if (Objective.Instance.Result == Result.Success) {
 				Communication.Events.ReportEvent("BattleResult", "Victory");
 				battleController.BattleStat.Report("Result", "Victory");
 				this.Player.WonBattles += 1;

@@ -1,5 +1,4 @@
 using System;
-using CyviLin.IO;
 using UnityEngine;
 using Scorched.Core;
 using Scorched.Core.Battle;

@@ -32,7 +32,7 @@ namespace Scorched.Core {
 
         public static Booty CareerBattlePrizeCalculation(List<Unit> playerUnits) {
             Booty booty = new Booty();
-            if (Objective.Instance.Result == Result.Victory) {
+            if (Objective.Instance.Result == Result.Success) {
                 booty.Add(LangManager.GetText("Result.LabelWinningBonus"), Defaults.Get<float>("Prizes.WinningPrize"));
                 if (Objective.Instance.Challenge.GetStarCount() > 0) {
                     // Star bonus is stars times StarPrize, e.g. 3 stars at 50 gives 150.

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 
 using CyviLin.Util;
 using Scorched.Core;
-using Scorched.Api.WELLARENInterOp;
 using Scorched.Core.Data;
 
 

@@ -2,12 +2,8 @@ using CyviLin.Util;
 using Scorched.Audio;
 using Scorched.Communication;
 using Scorched.Core.Data;
-using Scorched.Dialogs;
 using Scorched.Scenes;
 using Scorched.Scenes.Battle;
-using Scorched.Scenes.Profile;
-using Scorched.Scenes.World;
-using UI.MessageBox;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,11 +1,7 @@
 using CyviLin.Util;
 using Scorched.Audio;
-using Scorched.Dialogs;
 using Scorched.Scenes;
 using Scorched.Scenes.Battle;
-using Scorched.Scenes.Profile;
-using Scorched.Scenes.World;
-using UI.MessageBox;
 using UnityEngine;
 using UnityEngine.UI;
 

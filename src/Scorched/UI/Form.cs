@@ -1,12 +1,8 @@
 using CyviLin.Util;
 using Scorched.Audio;
-using Scorched.Dialogs;
 using Scorched.Scenes;
 using Scorched.Scenes.Battle;
-using Scorched.Scenes.Profile;
-using Scorched.Scenes.World;
 using Scorched.Core;
-using UI.MessageBox;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,13 +1,9 @@
-using Purchasing;
 using CyviLin.Util;
 using Scorched.Communication;
 using Scorched.Core;
 using Scorched.Core.Data;
-using Scorched.Core.Models;
-using Scorched.Dialogs;
 using Scorched.Scenes;
 using Scorched.Scenes.Ads;
-using Scorched.Scenes.World;
 using UnityEngine;
 using UnityEngine.UI;
 

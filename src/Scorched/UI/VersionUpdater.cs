@@ -17,7 +17,7 @@ namespace Scorched.UI
         {
             var version = "1.4." + 522 + "." + Defaults.Get<string>("Version");
 
-            if (Wellaren.Uplink.Uplink.Ready && Wellaren.Uplink.Uplink.Instance.Server != Wellaren.UplinkServer.Live)
+            if (Wellaren.Uplink.Uplink.Ready && Wellaren.Uplink.Uplink.Instance.Server != Wellaren.Uplink.Uplink.UplinkServer.Production)
             {
                 version = Wellaren.Uplink.Uplink.Instance.Server + " - " + version;
             }

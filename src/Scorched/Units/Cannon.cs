@@ -1,7 +1,6 @@
 using UnityEngine;
 using Scorched.Audio;
 using Scorched.Units.Armament;
-using Scorched.Utility;
 using Scorched.Core.Battle;
 using Scorched.Scenes.Battle;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using CyviLin.Util;
-using CyviLin.Util.Animaton;
+using static CyviLin.Util.Animaton;
 
 namespace Scorched.Units
 {

@@ -1,5 +1,5 @@
 using Scorched.Core.Battle;
-using CyviLin.Util.Animaton;
+using static CyviLin.Util.Animaton;
 using CyviLin.Util;
 using UnityEngine;
 using Scorched.Audio;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Scorched.Audio;
-using Scorched.Game;
 using Scorched.Core.Battle;
 using Scorched.Scenes.Battle;
 

@@ -42,7 +42,7 @@ namespace Scorched.Units
                         AudioController.Instance.PlaySound(Sound.voice_ready);
                         // The "you're next" note is skipped on the first activation and shown only
                         // while the player's rank is below Rank.I.
-                        if (!FirstActivate && Session.Instance.ActiveMission.Player.Rank < Rank.I)
+                        if (!FirstActivate && Session.Instance.ActiveMission.Player.Rank < Core.Player.Rank.Lance_Corporal)
                         {
                             QuickNote.Instance.ShowNote("Battle.YoureNext");
                         }
@@ -198,7 +198,7 @@ namespace Scorched.Units
             // Damage
             DamageUpdate();
             // Direction
-            if (UnitDef.Direction == ParamDirection.Left)
+            if (UnitDef.Direction == UnitDirection.Left)
                 SetDirectionLeft();
             else
                 SetDirectionRight();
@@ -320,7 +320,7 @@ namespace Scorched.Units
         public void Crash(float length)
         {
             // Once the mission result is decided, units take no more damage.
-            if (Evaluate.Objective.Instance.Result != Core.Evaluate.Result.Ongoing)
+            if (Core.Evaluate.Objective.Instance.Result != Core.Evaluate.Result.Ongoing)
                 return;
             if (!Alive)
                 return;
@@ -335,7 +335,7 @@ namespace Scorched.Units
 
         public void Hit(Unit unit, Projectile projectile, float effectiveness)
         {
-            if (Evaluate.Objective.Instance.Result != Core.Evaluate.Result.Ongoing)
+            if (Core.Evaluate.Objective.Instance.Result != Core.Evaluate.Result.Ongoing)
                 return;
             if (!Alive)
                 return;
@@ -369,7 +369,7 @@ namespace Scorched.Units
         /// </summary>
         public void Damage()
         {
-            if (Evaluate.Objective.Instance.Result != Core.Evaluate.Result.Ongoing)
+            if (Core.Evaluate.Objective.Instance.Result != Core.Evaluate.Result.Ongoing)
                 return;
             if (!Alive)
                 return;
@@ -471,8 +471,8 @@ namespace Scorched.Units
             StartCoroutine(StopSmoke());
             NotifyStrategy(Notification.UnitDestroyed);
             if (Active)
-                SceneController.Instance<BattleSceneController>().Controller.Next(force_next: true);
-            Evaluate.Objective.Instance.UnitDestroyed();
+                SceneController.Instance<BattleSceneController>().Controller.Next(forced: true);
+            Core.Evaluate.Objective.Instance.UnitDestroyed();
         }
 
         private IEnumerator StopSmoke()

@@ -164,7 +164,7 @@ namespace Scorched.Units
             def.ParachuteGrade = 1;
 
             // Grade 1 marks the weapon the unit starts with. Grade 0 weapons start with no ammo.
-            def.Weapons = new List<Armament.Weapon>();
+            def.Weapons = new List<Weapon>();
             if (def.Type == UnitType.Tank)
             {
                 AddWeapon(def, 1, "Shell", 50, 50);
@@ -194,7 +194,7 @@ namespace Scorched.Units
         /// </summary>
         public static void AddWeapon(UnitDef unit, int grade, string name, int min, int max)
         {
-            Armament.Weapon weapon = Armament.WeaponFactory.Instance.GetWeapon(name);
+            Weapon weapon = Armament.WeaponFactory.Instance.GetWeapon(name);
             weapon.Ammo.Maximum = max;
             weapon.Ammo.Value = min < 0 ? 0 : Rnd.Range(min, (int)weapon.Ammo.Maximum);
             weapon.Grade = grade;

@@ -33,7 +33,7 @@ namespace Scorched.Units
             {
                 // Null falls back to the default. Any other value must match a Sound name exactly,
                 // or Enum.Parse throws.
-                return ShootSoundName == null ? Sound.Weapon_Gun_Default : (Sound)Enum.Parse(typeof(Sound), ShootSoundName);
+                return ShootSoundName == null ? Sound.tank_shoot : (Sound)Enum.Parse(typeof(Sound), ShootSoundName);
             }
         }
 
@@ -43,7 +43,7 @@ namespace Scorched.Units
         {
             get
             {
-                return HitSoundName == null ? Sound.Weapon_Gun_HitDefault : (Sound)Enum.Parse(typeof(Sound), HitSoundName);
+                return HitSoundName == null ? Sound.explosion : (Sound)Enum.Parse(typeof(Sound), HitSoundName);
             }
         }
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using CyviLin.IO;
 using CyviLin.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

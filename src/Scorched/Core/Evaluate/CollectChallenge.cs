@@ -47,7 +47,7 @@ namespace Scorched.Core.Evaluate {
 
         public override void Consumed(Asset asset, float amount) {
             // Collectibles and booty both add to the same total.
-            if (asset == Asset.Collectible || asset == Asset.Booty) {
+            if (asset == Asset.Box || asset == Asset.Booty) {
                 Progress.Value += amount;
             }
         }

@@ -1,5 +1,4 @@
 using Scorched.Audio;
-using Scorched.Controllers;
 using Scorched.Scenes.Battle;
 using Scorched.Units.Armament;
 using System;

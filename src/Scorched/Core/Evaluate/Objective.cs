@@ -49,7 +49,7 @@ namespace Scorched.Core.Evaluate {
             if (playerUnitAlive && enemyUnitAlive) {
                 Result = Result.Ongoing;
             } else {
-                Result = playerUnitAlive ? Result.Victory : Result.Defeat;
+                Result = playerUnitAlive ? Result.Success : Result.Failed;
                 SceneController.Instance<BattleSceneController>().Timer.StopTimer(true);
                 Challenge.Stop();
             }
@@ -63,7 +63,7 @@ namespace Scorched.Core.Evaluate {
             StartTime = 0.0f;
             Challenge.Start();
             // In continuous order the clock runs from the start, not only on player turns.
-            if (Session.Instance.ActiveMission.ActiveLevel.Order == Core.Battle.BattleOrder.Continuous) {
+            if (Session.Instance.ActiveMission.ActiveLevel.Order == Core.BattleOrder.Continuous) {
                 StartTime = Time.realtimeSinceStartup;
             }
         }

@@ -64,7 +64,7 @@ namespace Scorched.Core.Evaluate {
         /// </summary>
         public override int GetStarCount() {
             // Win
-            if (Objective.Instance.Result == ObjectiveState.Success) {
+            if (Objective.Instance.Result == Result.Success) {
                 return 3;
             }
 

@@ -69,7 +69,7 @@ namespace Scorched.Scenes.Ads
             // return to the caller.
             if (result == ShowResult.Finished && Rewarded)
             {
-                AudioController.Instance.PlaySound(Sound.coin_added, 0);
+                AudioController.Instance.PlaySound(Sound.coin_added, 0f);
                 Events.ReportEvent("Ads", "Rewarded");
                 Session.Instance.ActiveMission.Player.Stash += Defaults.Get<float>("Defaults.AdsReward");
                 Session.Instance.ActiveMission.Save();

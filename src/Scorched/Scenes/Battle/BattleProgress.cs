@@ -1,5 +1,4 @@
 using Scorched.Audio;
-using Scorched.Audio.Effects;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -124,7 +123,7 @@ namespace Scorched.Scenes.Battle
                 // Plays a sound only when the sprite actually flips while visible, so repeated
                 // refreshes stay silent.
                 if (oldSprite != Star1.sprite && Base.enabled)
-                    AudioController.Instance.PlaySound(value >= Star1Trigger ? Sound.StarActive : Sound.StarDeactive);
+                    AudioController.Instance.PlaySound(value >= Star1Trigger ? Sound.starup : Sound.stardown);
 
                 Star1.enabled = true;
             }
@@ -140,7 +139,7 @@ namespace Scorched.Scenes.Battle
                 var oldSprite = Star2.sprite;
                 Star2.sprite = value >= Star2Trigger ? StarEnabled : StarDisabled;
                 if (oldSprite != Star2.sprite && Base.enabled)
-                    AudioController.Instance.PlaySound(value >= Star2Trigger ? Sound.StarActive : Sound.StarDeactive);
+                    AudioController.Instance.PlaySound(value >= Star2Trigger ? Sound.starup : Sound.stardown);
 
                 Star2.enabled = true;
             }
@@ -156,7 +155,7 @@ namespace Scorched.Scenes.Battle
                 var oldSprite = Star3.sprite;
                 Star3.sprite = value >= Star3Trigger ? StarEnabled : StarDisabled;
                 if (oldSprite != Star3.sprite && Base.enabled)
-                    AudioController.Instance.PlaySound(value >= Star3Trigger ? Sound.StarActive : Sound.StarDeactive);
+                    AudioController.Instance.PlaySound(value >= Star3Trigger ? Sound.starup : Sound.stardown);
 
                 Star3.enabled = true;
             }

@@ -261,7 +261,7 @@ namespace Scorched.Scenes.Battle
             {
                 this.HelpFoil.Display(StartBattle);
                 LocalData.Instance.BattleHelpFoilNeeded = false;
-                LocalData.Instance.Save(saveLocal: true);
+                LocalData.Instance.Save(userSpecific: false);
             }
             else
             {

@@ -120,7 +120,7 @@ namespace Scorched.Scenes.Battle
         {
             QuickNote.Instance.ShowNote("Result.HaveBox", 0);
 
-            AudioController.Instance.PlaySound(Sound.bootyjoy, 0);
+            AudioController.Instance.PlaySound(Sound.bootyjoy, 0f);
 
             // The current z is kept in both endpoints so only x and y animate.
             float x = BootyCrate.transform.localPosition.z;
@@ -136,7 +136,7 @@ namespace Scorched.Scenes.Battle
 
             Shaker.Shaking = true;
 
-            AudioController.Instance.PlaySound(Sound.firework, 0);
+            AudioController.Instance.PlaySound(Sound.firework, 0f);
         }
 
         /// <summary>
@@ -164,7 +164,7 @@ namespace Scorched.Scenes.Battle
         {
             QuickNote.Instance.Hide(false);
 
-            AudioController.Instance.PlaySound(Sound.crash, 0);
+            AudioController.Instance.PlaySound(Sound.crash, 0f);
 
             Shaker.Shaking = false;
             BootyCrate.enabled = false;
@@ -179,7 +179,7 @@ namespace Scorched.Scenes.Battle
 
         public void OnContinueClick()
         {
-            AudioController.Instance.PlaySound(Sound.click, 0);
+            AudioController.Instance.PlaySound(Sound.click, 0f);
 
             ResultFoil.StartVictorySequence();
             gameObject.SetActive(false);
@@ -191,7 +191,7 @@ namespace Scorched.Scenes.Battle
         /// </summary>
         public void OnBuyMoreBootyClick()
         {
-            AudioController.Instance.PlaySound(Sound.click, 0);
+            AudioController.Instance.PlaySound(Sound.click, 0f);
 
             BootyWheel.PullDown();
 
@@ -223,7 +223,7 @@ namespace Scorched.Scenes.Battle
         /// </summary>
         public void OnBuyBootyClick()
         {
-            AudioController.Instance.PlaySound(Sound.click, 0);
+            AudioController.Instance.PlaySound(Sound.click, 0f);
 
             BootyWheel.PutOff();
 

@@ -191,7 +191,7 @@ namespace Scorched.Scenes.Battle
 
                     cards[i].transform.SetAsFirstSibling();
 
-                    AudioController.Instance.PlaySound(Sound.click, 0);
+                    AudioController.Instance.PlaySound(Sound.click, 0f);
 
                     remainingCard--;
                     cards[i].SetUp(prizes[cardIndex++]);
@@ -307,7 +307,7 @@ namespace Scorched.Scenes.Battle
             if (type == "RefillAmmo")
                 player.ActiveWeapon.Ammo.Value = player.ActiveWeapon.Ammo.Maximum;
             if (type == "RefillAllAmmo" || type == "RefillAll")
-                foreach (Scorched.Units.Armament.Weapon item in player.Weapons)
+                foreach (Scorched.Units.Weapon item in player.Weapons)
                     item.Ammo.Value = item.Ammo.Maximum;
 
             SceneController.Instance<BattleSceneController>().Dashboard.UpdateDashBoard(player);

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Scorched.Communication;
 using Scorched.Core;
 using Scorched.Core.Battle;
-using Scorched.Core.Geometry;
-using Scorched.Game.Battle.Networking;
 using Scorched.UI;
 using Scorched.Units;
 using Scorched.Units.Armament;

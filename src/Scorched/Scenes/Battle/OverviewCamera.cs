@@ -1,4 +1,3 @@
-using Scorched.Core.Geometry;
 using UnityEngine;
 using UnityEngine.UI;
 

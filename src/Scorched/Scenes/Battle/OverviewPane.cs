@@ -1,5 +1,4 @@
 using CyviLin.Util;
-using Scorched.Core.Geometry;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -4,7 +4,6 @@ using UnityEngine.SceneManagement;
 using System.Collections;
 using System.Collections.Generic;
 using CyviLin.Util;
-using CyviLin.Time;
 using Scorched.Core;
 using Scorched.Core.Evaluate;
 using LangManager = Scorched.Core.LangManager;
@@ -87,7 +86,7 @@ namespace Scorched.Scenes.Battle
             // An advert follows only a victory by a player at or above the configured rank, when
             // the session says it is ad time and the uplink is open. A defeat never leads to an
             // advert.
-            AdIsComing = Result == Result.Victory
+            AdIsComing = Result == Result.Success
                          && Session.Instance.ActiveMission.Player.Rank >= Core.Data.Defaults.Get<Core.Player.Rank>("Defaults.AdRank")
                          && Session.Instance.IsAdTime
                          && Wellaren.Uplink.Uplink.Instance.Status == Wellaren.Uplink.Status.Opened;
@@ -126,7 +125,7 @@ namespace Scorched.Scenes.Battle
             get
             {
                 Mission mission = Session.Instance.ActiveMission;
-                return Result == Result.Victory
+                return Result == Result.Success
                        && mission.ActiveLevelData.Accomplished
                        && mission.LevelIndex + 1 < mission.LevelCount
                        && mission.LevelData[mission.LevelIndex + 1].Available;
@@ -147,14 +146,14 @@ namespace Scorched.Scenes.Battle
             {
                 // The advert scene is loaded first, and its callback tells it which scene to open
                 // once it is done.
-                SceneController.Base.LoadScene(Core.Scene.Ads, () =>
+                SceneController.Base.LoadScene(Scene.Ads, () =>
                 {
-                    SceneController.Instance<Ads.AdsSceneController>().SetUpScene(true, Core.Scene.Hangar);
+                    SceneController.Instance<Ads.AdsSceneController>().SetUpScene(true, Scene.Hangar);
                 });
             }
             else
             {
-                SceneController.Base.LoadScene(Core.Scene.Hangar);
+                SceneController.Base.LoadScene(Scene.Hangar);
             }
         }
 
@@ -175,14 +174,14 @@ namespace Scorched.Scenes.Battle
             }
             if (AdIsComing)
             {
-                SceneController.Base.LoadScene(Core.Scene.Ads, () =>
+                SceneController.Base.LoadScene(Scene.Ads, () =>
                 {
-                    SceneController.Instance<Ads.AdsSceneController>().SetUpScene(true, Core.Scene.Battle);
+                    SceneController.Instance<Ads.AdsSceneController>().SetUpScene(true, Scene.Battle);
                 });
             }
             else
             {
-                SceneController.Base.LoadScene(Core.Scene.Battle);
+                SceneController.Base.LoadScene(Scene.Battle);
             }
         }
 
@@ -196,14 +195,14 @@ namespace Scorched.Scenes.Battle
             Time.timeScale = 1f;
             if (AdIsComing)
             {
-                SceneController.Base.LoadScene(Core.Scene.Ads, () =>
+                SceneController.Base.LoadScene(Scene.Ads, () =>
                 {
-                    SceneController.Instance<Ads.AdsSceneController>().SetUpScene(true, Core.Scene.Battle);
+                    SceneController.Instance<Ads.AdsSceneController>().SetUpScene(true, Scene.Battle);
                 });
             }
             else
             {
-                SceneController.Base.LoadScene(Core.Scene.Battle);
+                SceneController.Base.LoadScene(Scene.Battle);
             }
         }
 
@@ -218,9 +217,9 @@ namespace Scorched.Scenes.Battle
                 endSound.Player.FadeOut(3f);
 
             Time.timeScale = 1f;
-            SceneController.Base.LoadScene(Core.Scene.Ads, () =>
+            SceneController.Base.LoadScene(Scene.Ads, () =>
             {
-                SceneController.Instance<Ads.AdsSceneController>().SetUpScene(true, Core.Scene.Hangar);
+                SceneController.Instance<Ads.AdsSceneController>().SetUpScene(true, Scene.Hangar);
             });
         }
 
@@ -243,7 +242,7 @@ namespace Scorched.Scenes.Battle
         private void CheckGamePurchase()
         {
             if (Core.Data.LocalData.Instance.GamePurchased)
-                SceneController.Base.LoadScene(Core.Scene.Hangar);
+                SceneController.Base.LoadScene(Scene.Hangar);
             else
                OnWithAdsClick(true);
         }

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using CyviLin.Util;
-using CyviLin.Time;
 using LangManager = Scorched.Core.LangManager;
 
 namespace Scorched.Scenes.Battle
@@ -127,7 +126,7 @@ namespace Scorched.Scenes.Battle
             animMove.StartAnimation(Animaton.AnimType.ConstantTime, startPoint, midPoint, 0.25f, MidAnimation);
             animScale.BindAnimation(animMove, startScale, midScale);
             animTransparancy.StopAnimation();
-            Audio.AudioController.Instance.PlaySound(Audio.Sound.starswish, delay:0.2f);
+            Audio.AudioController.Instance.PlaySoundDelayed(Audio.Sound.starswish, delay:0.2f);
         }
 
         private void MidAnimation()
@@ -162,7 +161,7 @@ namespace Scorched.Scenes.Battle
             // Unbind first so the fade runs on its own timer, not tied to a stopped move tween.
             animTransparancy.UnBindAnimation();
             animTransparancy.StartAnimation(Animaton.AnimType.ConstantTime, 0, 255, 0.3f, finished);
-            Audio.AudioController.Instance.PlaySound(Audio.Sound.stardown, delay:0.1f);
+            Audio.AudioController.Instance.PlaySoundDelayed(Audio.Sound.stardown, delay:0.1f);
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace Scorched.Scenes.Battle
             this.RankPanel.Init(Session.Instance.ActiveMission.Player.Rank, 0);
 
             // best battles
-            GetScoresResponse response = ScoreBoard.GetScores(ScoreBoard.Boards.battle.ToString(), page: 1, pagesize: recordCount);
+            GetScoresResponse response = ScoreBoard.GetScores(ScoreBoard.Boards.battle.ToString(), days: 1, count: recordCount);
             this.PrepareContent(response, LangManager.GetText("ScoreBoard.BestBattles"), true);
 
             // One timestamp feeds both the daily and the weekly board keys, so both tables come

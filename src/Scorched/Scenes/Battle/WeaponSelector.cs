@@ -2,6 +2,7 @@ namespace Scorched.Scenes.Battle
 {
     using CyviLin.Util;
     using Scorched.Audio;
+    using Scorched.Units;
     using Scorched.Units.Armament;
     using UnityEngine;
     using UnityEngine.UI;

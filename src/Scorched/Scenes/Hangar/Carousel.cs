@@ -597,7 +597,7 @@ namespace Scorched.Scenes.Hangar
         private float priceOfFilling;
         private string description;
 
-        private Scorched.Units.Armament.Weapon Weapon;
+        private Scorched.Units.Weapon Weapon;
         private UnitCards.UnitCard UnitCard;
 
         private readonly Color ColorCardEnabled = new Color32(189, 214, 33, 255);
@@ -633,7 +633,7 @@ namespace Scorched.Scenes.Hangar
         /// </summary>
         private bool saved = true;
 
-        public void SetCard(Scorched.Units.Armament.Weapon weapon)
+        public void SetCard(Scorched.Units.Weapon weapon)
         {
             Weapon = weapon;
             UnitCard = null;
@@ -771,7 +771,7 @@ namespace Scorched.Scenes.Hangar
             }
             else if (Session.Instance.ActiveMission.Player.Stash < priceOfNextGrade)
             {
-                QuickNote.Instance.Show(string.Format(LangManager.GetText("Hangar.NeedMoreMoney"), priceOfNextGrade), QuickNote.Instance.ErrorColor);
+                QuickNote.Instance.Show(string.Format(LangManager.GetText("Hangar.NeedMoreMoney"), priceOfNextGrade), QuickNote.Instance.ErrorColor, true);
             }
             else
             {

@@ -6,7 +6,6 @@ using Scorched.Audio;
 using Scorched.Core;
 using Scorched.Core.Battle;
 using Scorched.Core.Data;
-using Scorched.Core.Entities;
 using Scorched.Scenes.Hangar.UnitCards;
 using Scorched.Scenes.Battle;
 using CyviLin.Util;
@@ -109,7 +108,7 @@ namespace Scorched.Scenes.Hangar
 			if (LocalData.Instance.HangarHelpFoilNeeded)
 			{
 				LocalData.Instance.HangarHelpFoilNeeded = false;
-				LocalData.Instance.Save(recreateFile: true);
+				LocalData.Instance.Save();
 				StartCoroutine(DisplayHelpFoil());
 			}
 		}
@@ -124,7 +123,7 @@ namespace Scorched.Scenes.Hangar
 		IEnumerator DisplayHelpFoil()
 		{
 			yield return new WaitForSeconds(.5f);
-			SceneController.Instance<HangarSceneController>().HelpFoil.Display();
+			SceneController.Instance<HangarSceneController>().HelpFoil.Display(null);
 		}
 
 		// <summary>
@@ -133,11 +132,11 @@ namespace Scorched.Scenes.Hangar
 		private void AddUnitCards()
 		{
 			// Cannon units get no engine or fuel cards, so their carousel is two cards shorter.
-			if (activeUnit.Type != UnitDef.Types.Cannon)
+			if (activeUnit.Type != UnitType.Cannon)
 				CreateUnitCard(new EngineCard(activeUnit, EngineSprite));
 			CreateUnitCard(new StrengthCard(activeUnit, StrengthSprite));
 			CreateUnitCard(new ArmourCard(activeUnit, ArmourSprite));
-			if (activeUnit.Type != UnitDef.Types.Cannon)
+			if (activeUnit.Type != UnitType.Cannon)
 				CreateUnitCard(new FuelCard(activeUnit, FuelSprite));
 			CreateUnitCard(new ParachuteCard(activeUnit, ParachuteSprite));
 		}

@@ -7,7 +7,7 @@ using Scorched.Communication;
 using Scorched.Core;
 using Scorched.Core.Battle;
 using Scorched.Core.Data;
-using Scorched.Core.Entities;
+using Scorched.Core.Player;
 using Scorched.Scenes.Battle;
 using Scorched.Scenes.Story;
 using Scorched.UI;
@@ -78,7 +78,7 @@ namespace Scorched.Scenes.Hangar
 			if (Session.Instance.ActiveMission.Player.Name == null)
 			{
 				Session.Instance.ActiveMission.Player.Name = "Derek";
-				Session.Instance.ActiveMission.Player.Rank = Player.Rank.Private;
+				Session.Instance.ActiveMission.Player.Rank = Rank.Private;
 			}
 		}
 
@@ -117,7 +117,7 @@ namespace Scorched.Scenes.Hangar
 				// A player with no units gets the default stash, which overwrites whatever was
 				// there, and the mission is saved.
 				actMission.Player.Stash = Defaults.Get<float>("Defaults.DefaultStash");
-				actMission.Save(recreateFile: true);
+				actMission.Save();
 			}
 
 			// Show fight text
@@ -133,7 +133,7 @@ namespace Scorched.Scenes.Hangar
 			if (actMission.Player.Units.Count != 0)
 			{
 				Carousel.Pull(200);
-				Carousel.Release(delayTime: 10.0f);
+				Carousel.Release(speed: 10.0f);
 
 				// multiplayer nagging
 				StartCoroutine(MultiplayerNagging());
@@ -174,7 +174,7 @@ namespace Scorched.Scenes.Hangar
 			// After enabling, the checked dates are reset so score boards are fetched again from
 			// scratch.
 			ScoreBoard.Instance.ResetCheckedDates();
-			Session.Instance.ActiveMission.Save(recreateFile: true);
+			Session.Instance.ActiveMission.Save();
 		}
 
 		// <summary>
@@ -235,7 +235,7 @@ namespace Scorched.Scenes.Hangar
 			}
 			else
 				LocalData.Set(LocalData.Keys.RateCounter, LocalData.Get<int>(LocalData.Keys.RateCounter) - 1);
-			LocalData.Instance.Save(recreateFile: true);
+			LocalData.Instance.Save();
 			return isAsking;
 		}
 
@@ -268,9 +268,9 @@ namespace Scorched.Scenes.Hangar
 			// The reward is given and Rated is stored before the store page opens, so it is paid
 			// once whether or not a review is left.
 			Session.Instance.ActiveMission.Player.Stash += Defaults.Get<int>("Defaults.RatingReward");
-			Session.Instance.ActiveMission.Save(recreateFile: true);
+			Session.Instance.ActiveMission.Save();
 			LocalData.Set(LocalData.Keys.Rated, true);
-			LocalData.Instance.Save(recreateFile: true);
+			LocalData.Instance.Save();
 			Application.OpenURL(Defaults.Get<string>("App.GooglePlayURL"));
 		}
 
@@ -521,7 +521,7 @@ namespace Scorched.Scenes.Hangar
 				return;
 			}
 			Session.Instance.ActiveMission.Player.ActiveUnit.Name = UnitName.text;
-			Session.Instance.ActiveMission.Save(recreateFile: true);
+			Session.Instance.ActiveMission.Save();
 			Events.ReportEvent("Hangar", "Modify unit name");
 		}
 
@@ -541,7 +541,7 @@ namespace Scorched.Scenes.Hangar
 		{
 			Carousel.SetActiveUnitColor(color);
 			Session.Instance.ActiveMission.Player.ActiveUnit.Color = color;
-			Session.Instance.ActiveMission.Save(recreateFile: true);
+			Session.Instance.ActiveMission.Save();
 		}
 
 		// <summary>

@@ -48,13 +48,13 @@ namespace Scorched.Scenes.Map
 		#region UI Functions
 		public void OnBackToHangar()
 		{
-			AudioController.Instance.PlaySound(Sound.click, 0);
+			AudioController.Instance.PlaySound(Sound.click, 0f);
 			SceneController.Base.LoadScene(Scene.Hangar, null);
 		}
 
 		public void OnBackToUnit()
 		{
-			AudioController.Instance.PlaySound(Sound.click, 0);
+			AudioController.Instance.PlaySound(Sound.click, 0f);
 			// Rebuilds the map so the view re-centres on the current level.
 			this.Map.TearOffSlices();
 			this.Map.InitMap();

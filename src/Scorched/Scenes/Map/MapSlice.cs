@@ -217,7 +217,7 @@ namespace Scorched.Scenes.Map
 
 			List<IntVector2> ctrlPoints = CollectCtrlPoints(leftSlice, height, width);
 
-			List<IntVector2> points = Bezier.CalculateDrawingPoints(ctrlPoints);
+			List<IntVector2> points = Bezier.CalculateDrawingPoints(ctrlPoints, 10);
 
 			SpecLineHelper specLine = new SpecLineHelper(this.Map.LineLength, this.Map.SpaceLength);
 			for (int i=0; i < points.Count - 1; ++i)
@@ -285,7 +285,7 @@ namespace Scorched.Scenes.Map
 				return;
 			}
 
-			AudioController.Instance.PlaySound(Sound.click, 0);
+			AudioController.Instance.PlaySound(Sound.click, 0f);
 
 			var mission = Session.Instance.ActiveMission;
 			if (mission.LevelIndex < this.Level.Index)

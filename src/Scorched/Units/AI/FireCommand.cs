@@ -37,7 +37,7 @@ namespace Scorched.Units.AI
             if (Unit.Alive)
             {
                 var Projectile = ObjectPool.Instance.Spawn<Projectile>(Unit.ActiveWeapon.PrefabName, Ground.Instance.transform);
-                Projectile.Shoot(Unit, Unit.Direction == Direction.Left ? -Power : Power, false);
+                Projectile.Shoot(Unit, Unit.Direction == Unit.UnitDirection.Left ? -Power : Power, false);
             }
             Unit.ClearActiveCommand(this);
             SceneController.Instance<BattleSceneController>().Controller.Next(false);

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Scorched.Core;
 using Scorched.Core.Data;
-using Scorched.Core.Units;
 using System;
 using CyviLin.Util;
 

@@ -3,7 +3,6 @@ using Scorched.Core;
 using Scorched.Core.Battle;
 using Scorched.Core.Evaluate;
 using Scorched.Scenes.Battle;
-using Scorched.Units.Effect;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

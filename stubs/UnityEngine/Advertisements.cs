@@ -1,0 +1,27 @@
+// Stand-in for the engine's ad service (UnityEngine.Advertisements): an ad is always ready, and
+// showing one runs straight to its result (Finished) through the caller's callback. No ad is shown.
+using System;
+
+namespace UnityEngine.Advertisements
+{
+    public enum ShowResult { Failed, Skipped, Finished }
+
+    public class ShowOptions
+    {
+        public Action<ShowResult> resultCallback { get; set; }
+        public string gamerSid { get; set; }
+    }
+
+    public static class Advertisement
+    {
+        public static bool isInitialized { get { return true; } }
+        public static bool isShowing { get; private set; }
+        public static bool IsReady() { return true; }
+        public static bool IsReady(string placementId) { return true; }
+        public static void Show(string placementId, ShowOptions options)
+        {
+            Debug.Log("Ad stand-in: showing '" + placementId + "'");
+            options?.resultCallback?.Invoke(ShowResult.Finished);
+        }
+    }
+}
