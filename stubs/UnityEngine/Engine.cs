@@ -67,6 +67,11 @@ namespace UnityEngine
         internal static void Track(MonoBehaviour mb) { behaviours.Add(mb); }
         internal static void Untrack(MonoBehaviour mb) { behaviours.Remove(mb); }
         internal static IEnumerable<GameObject> LiveObjects() { return objects.Where(o => !o.destroyed).ToArray(); }
+        /// <summary>Every live scene component of the type, inactive ones too, in creation order.</summary>
+        public static Component[] FindAll(Type type)
+        {
+            return LiveObjects().SelectMany(o => o.components).Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
+        }
         internal static IEnumerable<GameObject> RootObjects() { return LiveObjects().Where(o => o.transform.parent == null); }
 
         internal static void ScheduleDestroy(Object obj, float delay)
@@ -171,8 +176,9 @@ namespace UnityEngine
         }
 
         /// <summary>Fills a behaviour's null serialized component fields with child objects carrying
-        /// those components (what a scene file's wiring would hold); returns the behaviour.</summary>
-        public static T Wire<T>(T behaviour) where T : Component
+        /// those components (what a scene file's wiring would hold), and the new children's own
+        /// fields in turn, a few levels deep; returns the behaviour.</summary>
+        public static T Wire<T>(T behaviour, int depth = 3) where T : Component
         {
             for (Type t = behaviour.GetType(); t != null && t.Assembly != typeof(Engine).Assembly; t = t.BaseType)
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -181,8 +187,12 @@ namespace UnityEngine
                     Type type = field.FieldType;
                     if (type == typeof(GameObject))
                         field.SetValue(behaviour, Child(behaviour, field.Name, typeof(Transform)).gameObject);
-                    else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
-                        field.SetValue(behaviour, Child(behaviour, field.Name, type));
+                    else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != behaviour.GetType())
+                    {
+                        Component child = Child(behaviour, field.Name, type);
+                        field.SetValue(behaviour, child);
+                        if (depth > 1 && type.Assembly != typeof(Engine).Assembly) Wire(child, depth - 1);
+                    }
                 }
             return behaviour;
         }

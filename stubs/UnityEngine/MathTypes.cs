@@ -44,8 +44,9 @@ namespace UnityEngine
         public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
         public static int Clamp(int value, int min, int max) { return value < min ? min : value > max ? max : value; }
         public static float Clamp01(float value) { return Clamp(value, 0f, 1f); }
-        public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-        public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
+        public static float Lerp(float a, float b, float t) { return LerpUnclamped(a, b, Clamp01(t)); }
+        /// <summary>Worked in double precision, so t = 1 gives b exactly, as the engine promises.</summary>
+        public static float LerpUnclamped(float a, float b, float t) { return (float)(a + ((double)b - a) * t); }
         public static float InverseLerp(float a, float b, float value) { return a != b ? Clamp01((value - a) / (b - a)) : 0f; }
         public static float MoveTowards(float current, float target, float maxDelta)
         {
@@ -113,7 +114,7 @@ namespace UnityEngine
         public static Color Lerp(Color x, Color y, float t)
         {
             t = Mathf.Clamp01(t);
-            return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
+            return new Color(Mathf.LerpUnclamped(x.r, y.r, t), Mathf.LerpUnclamped(x.g, y.g, t), Mathf.LerpUnclamped(x.b, y.b, t), Mathf.LerpUnclamped(x.a, y.a, t));
         }
         public static Color operator +(Color x, Color y) { return new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a); }
         public static Color operator -(Color x, Color y) { return new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a); }

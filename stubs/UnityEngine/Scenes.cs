@@ -30,7 +30,11 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName, LoadSceneMode mode) { Engine.LoadScene(sceneName); }
 
         internal static void SetActive(string name) { active = new Scene { name = name }; }
-        internal static void RaiseLoaded() { sceneLoaded?.Invoke(active, LoadSceneMode.Single); }
+        internal static void RaiseLoaded()
+        {
+            try { sceneLoaded?.Invoke(active, LoadSceneMode.Single); }
+            catch (System.Exception e) { Debug.LogException(e); }
+        }
         internal static void Reset() { active = default(Scene); }
     }
 }
