@@ -63,10 +63,16 @@ namespace Wellaren.Uplink
             Stage,
             Develop
         }
+        /// <summary>
+        /// The host's server setting (its argument or environment), e.g. "ws://127.0.0.1:8089";
+        /// UplinkPath is appended. Empty keeps the hosts named below.
+        /// </summary>
+        public static string ServerAddress = string.Empty;
         private string UplinkHost
         {
             get
             {
+                if (!string.IsNullOrEmpty(ServerAddress)) return ServerAddress;
                 switch (Server)
                 {
                     case UplinkServer.Stage:
@@ -183,8 +189,10 @@ namespace Wellaren.Uplink
                 Status = Status.Error;
                 if (this.Reconnect) //explicitly reconnect url on error
                 {
-                    // Closing raises OnClose, which performs the reconnect.
-                    this.socket.CloseAsync();
+                    // Closing raises OnClose, which performs the reconnect. The package's *Async
+                    // calls use delegate BeginInvoke, which .NET does not support, so the blocking
+                    // calls run on the thread pool instead.
+                    System.Threading.Tasks.Task.Run(this.socket.Close);
                 }
             };
             this.socket.OnMessage += (sender, e) =>
@@ -330,7 +338,7 @@ namespace Wellaren.Uplink
                 {
                     this.Initialize();
                 }
-                this.socket.ConnectAsync();
+                System.Threading.Tasks.Task.Run(this.socket.Connect);
             }
         }
         /// <summary>
@@ -407,11 +415,11 @@ namespace Wellaren.Uplink
                float compressedLen   = compressed.Length;
 
                DebugLog("Uplink request compression ratio: " + (((compressedLen / uncompressedLen)*100).ToString("#,##0.00")) + "%");
-               this.socket.SendAsync(compressed, (value) => { });
+               System.Threading.Tasks.Task.Run(() => this.socket.Send(compressed));
             }
             else
             {
-               this.socket.SendAsync(jsonRequest, (value) => { });
+               System.Threading.Tasks.Task.Run(() => this.socket.Send(jsonRequest));
             }
 
             // The heartbeat starts on the first send, and on the next send after it has stopped.
