@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Scorched.Communication;
+using Scorched.Core;
+using Scorched.Core.Battle;
+using Scorched.Core.Data;
+using Scorched.Units;
+using UnityEngine;
+using Wellaren.Uplink;
+using Wellaren.Uplink.Message;
+using Xunit;
+
+namespace Scorched.Tests
+{
+    [Collection("Engine")]
+    public class UplinkTests
+    {
+        // The Uplink a scene holds: its fields set before Awake, as a scene file sets them; the
+        // socket connects on another thread, so frames run until the link reports the status.
+        static Uplink StartUplink(string address, bool reconnect, Status until)
+        {
+            Uplink.ServerAddress = address;
+            Uplink.Instance = null;
+            var go = new GameObject("Uplink");
+            go.SetActive(false);
+            var uplink = go.AddComponent<Uplink>();
+            uplink.AutoConnect = true;
+            uplink.Reconnect = reconnect;
+            uplink.OnOpen = new Uplink.MyOnOpen();
+            go.SetActive(true);
+            for (int i = 0; i < 500 && uplink.Status != until; i++) { Engine.Frame(); Thread.Sleep(10); }
+            return uplink;
+        }
+
+        // Sends run on the thread pool, so a board answers once the score's request has landed.
+        static GetScoresResponse Answered(Func<GetScoresResponse> get)
+        {
+            var response = get();
+            for (int i = 0; i < 100 && response.code != 0; i++) { Thread.Sleep(10); response = get(); }
+            return response;
+        }
+
+        [Fact]
+        public void RegisteredScoreComesBackFromGetScoresAndGetTopScoresInItsPlace()
+        {
+            Engine.Reset();
+            Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
+            LocalData.Update();
+            using (var server = new UplinkServer.Server { Log = false })
+            {
+                server.Start(0);
+                server.Handle("{request:'register_score',uid:'rival',board:'battle',score:2000,details:{}}");
+                server.Handle("{request:'register_score',uid:'rival',board:'level_007',score:2000,details:{}}");
+                var uplink = StartUplink(server.Address, true, Status.Opened);
+                Assert.Equal(Status.Opened, uplink.Status);
+                Session.Instance = null;
+                new GameObject("Session").AddComponent<Session>();
+                Session.Instance.ActiveMission = Mission.ReadFromDefault("career");
+                Session.Instance.ActiveMission.Player.Units.Add(UnitManager.PurchaseUnit(UnitType.Tank));
+                Session.Instance.ActiveMission.Player.Name = "Alex";
+
+                ScoreBoard.Register(1234f, 2, 7);
+                var battle = Answered(() => ScoreBoard.GetScores("battle", 1, 10));
+                var level = Answered(() => ScoreBoard.GetTopScores("level_007", 10));
+                uplink.Close();
+
+                Assert.Equal(new[] { "rival", Session.Instance.UID }, battle.scores.Select(r => (string)r["uid"]));
+                Assert.Equal((2, 1234f, "Alex", "Tank"), ((int)battle.scores[1]["place"], (float)battle.scores[1]["score"],
+                             (string)battle.scores[1]["details"]["name"], (string)battle.scores[1]["details"]["unit"]));
+                Assert.Equal((Session.Instance.UID, 2, 2), ((string)level.scores[1]["uid"], (int)level.scores[1]["place"],
+                             (int)level.scores[1]["details"]["starcount"]));
+            }
+        }
+
+        [Fact]
+        public void WithNoServerTheLinkReportsClosedAndRequestsFailWithoutException()
+        {
+            Engine.Reset();
+            var uplink = StartUplink("ws://127.0.0.1:" + UplinkServer.Server.FreePort(), false, Status.Closed);
+            Assert.Equal(Status.Closed, uplink.Status);
+            Assert.Equal(Uplink.TimeoutError, ScoreBoard.GetTopScores("battle", 10).code);
+            Engine.Frame();
+            Assert.Empty(Engine.Errors);
+        }
+    }
+}
