@@ -25,7 +25,7 @@ namespace Host
             RestoreStatics();
             Application.persistentDataPath = saveFolder ?? Path.Combine(Path.GetTempPath(), "scorched-save");
             Directory.CreateDirectory(Application.persistentDataPath);
-            // TODO server setting
+            Wellaren.Uplink.Uplink.ServerAddress = server;
             Scenes.Register();
             SceneManager.LoadScene("Title");
             Engine.Frame();
