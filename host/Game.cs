@@ -31,16 +31,20 @@ namespace Host
             Engine.Frame();
         }
 
+        /// <summary>Records the game's statics as first loaded; a later Start puts them back.
+        /// Call it before any game code runs when starting more than once in one process.</summary>
+        public static void CaptureStatics()
+        {
+            if (initialStatics != null) return;
+            initialStatics = game.GetTypes().Where(t => !t.ContainsGenericParameters)
+                .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Where(f => !f.IsLiteral && !f.IsInitOnly)
+                .Select(f => (f, f.GetValue(null))).ToList();
+        }
+
         private static void RestoreStatics()
         {
-            if (initialStatics == null)
-            {
-                initialStatics = game.GetTypes().Where(t => !t.ContainsGenericParameters)
-                    .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    .Where(f => !f.IsLiteral && !f.IsInitOnly)
-                    .Select(f => (f, f.GetValue(null))).ToList();
-                return;
-            }
+            if (initialStatics == null) { CaptureStatics(); return; }
             foreach (var (field, value) in initialStatics) field.SetValue(null, value);
         }
 
