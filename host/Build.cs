@@ -19,8 +19,6 @@ namespace Host
             { typeof(Scorched.UI.VersionUpdater), go => go.AddComponent<Text>() },
             { typeof(Scorched.Scenes.Title.TitleCharacter), go => Child<Text>(go, "Text") },
             { typeof(Scorched.Scenes.Battle.HelpFoil), go => go.AddComponent<CanvasGroup>() },
-            { typeof(Scorched.Scenes.Hangar.CarouselCard), go => go.AddComponent<Image>() },
-            { typeof(Scorched.Scenes.Hangar.ScoreBoardFoil), go => { go.AddComponent<CanvasGroup>(); go.AddComponent<Image>(); go.AddComponent<BoxCollider2D>(); } },
         };
 
         public static void Extra(Type type, Action<GameObject> add) { extras[type] = add; }

@@ -2,7 +2,6 @@
 // objects and joins the listeners the inspector joined; and the prefabs the code loads.
 using Scorched.Audio;
 using Scorched.Core;
-using Scorched.Scenes.Hangar;
 using Scorched.Scenes.Story;
 using Scorched.Scenes.Title;
 using Scorched.UI;
@@ -18,11 +17,11 @@ namespace Host
         {
             Engine.SceneBuilders["Title"] = Title;
             Engine.SceneBuilders["Credits"] = Credits;
-            Engine.SceneBuilders["Hangar"] = Hangar;
             Build.Prefab<TitleCharacter>("Prefabs/Title/Character");
-            Build.Prefab<FeatureCard>("Prefabs/Hangar/FeatureCard");
-            Build.Prefab<CarouselCard>("Prefabs/Hangar/CarouselCard");
-            Build.Prefab<RankPanel>("Prefabs/Hangar/RankPanel");
+            HangarScene.Register();
+            MapScene.Register();
+            BattleScene.Register();
+            AdsScene.Register();
         }
 
         /// <summary>Objects that live for the whole run; later copies destroy themselves.</summary>
@@ -51,17 +50,6 @@ namespace Host
                 c.Title.GetComponent<RectTransform>().sizeDelta = new Vector2(800, 200);
             });
             Persistent(title);
-        }
-
-        private static void Hangar()
-        {
-            Build.Camera();
-            Build.Root<QuickNote>("QuickNote");
-            Build.Root<HangarSceneController>("HangarSceneController", c =>
-            {
-                c.ColorPickerForm.PickerImageTexture = new Texture2D(256, 256);
-                c.ShopForm.CoinShopButtons = new[] { Build.Part<CoinShopButton>(c.ShopForm, "Coins1"), Build.Part<CoinShopButton>(c.ShopForm, "Coins2"), Build.Part<CoinShopButton>(c.ShopForm, "Coins3") };
-            });
         }
 
         private static void Credits()
