@@ -1,4 +1,5 @@
-// The Ads scene's objects and the prefabs it loads.
+// The Ads scene's objects.
+using Scorched.Scenes.Ads;
 using UnityEngine;
 
 namespace Host
@@ -14,6 +15,7 @@ namespace Host
         {
             Build.Camera();
             Build.Root<Scorched.UI.QuickNote>("QuickNote");
+            Build.Root<AdsSceneController>("AdsSceneController");
         }
     }
 }

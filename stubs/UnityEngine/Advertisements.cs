@@ -1,5 +1,6 @@
 // Stand-in for the engine's ad service (UnityEngine.Advertisements): an ad is always ready, and
-// showing one runs straight to its result (Finished) through the caller's callback. No ad is shown.
+// showing one "plays" for a few seconds, then reports Finished through the caller's callback in a
+// later frame, as the service does. No ad is shown.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -18,10 +19,17 @@ namespace UnityEngine.Advertisements
         public static bool isShowing { get; private set; }
         public static bool IsReady() { return true; }
         public static bool IsReady(string placementId) { return true; }
+        public const float Length = 2f;
+
         public static void Show(string placementId, ShowOptions options)
         {
             Debug.Log("Ad stand-in: showing '" + placementId + "'");
-            options?.resultCallback?.Invoke(ShowResult.Finished);
+            isShowing = true;
+            Engine.After(Length, () =>
+            {
+                isShowing = false;
+                options?.resultCallback?.Invoke(ShowResult.Finished);
+            });
         }
     }
 }

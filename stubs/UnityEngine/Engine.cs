@@ -26,6 +26,7 @@ namespace UnityEngine
         private static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         private static string pendingScene;
+        private static readonly List<KeyValuePair<float, Action>> later = new List<KeyValuePair<float, Action>>();
 
         /// <summary>The host's builder for each scene name: creates that scene's root objects.</summary>
         public static readonly Dictionary<string, Action> SceneBuilders = new Dictionary<string, Action>();
@@ -55,7 +56,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (GameObject go in objects.ToArray()) if (go.transform.parent == null) go.DestroyNow();
-            objects.Clear(); behaviours.Clear(); destroyQueue.Clear(); prefabs.Clear(); prefabBuilders.Clear();
+            objects.Clear(); behaviours.Clear(); destroyQueue.Clear(); prefabs.Clear(); prefabBuilders.Clear(); later.Clear();
             SceneBuilders.Clear(); Errors.Clear(); pendingScene = null;
             SceneManager.Reset();
             Time.Reset();
@@ -80,6 +81,12 @@ namespace UnityEngine
         }
 
         internal static void LoadScene(string name) { pendingScene = name; }
+
+        /// <summary>Runs an outside service's callback after that much real time, in a frame.</summary>
+        internal static void After(float seconds, Action action)
+        {
+            later.Add(new KeyValuePair<float, Action>(Time.realtimeSinceStartup + seconds, action));
+        }
 
         private static MethodInfo FindMethod(Type type, string name)
         {
@@ -145,6 +152,12 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in behaviours.ToArray())
                 foreach (Coroutine c in mb.coroutines.ToArray())
                     if (!mb.destroyed && c.Ready) c.Step();
+
+            foreach (var call in later.Where(c => c.Key <= Time.realtimeSinceStartup).ToArray())
+            {
+                later.Remove(call);
+                try { call.Value(); } catch (Exception e) { Debug.LogException(e); }
+            }
 
             foreach (MonoBehaviour mb in Running()) if (mb.started && !mb.destroyed && mb.isActiveAndEnabled) CallMessage(mb, "LateUpdate");
 
