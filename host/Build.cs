@@ -63,9 +63,11 @@ namespace Host
             Engine.RegisterPrefab(path, () => Root(path.Substring(path.LastIndexOf('/') + 1), setup).gameObject);
         }
 
-        /// <summary>The main camera, with the game's CameraSet.</summary>
+        /// <summary>The main camera, with the game's CameraSet, and the event system that every
+        /// scene with UI has.</summary>
         public static Camera Camera()
         {
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             var go = new GameObject("Main Camera");
             go.tag = "MainCamera";
             go.transform.position = new Vector3(0, 0, -10);

@@ -67,6 +67,7 @@ namespace Host
                     case "click": Click(new Vector3(Number(words[1]), Number(words[2]))); return "";
                     case "drag": Drag(new Vector3(Number(words[1]), Number(words[2])), new Vector3(Number(words[3]), Number(words[4]))); return "";
                     case "key": Key(words[1]); return "";
+                    case "press": Press(words[1]); return "";
                     case "call": return Format(Call(words[1], words.Skip(2).ToArray()));
                     case "set": Set(words[1], string.Join(" ", words.Skip(2))); return "";
                     case "get": return Format(Get(words[1]));
@@ -118,6 +119,18 @@ namespace Host
             if (axis != null) Input.SetAxis(axis, 0f);
             Engine.Frame();
         }
+
+        /// <summary>Presses the UI button on the object of that name (or path): it is selected and
+        /// its listeners run, as a touch on it would do.</summary>
+        public static void Press(string name)
+        {
+            var button = Engine.FindAll(typeof(UnityEngine.UI.Button)).Cast<UnityEngine.UI.Button>()
+                               .FirstOrDefault(b => b.name == name || PathOf(b.transform).EndsWith("/" + name));
+            if (button == null) throw new ArgumentException("no button " + name);
+            button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        }
+
+        private static string PathOf(Transform t) { return t.parent == null ? "/" + t.name : PathOf(t.parent) + "/" + t.name; }
 
         // ---------------------------------------------------------------- call, set, get
         private static Type FindType(string name)

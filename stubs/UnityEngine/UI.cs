@@ -163,7 +163,12 @@ namespace UnityEngine.UI
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
-        public void OnPointerClick(PointerEventData eventData) { if (IsInteractable()) onClick.Invoke(); }
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (!IsInteractable()) return;
+            Select();
+            onClick.Invoke();
+        }
     }
 
     public class Toggle : Selectable, IPointerClickHandler
