@@ -24,9 +24,13 @@ namespace Host
             AdsScene.Register();
         }
 
-        /// <summary>Objects that live for the whole run; later copies destroy themselves.</summary>
+        /// <summary>Objects that live for the whole run; later copies destroy themselves. The Uplink
+        /// comes last: its socket opens on another thread, and LocalData's first load (in
+        /// AudioController.Awake) fails if it sees the link open before LocalData exists.</summary>
         private static void Persistent(TitleSceneController title)
         {
+            Build.Root<Session>("Session");
+            Build.Root<AudioController>("AudioController");
             Build.Root<Uplink>("Uplink", u =>
             {
                 u.AutoConnect = true;
@@ -34,8 +38,6 @@ namespace Host
                 u.OnOpen.AddListener(() => { if (Session.Instance != null) Session.Instance.OnUplinkOpened(); });
                 u.OnOpen.AddListener(() => { if (title != null) title.OnUplinkOpened(); });
             });
-            Build.Root<Session>("Session");
-            Build.Root<AudioController>("AudioController");
         }
 
         private static void Title()

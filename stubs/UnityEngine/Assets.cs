@@ -1,12 +1,14 @@
 // Stand-in for the Unity engine's assets and Resources: TextAsset, Texture2D (keeps its pixels),
 // Sprite, AudioClip, Material. Resources reads the files under Engine.ResourcesPath: a text file
 // is a TextAsset, an empty art file a blank Sprite or a silent AudioClip, a missing one null;
-// "Prefabs/..." paths return what the host registered.
+// a PNG's header gives its sprite's pixel size, and a "<file>.meta" beside it the pixels per unit
+// it was imported with ("spritePixelsToUnits: N"); "Prefabs/..." paths return what the host registered.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
@@ -144,7 +146,7 @@ namespace UnityEngine
         {
             string folder = Path.Combine(Engine.ResourcesPath, path);
             if (!Directory.Exists(folder)) return new Object[0];
-            return Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
+            return Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".meta"))
                             .OrderBy(f => f, StringComparer.Ordinal)
                             .Select(f => Read(f, type)).Where(a => a != null).ToArray();
         }
@@ -172,8 +174,12 @@ namespace UnityEngine
             if (type == typeof(Sprite) || (type == typeof(Object) && art))
             {
                 if (!art) return null;
-                var texture = new Texture2D(4, 4);
-                asset = Sprite.Create(texture, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+                byte[] head = File.ReadAllBytes(file);
+                bool png = head.Length >= 24 && Encoding.ASCII.GetString(head, 1, 3) == "PNG";
+                int width = png ? head[18] << 8 | head[19] : 4, height = png ? head[22] << 8 | head[23] : 4;
+                Match ppu = Regex.Match(File.Exists(file + ".meta") ? File.ReadAllText(file + ".meta") : "", @"spritePixelsToUnits: *([0-9.]+)");
+                var texture = new Texture2D(width, height);
+                asset = Sprite.Create(texture, new Rect(0, 0, width, height), new Vector2(0.5f, 0.5f), ppu.Success ? float.Parse(ppu.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) : 100f);
             }
             else if (type == typeof(Texture2D) || type == typeof(Texture)) asset = art ? new Texture2D(4, 4) : null;
             else if (type == typeof(AudioClip) || (type == typeof(Object) && sound)) asset = sound ? new AudioClip { length = 1f } : null;
