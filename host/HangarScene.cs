@@ -1,4 +1,8 @@
 // The Hangar scene's objects and the prefabs it loads.
+using System;
+using System.Linq;
+using Scorched.Core.Player;
+using Scorched.Scenes.Battle;
 using Scorched.Scenes.Hangar;
 using Scorched.UI;
 using UnityEngine;
@@ -11,11 +15,36 @@ namespace Host
         public static void Register()
         {
             Engine.SceneBuilders["Hangar"] = Hangar;
-            Build.Prefab<FeatureCard>("Prefabs/Hangar/FeatureCard");
-            Build.Prefab<CarouselCard>("Prefabs/Hangar/CarouselCard");
+            Build.Prefab<FeatureCard>("Prefabs/Hangar/FeatureCard", c =>
+            {
+                ((RectTransform)c.transform).sizeDelta = new Vector2(160, 200);
+                Collider(c, new Vector2(160, 200), "FeatureCard");
+                c.Icon.gameObject.AddComponent<Shadow>();
+                c.Grade.Stars = Enumerable.Range(1, 5).Select(i => Build.Child<GradeStar>(c.Grade.gameObject, "Star" + i)).ToArray();
+                foreach (GradeStar star in c.Grade.Stars) Listen(star, star.OnClick);
+                Collider(c.ProgressPanel.transform, new Vector2(160, 40), "Filling");
+                Listen(c.ProgressPanel.transform, c.OnClickFilling);
+            });
+            Build.Prefab<CarouselCard>("Prefabs/Hangar/CarouselCard", c => Collider(c, new Vector2(300, 200), "Unit"));
             Build.Prefab<RankPanel>("Prefabs/Hangar/RankPanel");
             Build.Extra(typeof(CarouselCard), go => go.AddComponent<Image>());
+            Build.Extra(typeof(GradeStar), go => go.AddComponent<Image>());
             Build.Extra(typeof(ScoreBoardFoil), go => { go.AddComponent<CanvasGroup>(); go.AddComponent<Image>(); go.AddComponent<BoxCollider2D>(); });
+        }
+
+        /// <summary>A box collider with the tag the scene's raycasts look for.</summary>
+        private static void Collider(Component part, Vector2 size, string tag)
+        {
+            part.gameObject.AddComponent<BoxCollider2D>().size = size;
+            part.gameObject.tag = tag;
+        }
+
+        /// <summary>A button on the part (its own or a new child) that calls the handler.</summary>
+        private static Button Listen(Component part, Action handler, string child = null)
+        {
+            Button button = child == null ? part.gameObject.GetComponent<Button>() ?? part.gameObject.AddComponent<Button>() : Build.Part<Button>(part, child);
+            button.onClick.AddListener(() => handler());
+            return button;
         }
 
         private static void Hangar()
@@ -25,7 +54,39 @@ namespace Host
             Build.Root<HangarSceneController>("HangarSceneController", c =>
             {
                 c.ColorPickerForm.PickerImageTexture = new Texture2D(256, 256);
+                for (int x = 0; x < 256; x++)
+                    for (int y = 0; y < 256; y++) c.ColorPickerForm.PickerImageTexture.SetPixel(x, y, new Color(x / 255f, y / 255f, 0.5f));
+                RectTransform picker = (RectTransform)c.ColorPickerForm.PickerImage.transform;
+                picker.sizeDelta = new Vector2(256, 256);
+                picker.pivot = Vector2.zero;
+                Collider(c.ColorPickerForm, new Vector2(600, 600), "Form");
                 c.ShopForm.CoinShopButtons = new[] { Build.Part<CoinShopButton>(c.ShopForm, "Coins1"), Build.Part<CoinShopButton>(c.ShopForm, "Coins2"), Build.Part<CoinShopButton>(c.ShopForm, "Coins3") };
+                c.Features.transform.localPosition = new Vector3(0, -250, 0);
+                c.HelpFoil.gameObject.SetActive(false);
+                c.ScoreBoardFoil.gameObject.SetActive(false);
+                Listen(c.HelpFoil, c.HelpFoil.OnHelpClick);
+                Listen(c.ScoreBoardFoil, c.ScoreBoardFoil.Hide);
+                Build.Child<Text>(c.FightButton.gameObject, "Text");
+                Listen(c.FightButton, c.OnGoFight);
+                Listen(c.MapButton, c.OnShowMap);
+                Listen(c.ScoreBoardButton, c.OnScoreBoard);
+                Listen(c, c.OnPlayerStat, "PlayerStat");
+                Listen(c.Stash, c.OnStash);
+                c.UnitName.onEndEdit.AddListener(_ => c.OnEndEditUnitName());
+                c.QuickService.FullService.image = c.QuickService.FullService.gameObject.AddComponent<Image>();
+                Listen(c.QuickService.LoadWeapon, c.QuickService.OnWeaponLoad);
+                Listen(c.QuickService.FullService, c.QuickService.OnFullService);
+                Listen(c.BuyForm, c.BuyForm.OnBuyClick, "Buy");
+                Listen(c.ConfirmForm, c.ConfirmForm.OnClickButtonA, "ButtonA");
+                Listen(c.ConfirmForm, c.ConfirmForm.OnClickButtonB, "ButtonB");
+                Listen(c.ScoreBoardForm, c.ScoreBoardForm.OnClaim, "Claim");
+                PlayerForm p = c.PlayerForm;
+                Listen(p.TabInfo.transform, () => p.OnTabClick(1));
+                Listen(p.TabStat.transform, () => p.OnTabClick(2));
+                Listen(p.TabSettings.transform, () => p.OnTabClick(3));
+                Listen(p, p.OnResetPlayer, "Reset");
+                p.Multiplayer.onValueChanged.AddListener(_ => p.OnMultiplayerEnabledClick());
+                foreach (Badge badge in Enum.GetValues(typeof(Badge))) Build.Part<BadgeCtrl>(p.InfoPanel.transform, badge.ToString()).Badge = badge;
             });
         }
     }

@@ -1,0 +1,120 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Host;
+using Scorched.Core;
+using Scorched.Core.Battle;
+using Scorched.Core.Data;
+using Scorched.Core.Player;
+using Scorched.Scenes.Hangar;
+using Scorched.UI;
+using Scorched.Units;
+using Scorched.Units.Definition;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Wellaren.Uplink;
+using Xunit;
+
+namespace Scorched.Tests
+{
+    [Collection("Engine")]
+    public class HangarTests
+    {
+        // A new player on a fresh save: the server stand-in up (seeded first), the link open, a name
+        // entered on the Title, the career started, the Hangar running.
+        private static UplinkServer.Server Hangar(Action<UplinkServer.Server> seed = null)
+        {
+            var server = new UplinkServer.Server { Log = false };
+            server.Start(0);
+            seed?.Invoke(server);
+            Game.Start(TitleTests.NewSave(), server.Address);
+            for (int i = 0; i < 500 && Uplink.Instance.Status != Status.Opened; i++) { Engine.Frame(); Thread.Sleep(10); }
+            Game.Run("wait 6");
+            Game.Set("NameSelector.Name.text", "Dan");
+            Game.Run("call NameSelector.OnRegisterName");
+            Game.Run("wait 2");
+            Game.Run("call TitleSceneController.StartCareerMode");
+            Game.Run("wait 1");
+            return server;
+        }
+
+        // The unit offered in front is bought (after the confirm form); the help foil that the
+        // first feature cards bring is tapped away.
+        private static void BuyFront()
+        {
+            Game.Run("press Buy");
+            Game.Run("wait 1");
+            Game.Run("press ButtonA");
+            Game.Run("wait 1");
+            Game.Run("press HelpFoil");
+            Game.Run("wait 1");
+        }
+
+        private static MissionPlayer Player { get { return Session.Instance.ActiveMission.Player; } }
+        private static MissionPlayer Saved { get { return Persistent.Load<CareerMission>(LocalData.Instance.MissionNames[0], false).Player; } }
+        private static string Note() { return TitleTests.Live<QuickNote>().GetComponentInChildren<Text>(true).text; }
+        private static CarouselCard Front() { return Engine.FindAll(typeof(CarouselCard)).Cast<CarouselCard>().Single(c => c.gameObject.activeSelf && c.transform.localScale.x == 1f); }
+        private static FeatureCard Card(string name) { return Engine.FindAll(typeof(FeatureCard)).Cast<FeatureCard>().Single(c => c.gameObject.activeSelf && c.Name.text == name); }
+
+        // A touch on a part's button.
+        private static void Tap(Component part) { part.GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current)); }
+
+        // A tap on the card's next grade star, then yes on the confirm form.
+        private static void Upgrade(FeatureCard card)
+        {
+            Tap(card.Grade.Stars[card.Grade.ActualGrade]);
+            Game.Run("wait 1");
+            Game.Run("press ButtonA");
+            Game.Run("wait 1");
+        }
+
+        [Fact]
+        public void NewPlayerGetsTheDefaultStashAndBuyCardsThenOwnedUnitsComeFirstAndPanningMovesOn()
+        {
+            using (Hangar())
+            {
+                Assert.Equal((0, Defaults.Get<float>("Defaults.DefaultStash")), (Player.Units.Count, Player.Stash));
+                Assert.Equal(0, Front().CardIndex);
+                Assert.Contains("Tank", Game.Run("get BuyForm.Description.text"));
+
+                BuyFront();
+                Assert.Equal(0, Front().CardIndex);
+                Assert.False(TitleTests.Live<BuyForm>().gameObject.activeSelf);
+                Assert.Equal("Tank", Game.Run("get HangarSceneController.UnitName.text"));
+
+                Game.Run("drag 640 360 340 360");
+                Game.Run("wait 1");
+                Assert.Equal(1, Front().CardIndex);
+                Assert.Contains("Tank", Game.Run("get BuyForm.Description.text"));
+                Assert.True(TitleTests.Live<BuyForm>().gameObject.activeSelf);
+                Game.Run("call Carousel.Pull -300");
+                Game.Run("call Carousel.Release");
+                Game.Run("wait 1");
+                Assert.Equal(2, Front().CardIndex);
+                Assert.Contains("Cannon", Game.Run("get BuyForm.Description.text"));
+                Assert.Empty(Engine.Errors);
+            }
+        }
+
+        [Fact]
+        public void BuyingAUnitPaysItsPriceAndSavesItAndTooSmallAStashIsRefused()
+        {
+            using (Hangar())
+            {
+                BuyFront();
+                float stash = Defaults.Get<float>("Defaults.DefaultStash") - UnitDefinitions.Instance.GetInfo(UnitType.Tank).Price;
+                Assert.Equal((1, UnitType.Tank, stash), (Player.Units.Count, Player.Units[0].Type, Player.Stash));
+                Assert.Equal((1, stash), (Saved.Units.Count, Saved.Stash));
+
+                Game.Run("drag 640 360 340 360");
+                Game.Run("wait 1");
+                Game.Run("press Buy");
+                Assert.Equal(LangManager.GetText("BuyForm.NotEnoughCoins"), Note());
+                Assert.False(TitleTests.Live<ConfirmForm>().gameObject.activeSelf);
+                Assert.Single(Player.Units);
+                Assert.Empty(Engine.Errors);
+            }
+        }
+    }
+}
