@@ -6,6 +6,7 @@ using Scorched.Scenes.Battle;
 using Scorched.Scenes.Hangar;
 using Scorched.UI;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace Host
@@ -17,12 +18,13 @@ namespace Host
             Engine.SceneBuilders["Hangar"] = Hangar;
             Build.Prefab<FeatureCard>("Prefabs/Hangar/FeatureCard", c =>
             {
-                ((RectTransform)c.transform).sizeDelta = new Vector2(160, 200);
-                Collider(c, new Vector2(160, 200), "FeatureCard");
+                ((RectTransform)c.transform).sizeDelta = new Vector2(160, 160);
+                Collider(c, new Vector2(160, 100), "FeatureCard").offset = new Vector2(0, 30);
                 c.Icon.gameObject.AddComponent<Shadow>();
                 c.Grade.Stars = Enumerable.Range(1, 5).Select(i => Build.Child<GradeStar>(c.Grade.gameObject, "Star" + i)).ToArray();
                 foreach (GradeStar star in c.Grade.Stars) Listen(star, star.OnClick);
-                Collider(c.ProgressPanel.transform, new Vector2(160, 40), "Filling");
+                c.ProgressPanel.transform.localPosition = new Vector3(0, -60, 0);
+                Collider(c.ProgressPanel.transform, new Vector2(160, 30), "Filling");
                 Listen(c.ProgressPanel.transform, c.OnClickFilling);
             });
             Build.Prefab<CarouselCard>("Prefabs/Hangar/CarouselCard", c => Collider(c, new Vector2(300, 200), "Unit"));
@@ -33,18 +35,19 @@ namespace Host
         }
 
         /// <summary>A box collider with the tag the scene's raycasts look for.</summary>
-        private static void Collider(Component part, Vector2 size, string tag)
+        private static BoxCollider2D Collider(Component part, Vector2 size, string tag)
         {
-            part.gameObject.AddComponent<BoxCollider2D>().size = size;
             part.gameObject.tag = tag;
+            BoxCollider2D collider = part.gameObject.AddComponent<BoxCollider2D>();
+            collider.size = size;
+            return collider;
         }
 
         /// <summary>A button on the part (its own or a new child) that calls the handler.</summary>
-        private static Button Listen(Component part, Action handler, string child = null)
+        private static void Listen(Component part, UnityAction handler, string child = null)
         {
             Button button = child == null ? part.gameObject.GetComponent<Button>() ?? part.gameObject.AddComponent<Button>() : Build.Part<Button>(part, child);
-            button.onClick.AddListener(() => handler());
-            return button;
+            button.onClick.AddListener(handler);
         }
 
         private static void Hangar()
@@ -61,7 +64,7 @@ namespace Host
                 picker.pivot = Vector2.zero;
                 Collider(c.ColorPickerForm, new Vector2(600, 600), "Form");
                 c.ShopForm.CoinShopButtons = new[] { Build.Part<CoinShopButton>(c.ShopForm, "Coins1"), Build.Part<CoinShopButton>(c.ShopForm, "Coins2"), Build.Part<CoinShopButton>(c.ShopForm, "Coins3") };
-                c.Features.transform.localPosition = new Vector3(0, -250, 0);
+                c.Features.transform.localPosition = new Vector3(0, -240, 0);
                 c.HelpFoil.gameObject.SetActive(false);
                 c.ScoreBoardFoil.gameObject.SetActive(false);
                 Listen(c.HelpFoil, c.HelpFoil.OnHelpClick);

@@ -111,6 +111,8 @@ namespace UnityEngine
             if (value == null || depth > 8) return value;
             if (map.TryGetValue(value, out object mapped)) return mapped;
             Type type = value.GetType();
+            // A listener joined to a part inside the original calls that part's copy in the clone.
+            if (value is Delegate call && call.Target != null && map.TryGetValue(call.Target, out object target)) return Delegate.CreateDelegate(type, target, call.Method);
             if (value is Object || type.IsPrimitive || type.IsEnum || value is string) return value;
             if (value is Array array)
             {

@@ -69,6 +69,9 @@ namespace Scorched.Tests
             Game.Run("wait 1");
         }
 
+        // Refills needed to fill an amount: each adds a twentieth of its maximum.
+        private static int Steps(Amount amount) { return (int)Math.Ceiling((amount.Maximum - amount.Value) / (amount.Maximum / 20f) - 0.001f); }
+
         [Fact]
         public void NewPlayerGetsTheDefaultStashAndBuyCardsThenOwnedUnitsComeFirstAndPanningMovesOn()
         {
@@ -113,6 +116,98 @@ namespace Scorched.Tests
                 Assert.Equal(LangManager.GetText("BuyForm.NotEnoughCoins"), Note());
                 Assert.False(TitleTests.Live<ConfirmForm>().gameObject.activeSelf);
                 Assert.Single(Player.Units);
+                Assert.Empty(Engine.Errors);
+            }
+        }
+
+        [Fact]
+        public void UpgradesRaiseTheGradeForTheirPriceAndAreSavedAndTooLowARankOrStashIsRefused()
+        {
+            using (Hangar())
+            {
+                Game.Set("Session.Instance.ActiveMission.Player.Stash", "100000");
+                BuyFront();
+                foreach (string name in new[] { "Engine", "Strength", "Armour", "Fuel", "Parachute", "Shell" })
+                {
+                    FeatureCard card = Card(name);
+                    int grade = card.Grade.ActualGrade;
+                    Weapon weapon = Player.ActiveUnit.Weapons.FirstOrDefault(w => w.Name == name);
+                    float price = weapon != null ? GameMechanics.GetPriceOfNextGrade(weapon) : GameMechanics.GetPriceOfNextGrade(grade, Defaults.Get<float>("Defaults.FeatureFillingPrice"));
+                    float stash = Player.Stash;
+                    Upgrade(card);
+                    Assert.Equal((grade + 1, stash - price), (card.Grade.ActualGrade, Player.Stash));
+                }
+                UnitDef unit = Saved.Units[0];
+                Assert.Equal(new[] { 2, 2, 2, 2, 2, 2 }, new[] { unit.EngineGrade, unit.StrengthGrade, unit.ArmourGrade, unit.FuelGrade, unit.ParachuteGrade, unit.Weapons[0].Grade });
+                Assert.Equal(Player.Stash, Saved.Stash);
+
+                Game.Run("drag 640 360 340 360");
+                Game.Run("wait 1");
+                Game.Run("drag 640 360 340 360");
+                Game.Run("wait 1");
+                BuyFront();
+                Assert.Equal(UnitType.Cannon, Player.ActiveUnit.Type);
+                Tap(Card("Bomb").Grade.Stars[0]);
+                Assert.Equal(LangManager.GetText("Hangar.NeedHigherRank"), Note());
+                Game.Set("Session.Instance.ActiveMission.Player.Stash", "0");
+                Tap(Card("Big Shell").Grade.Stars[0]);
+                Assert.Equal(string.Format(LangManager.GetText("Hangar.NeedMoreMoney"), GameMechanics.GetPriceOfNextGrade(Player.ActiveUnit.Weapons[1])), Note());
+                Assert.Equal(0, Player.ActiveUnit.Weapons[1].Grade);
+                Assert.Empty(Engine.Errors);
+            }
+        }
+
+        [Fact]
+        public void RefillsAndTheQuickServiceFillAmountsToTheirMaximumForTheFillingPrice()
+        {
+            using (Hangar())
+            {
+                Game.Set("Session.Instance.ActiveMission.Player.Stash", "100000");
+                BuyFront();
+                foreach (string name in new[] { "Armour", "Fuel", "Parachute", "Big Shell" }) Upgrade(Card(name));
+                UnitDef unit = Player.ActiveUnit;
+                Weapon bigShell = unit.Weapons[1];
+                float stash = Player.Stash, cost = (Steps(unit.Armour) + Steps(unit.Fuel) + Steps(unit.Parachute)) * Defaults.Get<float>("Defaults.FeatureFillingPrice")
+                                                   + Steps(bigShell.Ammo) * GameMechanics.GetPriceOfFilling(bigShell);
+
+                for (int i = Steps(unit.Armour); i > 0; i--) Tap(Card("Armour").ProgressPanel.transform);
+                Assert.Equal(unit.Armour.Maximum, unit.Armour.Value);
+                Game.Run("drag 1130 51 1260 51");
+                Assert.InRange(bigShell.Ammo.Percent, 30f, 99f);
+                Game.Run("press LoadWeapon");
+                Game.Run("press FullService");
+                Game.Run("wait 1");
+                Assert.Equal(new[] { unit.Fuel.Maximum, unit.Parachute.Maximum, bigShell.Ammo.Maximum }, new[] { unit.Fuel.Value, unit.Parachute.Value, bigShell.Ammo.Value });
+                Assert.Equal(stash - cost, Player.Stash);
+                Assert.Equal(Player.Stash, Saved.Stash);
+                Assert.Empty(Engine.Errors);
+            }
+        }
+
+        [Fact]
+        public void RenamingAndRecolouringTheUnitAreKeptAndSaved()
+        {
+            using (Hangar())
+            {
+                BuyFront();
+                Game.Set("HangarSceneController.UnitName.text", "Rex");
+                Game.Run("call HangarSceneController.OnEndEditUnitName");
+                Game.Set("HangarSceneController.UnitName.text", "Dumbass");
+                Game.Run("call HangarSceneController.OnEndEditUnitName");
+                Assert.Equal(LangManager.GetText("Hangar.SwearName"), Note());
+                Assert.Equal(("Rex", "Rex", "Rex"), (Game.Run("get HangarSceneController.UnitName.text"), Player.ActiveUnit.Name, Saved.Units[0].Name));
+
+                Color32 before = Player.ActiveUnit.Color;
+                Game.Run("click 640 360");
+                Game.Run("click 640 360");
+                Game.Run("wait 1");
+                Game.Run("click 772 566");
+                Game.Run("call ColorPickerForm.OnDrag");
+                Color32 picked = Front().GetComponent<Image>().color;
+                Assert.NotEqual(before, picked);
+                Assert.Equal(before, Player.ActiveUnit.Color);
+                Game.Run("call ColorPickerForm.OnSelected");
+                Assert.Equal((picked, picked), (Player.ActiveUnit.Color, Saved.Units[0].Color));
                 Assert.Empty(Engine.Errors);
             }
         }
