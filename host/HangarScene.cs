@@ -2,7 +2,6 @@
 using System;
 using System.Linq;
 using Scorched.Core.Player;
-using Scorched.Scenes.Battle;
 using Scorched.Scenes.Hangar;
 using Scorched.UI;
 using UnityEngine;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using Host;
+using Scorched.Communication;
 using Scorched.Core;
 using Scorched.Core.Battle;
 using Scorched.Core.Data;
@@ -209,6 +210,87 @@ namespace Scorched.Tests
                 Game.Run("call ColorPickerForm.OnSelected");
                 Assert.Equal((picked, picked), (Player.ActiveUnit.Color, Saved.Units[0].Color));
                 Assert.Empty(Engine.Errors);
+            }
+        }
+
+        [Fact]
+        public void PlayerFormShowsStatsAndBadgesKeepsTheMultiplayerChoiceAndResetClearsTheSave()
+        {
+            using (Hangar())
+            {
+                BuyFront();
+                Player.WonBattles = 12;
+                Player.Badges.Add(Badge.Won10);
+                Game.Run("press PlayerStat");
+                Game.Run("wait 1");
+                Assert.Equal(("Dan", "12"), (Game.Run("get PlayerForm.PlayerName.text"), Game.Run("get PlayerForm.WonBattles.text")));
+                Assert.Equal(new[] { 1f, 0.2f }, new[] { Badge.Won10, Badge.Won25 }.Select(b => Engine.FindAll(typeof(BadgeCtrl)).Cast<BadgeCtrl>().Single(c => c.Badge == b).Base.color.a));
+
+                Game.Set("PlayerForm.Multiplayer.isOn", "false");
+                Assert.False(Persistent.Load<CareerMission>(LocalData.Instance.MissionNames[0], false).MultiplayerEnabled);
+                Game.Run("press Reset");
+                Game.Run("wait 1");
+                Game.Run("press ButtonA");
+                Game.Run("wait 1");
+                Assert.Equal("Title", Game.Run("scene"));
+                Assert.Null(LocalData.Instance.LocalPlayer.Name);
+                Assert.Empty(Saved.Units);
+                Assert.Empty(Engine.Errors);
+            }
+        }
+
+        [Fact]
+        public void ScoreBoardsOfferAWonRacesPrizeToClaimOtherwiseTheRankWinnersAndTopLists()
+        {
+            string me = SystemInfo.deviceUniqueIdentifier;
+            DateTime now = DateTime.Now, yesterday = now.AddDays(-1);
+            using (Hangar(server =>
+            {
+                server.Handle("{request:'write_docstore',store:'check',document:{uid:'" + me + "',date:'" + yesterday.ToString("s") + "',datebb:'" + now.ToString("s") + "',week:'" + now.ToString("s") + "'}}");
+                server.Handle("{request:'register_score',uid:'" + me + "',board:'daily_" + yesterday.ToString("yyyyMMdd") + "',score:300,details:{name:'Dan'}}");
+                foreach (string board in new[] { "daily_" + now.ToString("yyyyMMdd"), "weekly_" + now.Year + ScoreBoard.GetWeek(now).ToString("00"), "level_000" })
+                    foreach (string rival in new[] { "Ann:700", "Bob:500", "Cy:300" })
+                        server.Handle("{request:'register_score',uid:'" + rival + "',board:'" + board + "',score:" + rival.Split(':')[1] + ",details:{name:'" + rival.Split(':')[0] + "'}}");
+            }))
+            {
+                float stash = Player.Stash, prize = GameMechanics.GetScoreBoardWinnerReward(1);
+                Assert.Equal("$", Game.Run("get HangarSceneController.ScoreBoardsNotificationText.text"));
+                Game.Run("press ScoreBoardButton");
+                Game.Run("wait 1");
+                Assert.Equal(string.Format(LangManager.GetText("ScoreBoard.WonDaily"), LangManager.GetOrdinal(1), LangManager.GetOrdinal(yesterday.Day) + " of " + yesterday.ToString("MMMM"), prize),
+                             Game.Run("get ScoreBoardForm.RewardText.text"));
+                Game.Run("press Claim");
+                Game.Run("wait 1");
+                Assert.Equal((stash + prize, stash + prize), (Player.Stash, Saved.Stash));
+
+                for (int i = 0; i < 200 && !ScoreBoard.Instance.LevelScoresAvailable; i++) Thread.Sleep(10);
+                Game.Run("press ScoreBoardButton");
+                Game.Run("wait 1");
+                Assert.True(TitleTests.Live<ScoreBoardFoil>().gameObject.activeSelf);
+                Assert.Contains("Ann - 700", TitleTests.Live<RankPanel>().GoldText.text);
+                Assert.Contains("01. Ann - 700", Game.Run("get ScoreBoardFoil.DailyList.text"));
+                Assert.Contains("01. Ann - 700", Game.Run("get ScoreBoardFoil.WeeklyList.text"));
+                Assert.Empty(Engine.Errors);
+            }
+        }
+
+        [Fact]
+        public void MapButtonLoadsTheMapAndFightLoadsTheBattleOfTheNextOpenLevel()
+        {
+            using (Hangar())
+            {
+                BuyFront();
+                Game.Run("press MapButton");
+                Game.Run("frames 2");
+                Assert.Equal("Map", Game.Run("scene"));
+            }
+            using (Hangar())
+            {
+                BuyFront();
+                Game.Set("Session.Instance.ActiveMission.LevelData[0].Result", "150");
+                Game.Run("press FightButton");
+                Game.Run("frames 2");
+                Assert.Equal(("Battle", 1, Session.MapTankMove.FORWARD), (Game.Run("scene"), Session.Instance.ActiveMission.LevelIndex, Session.Instance.MapTankStatus));
             }
         }
     }
