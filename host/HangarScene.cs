@@ -62,7 +62,12 @@ namespace Host
                 picker.sizeDelta = new Vector2(256, 256);
                 picker.pivot = Vector2.zero;
                 Collider(c.ColorPickerForm, new Vector2(600, 600), "Form");
-                c.ShopForm.CoinShopButtons = new[] { Build.Part<CoinShopButton>(c.ShopForm, "Coins1"), Build.Part<CoinShopButton>(c.ShopForm, "Coins2"), Build.Part<CoinShopButton>(c.ShopForm, "Coins3") };
+                ShopForm shop = c.ShopForm;
+                shop.CoinShopButtons = Enumerable.Range(1, 3).Select(i => Build.Part<CoinShopButton>(shop.CoinShop.transform, "Coins" + i)).ToArray();
+                foreach (CoinShopButton coins in shop.CoinShopButtons) Listen(coins, shop.OnPurchaseCoins);
+                shop.BuyGameButton.transform.SetParent(shop.GameShop.transform, false);
+                Listen(shop.BuyGameButton, shop.OnPurchaseGame);
+                Listen(shop, shop.OnWatchingAds, "WatchAds");
                 c.Features.transform.localPosition = new Vector3(0, -240, 0);
                 c.HelpFoil.gameObject.SetActive(false);
                 c.ScoreBoardFoil.gameObject.SetActive(false);

@@ -24,7 +24,7 @@ namespace Scorched.Tests
     {
         // A new player on a fresh save: the server stand-in up (seeded first), the link open, a name
         // entered on the Title, the career started, the Hangar running.
-        private static UplinkServer.Server Hangar(Action<UplinkServer.Server> seed = null)
+        internal static UplinkServer.Server Hangar(Action<UplinkServer.Server> seed = null)
         {
             var server = new UplinkServer.Server { Log = false };
             server.Start(0);
@@ -42,7 +42,7 @@ namespace Scorched.Tests
 
         // The unit offered in front is bought (after the confirm form); the help foil that the
         // first feature cards bring is tapped away.
-        private static void BuyFront()
+        internal static void BuyFront()
         {
             Game.Run("press Buy");
             Game.Run("wait 1");
