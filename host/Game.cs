@@ -71,6 +71,7 @@ namespace Host
                     case "set": Set(words[1], string.Join(" ", words.Skip(2))); return "";
                     case "get": return Format(Get(words[1]));
                     case "scene": return SceneManager.GetActiveScene().name;
+                    case "quit": Engine.Quit(); return "";
                     default: return "unknown command: " + words[0];
                 }
             }

@@ -24,6 +24,7 @@ namespace Host
                 string output = Game.Run(line);
                 if (output.Length > 0) Console.WriteLine(output);
             }
+            Game.Run("quit");
             return 0;
         }
     }

@@ -162,6 +162,12 @@ namespace UnityEngine
             if (pendingScene != null) LoadPendingScene();
         }
 
+        /// <summary>The application quits: OnApplicationQuit to every active behaviour.</summary>
+        public static void Quit()
+        {
+            foreach (MonoBehaviour mb in Running()) CallMessage(mb, "OnApplicationQuit");
+        }
+
         private static void LoadPendingScene()
         {
             string name = pendingScene;

@@ -26,6 +26,8 @@ namespace UplinkServer
         readonly Dictionary<string, User> byKey = new Dictionary<string, User>();
 
         public int Count { get { return byName.Count; } }
+        /// <summary>What a real server would have mailed (reset_password's messages), oldest first, for tests.</summary>
+        public List<string> Mails { get; } = new List<string>();
 
         // create_user {user: {name, password, vault}} -> {name, userkey}
         public JObject Create(Call call)
@@ -64,9 +66,10 @@ namespace UplinkServer
             string plain = NewPassword();
             user.Password = Md5(plain);
             string mail = Json.Text(user.Vault["EMAIL"]) ?? user.Name;
+            Mails.Add("new password for " + mail + ": " + plain);
             return new JObject
             {
-                ["message"] = "new password for " + mail + ": " + plain,
+                ["message"] = Mails[Mails.Count - 1],
                 ["name"] = user.Name,
                 ["password"] = plain,
             };

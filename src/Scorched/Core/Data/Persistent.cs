@@ -55,7 +55,7 @@ namespace Scorched.Core.Data
 		}
 		private void RemoteSave(string filename, JObject content)
 		{
-			if (!Uplink.Ready || Uplink.Instance.Status != Status.Opened || LocalData.Instance.LocalPlayer.UserKey == null) return;
+			if (!Uplink.Ready || Uplink.Instance.Status != Status.Opened || LocalData.Instance?.LocalPlayer.UserKey == null) return;
 
 			Debug.Log("Saved remote: " + filename);
 
@@ -150,7 +150,7 @@ namespace Scorched.Core.Data
 		}
 		private static JObject RemoteLoad(string filename, bool userSpecific)
 		{
-			if (!Uplink.Ready || Uplink.Instance.Status != Status.Opened || LocalData.Instance.LocalPlayer.UserKey == null && userSpecific) return null;
+			if (!Uplink.Ready || Uplink.Instance.Status != Status.Opened || userSpecific && LocalData.Instance?.LocalPlayer.UserKey == null) return null;
 
             string pairname = filename;
 			if (userSpecific) pairname = LocalData.Instance.LocalPlayer.UserKey + "_" + filename; 

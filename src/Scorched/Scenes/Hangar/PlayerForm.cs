@@ -176,6 +176,7 @@ namespace Scorched.Scenes.Hangar
             if (response.code == 0)
             {
                 LocalData.Instance.LocalPlayer.UserKey = response.userkey;
+                Wellaren.Uplink.Uplink.Instance.UserKey = response.userkey;
                 QuickNote.Instance.ShowNote("PlayerForm.RegisterSuccessful");
                 CallOut ();
             }

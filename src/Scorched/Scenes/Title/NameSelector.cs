@@ -91,6 +91,7 @@ namespace Scorched.Scenes.Title
             }
 
             LocalData.Instance.LocalPlayer.UserKey = response.userkey;
+            Wellaren.Uplink.Uplink.Instance.UserKey = response.userkey;
             LocalData.Update();
             QuickNote.Instance.ShowNote("NameSelector.LoginSuccess");
 
