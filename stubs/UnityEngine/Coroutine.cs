@@ -108,7 +108,7 @@ namespace UnityEngine
                     stack.Clear();
                     break;
                 }
-                if (!more) { stack.Pop(); continue; }
+                if (!more) { if (stack.Count > 0) stack.Pop(); continue; } // empty when it stopped itself
 
                 object current = top.Current;
                 if (current is Coroutine nested) { if (!nested.done) { waitingFor = nested; return; } continue; }

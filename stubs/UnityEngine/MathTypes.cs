@@ -226,6 +226,7 @@ namespace UnityEngine
         }
         public void Encapsulate(Bounds bounds) { Encapsulate(bounds.min); Encapsulate(bounds.max); }
         public Vector3 ClosestPoint(Vector3 p) { return Vector3.Max(min, Vector3.Min(max, p)); }
+        public void Expand(float amount) { extents += Vector3.one * (amount * 0.5f); }
     }
 
     [Serializable]

@@ -176,7 +176,8 @@ namespace UnityEngine
                 if (t <= distance)
                     hits.Add(new RaycastHit2D { collider = c, point = origin + dir * t, distance = t, fraction = float.IsInfinity(distance) ? 0f : t / distance });
             }
-            return hits.OrderBy(h => h.distance).ToArray();
+            // equally near hits: the one nearest the camera (lowest z) first, as the engine's point queries
+            return hits.OrderBy(h => h.distance).ThenBy(h => h.collider.transform.position.z).ToArray();
         }
 
         public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
@@ -203,6 +204,11 @@ namespace UnityEngine
             Vector2 ab = b - a;
             float t = ab.sqrMagnitude == 0f ? 0f : Mathf.Clamp01(Vector2.Dot(p - a, ab) / ab.sqrMagnitude);
             return Vector2.Distance(p, a + ab * t);
+        }
+        private static bool Near(Bounds b, (Vector2, Vector2) s)
+        {
+            return Math.Max(s.Item1.x, s.Item2.x) >= b.min.x && Math.Min(s.Item1.x, s.Item2.x) <= b.max.x
+                && Math.Max(s.Item1.y, s.Item2.y) >= b.min.y && Math.Min(s.Item1.y, s.Item2.y) <= b.max.y;
         }
         private static bool Inside(Vector2[] polygon, Vector2 p)
         {
@@ -238,9 +244,12 @@ namespace UnityEngine
             b.Shape(out Vector2[] pb, out bool cb, out Vector2 centerB, out float rb);
             if (ra >= 0f) return Overlaps(b, centerA, ra);
             if (rb >= 0f) return Overlaps(a, centerB, rb);
-            if (!a.bounds.Intersects(b.bounds)) return false;
-            foreach (var s in Segments(pa, ca))
-                foreach (var t in Segments(pb, cb))
+            Bounds ba = a.bounds, bb = b.bounds;
+            if (!ba.Intersects(bb)) return false;
+            ba.Expand(0.01f);
+            bb.Expand(0.01f);
+            foreach (var s in Segments(pa, ca).Where(s => Near(bb, s)))
+                foreach (var t in Segments(pb, cb).Where(t => Near(ba, t)))
                     if (SegmentsCross(s.Item1, s.Item2, t.Item1, t.Item2)) return true;
             return (cb && pa.Any(p => Inside(pb, p))) || (ca && pb.Any(p => Inside(pa, p)));
         }
@@ -282,14 +291,25 @@ namespace UnityEngine
                 }
                 Vector3 before = body.transform.position;
                 Vector2 step = body.velocity * dt;
-                body.transform.position = before + new Vector3(step.x, step.y, 0f);
-
                 Collider2D[] own = body.GetComponentsInChildren<Collider2D>().Where(c => c.enabled).ToArray();
+                Collider2D[] solid = colliders.Where(o => !o.isTrigger && !own.Contains(o) && (o.attachedRigidbody == null || o.attachedRigidbody.simulated)).ToArray();
+                // a dynamic body sweeps its step in pieces no longer than half its size, so a fast
+                // one stops at what it meets instead of passing through it
+                Vector3 free = before;
+                int pieces = body.bodyType == RigidbodyType2D.Dynamic ? Math.Max(1, (int)Math.Ceiling(step.magnitude / SweepPiece(own))) : 1;
+                for (int i = 1; i <= pieces; i++)
+                {
+                    body.transform.position = before + (Vector3)(step * ((float)i / pieces));
+                    if (i < pieces && Touches(own, solid)) break;
+                    if (i < pieces) free = body.transform.position;
+                }
+
                 bool blocked = false;
                 foreach (Collider2D mine in own)
                     foreach (Collider2D other in colliders)
                     {
                         if (other.destroyed || !other.enabled || own.Contains(other)) continue;
+                        if (!body.simulated || !body.gameObject.activeInHierarchy) break;
                         Rigidbody2D otherBody = other.attachedRigidbody;
                         if (otherBody != null && !otherBody.simulated) continue;
                         bool overlap = Overlaps(mine, other);
@@ -306,11 +326,33 @@ namespace UnityEngine
                     }
                 if (blocked && !body.destroyed && body.simulated)
                 {
-                    body.transform.position = before;
+                    // pushed back out of what it met; moving sideways it climbs a low step (a
+                    // slope) and slides on, otherwise it stops there
+                    Vector3 target = before + (Vector3)step;
+                    float rise = Math.Abs(target.x - free.x) * 2f;
+                    body.transform.position = free;
                     body.velocity = Vector2.zero;
+                    for (float lift = 0f; lift <= rise; lift += 0.5f)
+                    {
+                        body.transform.position = new Vector3(target.x, free.y + lift, free.z);
+                        if (!Touches(own, solid)) { body.velocity = new Vector2(step.x / dt, 0f); break; }
+                        body.transform.position = free;
+                    }
                 }
             }
-            touching.RemoveWhere(k => k.Item1.destroyed || k.Item2.destroyed || !k.Item1.enabled || !k.Item2.enabled);
+            touching.RemoveWhere(k => k.Item1.destroyed || k.Item2.destroyed || !k.Item1.isActiveAndEnabled || !k.Item2.isActiveAndEnabled);
+        }
+
+        private static float SweepPiece(Collider2D[] own)
+        {
+            float piece = float.PositiveInfinity;
+            foreach (Collider2D c in own) { Bounds b = c.bounds; piece = Math.Min(piece, Math.Min(b.size.x, b.size.y) / 2f); }
+            return Math.Max(piece, 0.5f);
+        }
+
+        private static bool Touches(Collider2D[] own, Collider2D[] solid)
+        {
+            return own.Any(mine => !mine.isTrigger && solid.Any(other => Overlaps(mine, other)));
         }
 
         private static void Raise(Collider2D mine, Collider2D other, Vector2 velocity, string message, string trigger)

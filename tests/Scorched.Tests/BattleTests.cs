@@ -1,0 +1,161 @@
+using System;
+using System.Linq;
+using CyviLin.Util;
+using Host;
+using Scorched.Core;
+using Scorched.Core.Battle;
+using Scorched.Core.Evaluate;
+using Scorched.Scenes.Battle;
+using Scorched.Units;
+using Scorched.Units.Armament;
+using UnityEngine;
+using Xunit;
+using static Scorched.Tests.TitleTests;
+using Ground = Scorched.Scenes.Battle.Ground;
+
+namespace Scorched.Tests
+{
+    [Collection("Engine")]
+    public class BattleTests
+    {
+        /// <summary>From the start through Title and the Hangar (a tank bought) to the fight; the
+        /// level may be set up first. The battle's own draws are seeded so a test replays.</summary>
+        public static BattleSceneController ToBattle(Action<Mission> level = null, int seed = 1)
+        {
+            Game.Start(NewSave(), null);
+            Game.Run("wait 6");
+            Game.Set("NameSelector.Name.text", "Dan");
+            Game.Run("call NameSelector.OnRegisterName");
+            Game.Run("wait 2");
+            Game.Run("call TitleSceneController.StartCareerMode");
+            Game.Run("wait 1");
+            Game.Run("call BuyForm.OnBuyClick");
+            Game.Run("call ConfirmForm.OnClickButtonA");
+            Game.Run("wait 1");
+            level?.Invoke(Session.Instance.ActiveMission);
+            Game.Run("call HangarSceneController.OnGoFight");
+            Game.Run("frames 2");
+            Rnd.SetSeed(seed);
+            Game.Run("call HelpFoil.OnHelpClick");
+            return Live<BattleSceneController>();
+        }
+
+        /// <summary>Waits (at most a minute) until the player's unit has the turn.</summary>
+        private static Unit PlayerTurn(BattleSceneController c)
+        {
+            for (int i = 0; i < 120 && !(c.UnitManager?.PlayerUnit?.Active ?? false); i++) Game.Run("wait 0.5");
+            Assert.True(c.UnitManager.PlayerUnit.Active);
+            return c.UnitManager.PlayerUnit;
+        }
+
+        private static Vector3 Screen(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
+
+        /// <summary>Press on the unit, drag back from it (away from the target), release: the shot
+        /// leaves at 45 degrees with the speed that reaches the target (gravity 15 x 9.81).</summary>
+        private static float Fire(Unit unit, Vector3 target)
+        {
+            if ((target.x > unit.transform.position.x) != (unit.Direction == Unit.UnitDirection.Right))
+            {
+                // turned towards the target first
+                Game.Drag(Screen(unit.transform.position + new Vector3(0, 10)), Screen(unit.transform.position + new Vector3(target.x > unit.transform.position.x ? -50 : 50, -20)));
+                Game.Run("wait 0.5");
+            }
+            Vector3 muzzle = unit.Muzzle.transform.position;
+            float dx = Mathf.Abs(target.x - muzzle.x), dy = target.y - muzzle.y;
+            float speed = Mathf.Sqrt(9.81f * 15f * dx * dx / (dx - dy));
+            Vector3 back = new Vector3(target.x > muzzle.x ? -1 : 1, -1).normalized * speed / (5f * unit.GetShootPowerModifier());
+            Game.Drag(Screen(unit.transform.position + new Vector3(0, 10)), Screen(unit.Weaponry.transform.position + back));
+            return speed;
+        }
+
+        /// <summary>How high the unit is above the ground under it.</summary>
+        private static float Altitude(Unit unit)
+        {
+            return unit.transform.position.y - Ground.Instance.transform.position.y - Ground.Instance.GetHeightAt((int)unit.transform.localPosition.x);
+        }
+
+        private static int[] Heights()
+        {
+            return Enumerable.Range(0, Ground.Instance.Width).Select(Ground.Instance.GetHeightAt).ToArray();
+        }
+
+        private static Projectile Flying()
+        {
+            return Engine.FindAll(typeof(Projectile)).Cast<Projectile>().FirstOrDefault(p => p.gameObject.activeInHierarchy && p.body.simulated);
+        }
+
+        [Fact]
+        public void TheLevelComesFromItsSeedAndTheUnitsParachuteOntoTheGround()
+        {
+            string Layout(BattleSceneController c)
+            {
+                Level level = Session.Instance.ActiveMission.ActiveLevel;
+                return string.Join(",", Ground.Instance.ControlPoints.Select(p => p.x + ":" + p.y)) + Ground.Instance.GetHeightAt(500)
+                    + c.Wind + c.CloudManager.transform.childCount + c.Sun.Tail.enabled + c.StarManager.gameObject.activeSelf
+                    + string.Join(",", level.Units.Select(u => u.Name + u.Type + u.Owner));
+            }
+            var first = ToBattle();
+            Game.Run("wait 1");
+            Level level = Session.Instance.ActiveMission.ActiveLevel;
+            Assert.Equal(level.Clouds.Count, first.CloudManager.transform.childCount);
+            Assert.Equal(level.Stars == null, first.Sun.Tail.enabled);
+            Assert.True(level.Units.Count > 1 && level.Units.Skip(1).All(u => u.Owner == Owner.AI));
+            Assert.All(first.UnitManager.Units, u =>
+            {
+                Assert.True(Altitude(u) > 10);
+                Assert.True(u.GetComponentInChildren<Scorched.Units.Parachute>().Opened);
+            });
+            Game.Run("wait 0.5");
+            Assert.Equal(LangManager.GetText("Challenge.Challenge"), first.ChallengeText.GetComponent<UnityEngine.UI.Text>().text);
+            Game.Run("wait 4");
+            Assert.All(first.UnitManager.Units, u =>
+            {
+                Assert.InRange(Altitude(u), 0f, 8f);
+                Assert.False(u.GetComponentInChildren<Scorched.Units.Parachute>(true).Opened);
+                Assert.Equal(u.UnitDef.Parachute.Value, u.Parachute.Value);
+            });
+            BattleProgress progress = first.BattleProgress;
+            Assert.True(progress.Base.enabled);
+            Assert.Equal(new[] { -200f + 400f * 0.05f / progress.MaxValue, -100f, 0f }, new[] { progress.Star1, progress.Star2, progress.Star3 }.Select(s => s.transform.localPosition.x), (a, b) => Mathf.Abs(a - b) < 0.01f);
+            string layout = Layout(first);
+            Assert.Empty(Engine.Errors);
+
+            Assert.Equal(layout, Layout(ToBattle(seed: 2)));
+        }
+
+        [Fact]
+        public void AShotFliesFromTheMuzzleDigsACraterAndHurtsWhatItHits()
+        {
+            var c = ToBattle();
+            Unit me = PlayerTurn(c);
+            Unit enemy = c.UnitManager.Units.First(u => u != me);
+            // first at the ground in front of the enemy, then (next turn) at the enemy
+            int x = (int)enemy.transform.localPosition.x + (me.transform.position.x < enemy.transform.position.x ? -60 : 60);
+            int[] before = Heights();
+            float speed = Fire(me, Ground.Instance.transform.TransformPoint(new Vector3(x, before[x])));
+            Projectile shell = Flying();
+            Assert.Equal(49, me.ActiveWeapon.Ammo.Value);
+            Assert.Equal(45f, Mathf.Atan2(shell.body.velocity.y, Mathf.Abs(shell.body.velocity.x)) * Mathf.Rad2Deg, 1);
+            Assert.Equal(speed, shell.body.velocity.magnitude, speed / 50f);
+            Assert.InRange(Vector2.Distance(shell.transform.position, me.Muzzle.transform.position), 0f, 10f);
+            while (Flying() != null) Game.Run("frames 1");
+            Game.Run("wait 1");
+            int[] after = Heights();
+            int[] dug = Enumerable.Range(0, after.Length).Where(i => after[i] < before[i]).ToArray();
+            Assert.InRange(dug.Length, 6, 25);
+            Assert.InRange(dug.Max() - dug.Min(), 5, 25);
+            Assert.InRange(dug.Average(), x - 30, x + 30);
+            Assert.Equal(100, enemy.Armour.Value);
+
+            PlayerTurn(c);
+            enemy.Strength.Value = 1;
+            Fire(me, enemy.transform.position + new Vector3(0, 10));
+            while (Flying() != null) Game.Run("frames 1");
+            Assert.True(enemy.Armour.Value < 100);
+            Assert.False(enemy.Alive);
+            Assert.True(enemy.Wreckage.activeSelf);
+            Assert.False(enemy.Components.activeSelf);
+            Assert.Empty(Engine.Errors);
+        }
+    }
+}
