@@ -39,7 +39,10 @@ namespace Host
             Build.Prefab<Sign>("Prefabs/Battle/SignReach");
             Build.Prefab<BootyCard>("Prefabs/Battle/BootyCard");
             Build.Prefab<Scorched.Scenes.Battle.Cloud>("Prefabs/Battle/Cloud");
-            Build.Prefab<GroundPoint>("Prefabs/Battle/GroundPoint", p => p.tag = "GroundPoint");
+            Build.Prefab<GroundPoint>("Prefabs/Battle/GroundPoint", p =>
+            {
+                foreach (Component point in new Component[] { p, p.ControlPoint1, p.ControlPoint2 }) Area(point, "GroundPoint", Vector2.zero, new Vector2(16, 16));
+            });
             foreach (System.Type sprite in new[] { typeof(Weaponry), typeof(OverviewPoint), typeof(TurnControl), typeof(Tracker), typeof(Sign),
                                                    typeof(Scorched.Scenes.Battle.Cloud), typeof(BoxParachute), typeof(Landscape), typeof(StarManager),
                                                    typeof(AdminGround), typeof(OverviewPane) })
@@ -94,6 +97,8 @@ namespace Host
                 b.BootyFoil.BootyCrate.gameObject.AddComponent<CyviLin.Actor.Shaker>();
                 Engine.Wire(b.ResultFoil.ScoreBoardView.RankPanel);
                 b.BootyFoil.BootyWheel.Path = b.BootyFoil.BootyWheel.Slip = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+                b.HelpFoil.gameObject.SetActive(false);
+                HangarScene.Listen(b.HelpFoil, b.HelpFoil.OnHelpClick);
                 b.ShopForm.CoinShopButtons = new[] { Build.Part<CoinShopButton>(b.ShopForm, "Coins1"), Build.Part<CoinShopButton>(b.ShopForm, "Coins2"), Build.Part<CoinShopButton>(b.ShopForm, "Coins3") };
             });
             // the sky, far layers and dashboard move with the camera (parallax in CameraPan); the
@@ -106,6 +111,34 @@ namespace Host
             foreach (Component part in new Component[] { c.OverviewCamera, c.UnitManager, c.BoxManager, c.AdminGround })
                 part.transform.SetParent(ground.transform, false);
             c.UnitManager.transform.localPosition = new Vector3(0, 100, 0);
+            // the pause menu; its confirm form and the admin menu (which edits the ground's points)
+            // stand beside it
+            AbortForm abort = Build.Root<AbortForm>("AbortForm", f =>
+            {
+                f.AdminMenu.AdminGround = c.AdminGround.gameObject;
+                foreach (Component form in new Component[] { f.ConfirmForm, f.AdminMenu }) form.transform.SetParent(null, false);
+                HangarScene.Listen(f.ConfirmForm, f.ConfirmForm.OnClickButtonA, "ButtonA");
+                HangarScene.Listen(f.ConfirmForm, f.ConfirmForm.OnClickButtonB, "ButtonB");
+                HangarScene.Listen(f, f.OnRetreat, "Retreat");
+                HangarScene.Listen(f, f.OnAbortMission, "Abort");
+                HangarScene.Listen(f, f.OnRestartBattle, "Restart");
+                f.AdminMode.isOn = false;
+                f.AdminMode.onValueChanged.AddListener(_ => f.OnAdminMode());
+                HangarScene.Listen(f.AdminMenu, f.AdminMenu.OnGroundClick, "Ground");
+                HangarScene.Listen(f.AdminMenu, c.AdminGround.OnAddPointClick, "AddPoint");
+                HangarScene.Listen(f.AdminMenu, c.AdminGround.OnRemovePointClick, "RemovePoint");
+                HangarScene.Listen(f.AdminMenu, c.AdminGround.OnUpdateGroundClick, "UpdateGround");
+            });
+            AbortButton button = Build.Root<AbortButton>("AbortButton", b => b.AbortCareerForm = abort);
+            HangarScene.Listen(button, button.OnClickAbortButton);
+            SettingsForm settings = Build.Root<SettingsForm>("SettingsForm", f =>
+            {
+                f.Languages.captionText = Build.Child<Text>(f.Languages.gameObject, "Label");
+                f.MusicVolume.onValueChanged.AddListener(_ => f.OnMusicVolumeChange());
+                f.SoundVolume.onValueChanged.AddListener(_ => f.OnSoundVolumeChange());
+                f.Languages.onValueChanged.AddListener(_ => f.OnLanguageChange());
+            });
+            HangarScene.Listen(new GameObject("SettingsButton").transform, settings.InOut);
         }
 
         /// <summary>A unit: a body that falls and drives, tagged and layered for aiming and hits;

@@ -25,6 +25,7 @@ namespace Host
                 c.ProgressPanel.transform.localPosition = new Vector3(0, -60, 0);
                 Collider(c.ProgressPanel.transform, new Vector2(160, 30), "Filling");
                 Listen(c.ProgressPanel.transform, c.OnClickFilling);
+                Listen(c, c.OnClickHelp, "Help");
             });
             Build.Prefab<CarouselCard>("Prefabs/Hangar/CarouselCard", c => Collider(c, new Vector2(300, 200), "Unit"));
             Build.Prefab<RankPanel>("Prefabs/Hangar/RankPanel");
@@ -43,7 +44,7 @@ namespace Host
         }
 
         /// <summary>A button on the part (its own or a new child) that calls the handler.</summary>
-        private static void Listen(Component part, UnityAction handler, string child = null)
+        internal static void Listen(Component part, UnityAction handler, string child = null)
         {
             Button button = child == null ? part.gameObject.GetComponent<Button>() ?? part.gameObject.AddComponent<Button>() : Build.Part<Button>(part, child);
             button.onClick.AddListener(handler);

@@ -56,10 +56,10 @@ namespace Scorched.Tests
         private static MissionPlayer Saved { get { return Persistent.Load<CareerMission>(LocalData.Instance.MissionNames[0], false).Player; } }
         private static string Note() { return TitleTests.Live<QuickNote>().GetComponentInChildren<Text>(true).text; }
         private static CarouselCard Front() { return Engine.FindAll(typeof(CarouselCard)).Cast<CarouselCard>().Single(c => c.gameObject.activeSelf && c.transform.localScale.x == 1f); }
-        private static FeatureCard Card(string name) { return Engine.FindAll(typeof(FeatureCard)).Cast<FeatureCard>().Single(c => c.gameObject.activeSelf && c.Name.text == name); }
+        internal static FeatureCard Card(string name) { return Engine.FindAll(typeof(FeatureCard)).Cast<FeatureCard>().Single(c => c.gameObject.activeSelf && c.Name.text == name); }
 
         // A touch on a part's button.
-        private static void Tap(Component part) { part.GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current)); }
+        internal static void Tap(Component part) { part.GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current)); }
 
         // A tap on the card's next grade star, then yes on the confirm form.
         private static void Upgrade(FeatureCard card)
