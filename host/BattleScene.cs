@@ -37,7 +37,12 @@ namespace Host
             Build.Prefab<Tracker>("Prefabs/Battle/Tracker");
             Build.Prefab<Sign>("Prefabs/Battle/SignAvoid");
             Build.Prefab<Sign>("Prefabs/Battle/SignReach");
-            Build.Prefab<BootyCard>("Prefabs/Battle/BootyCard");
+            // every prize shows one icon: one layout of one image
+            Build.Prefab<BootyCard>("Prefabs/Battle/BootyCard", card =>
+            {
+                card.IconLayouts = new[] { Build.Part<IconManager>(card, "Icons1") };
+                card.IconLayouts[0].icons = new[] { Build.Child<Image>(card.IconLayouts[0].gameObject, "Icon") };
+            });
             Build.Prefab<Scorched.Scenes.Battle.Cloud>("Prefabs/Battle/Cloud");
             Build.Prefab<GroundPoint>("Prefabs/Battle/GroundPoint", p => p.tag = "GroundPoint");
             foreach (System.Type sprite in new[] { typeof(Weaponry), typeof(OverviewPoint), typeof(TurnControl), typeof(Tracker), typeof(Sign),
@@ -94,6 +99,10 @@ namespace Host
                 b.BootyFoil.BootyCrate.gameObject.AddComponent<CyviLin.Actor.Shaker>();
                 Engine.Wire(b.ResultFoil.ScoreBoardView.RankPanel);
                 b.BootyFoil.BootyWheel.Path = b.BootyFoil.BootyWheel.Slip = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+                // the prize wheel spans the screen; reached and missed result stars differ by sprite
+                b.BootyFoil.BootyWheel.GetComponent<RectTransform>().sizeDelta = new Vector2(1280, 200);
+                b.ResultFoil.ResultStarPanel.ReachedStar = Blank(8, 8);
+                b.ResultFoil.ResultStarPanel.MissedStar = Blank(8, 8);
                 b.ShopForm.CoinShopButtons = new[] { Build.Part<CoinShopButton>(b.ShopForm, "Coins1"), Build.Part<CoinShopButton>(b.ShopForm, "Coins2"), Build.Part<CoinShopButton>(b.ShopForm, "Coins3") };
             });
             // the sky, far layers and dashboard move with the camera (parallax in CameraPan); the
