@@ -123,7 +123,7 @@ namespace Scorched.Tests
                 MapSlice[] slices = Engine.FindAll(typeof(MapSlice)).Cast<MapSlice>().Where(s => s.gameObject.activeInHierarchy).OrderBy(s => s.Level.Index).ToArray();
                 Assert.Equal(new Color32(253, 197, 76, 255), (Color32)slices[1].stop.color);
                 Assert.NotEqual(new Color32(253, 197, 76, 255), (Color32)slices[2].stop.color);
-                Assert.True(slices[0].star3.enabled);
+                Assert.All(new[] { slices[0].star1, slices[0].star2, slices[0].star3 }, r => Assert.Equal("mapstar_1", r.sprite.name));
             }
         }
 
