@@ -21,6 +21,12 @@ namespace Host
         /// load, the save folder and server setting, then the Title scene's first frame.</summary>
         public static void Start(string saveFolder, string server)
         {
+            // the previous run's link ends with its process: no reconnecting in the background
+            if (Wellaren.Uplink.Uplink.Instance is Wellaren.Uplink.Uplink old)
+            {
+                old.Reconnect = false;
+                old.Close();
+            }
             Engine.Reset();
             RestoreStatics();
             Application.persistentDataPath = saveFolder ?? Path.Combine(Path.GetTempPath(), "scorched-save");
