@@ -51,7 +51,7 @@ namespace Scorched.Tests
         private static Vector3 Screen(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
 
         /// <summary>Press on the unit, drag back from it (away from the target), release: the shot
-        /// leaves at 45 degrees with the speed that reaches the target (gravity 15 x 9.81).</summary>
+        /// leaves at 40 degrees with the speed that reaches the target (gravity 15 x 9.81).</summary>
         private static float Fire(Unit unit, Vector3 target)
         {
             if ((target.x > unit.transform.position.x) != (unit.Direction == Unit.UnitDirection.Right))
@@ -62,8 +62,9 @@ namespace Scorched.Tests
             }
             Vector3 muzzle = unit.Muzzle.transform.position;
             float dx = Mathf.Abs(target.x - muzzle.x), dy = target.y - muzzle.y;
-            float speed = Mathf.Sqrt(9.81f * 15f * dx * dx / (dx - dy));
-            Vector3 back = new Vector3(target.x > muzzle.x ? -1 : 1, -1).normalized * speed / (5f * unit.GetShootPowerModifier());
+            float cos = Mathf.Cos(40f * Mathf.Deg2Rad), sin = Mathf.Sin(40f * Mathf.Deg2Rad);
+            float speed = Mathf.Sqrt(9.81f * 15f * dx * dx / (2f * cos * (dx * sin - dy * cos)));
+            Vector3 back = new Vector3(target.x > muzzle.x ? -cos : cos, -sin) * speed / (5f * unit.GetShootPowerModifier());
             Game.Drag(Screen(unit.transform.position + new Vector3(0, 10)), Screen(unit.Weaponry.transform.position + back));
             return speed;
         }
@@ -135,7 +136,7 @@ namespace Scorched.Tests
             float speed = Fire(me, Ground.Instance.transform.TransformPoint(new Vector3(x, before[x])));
             Projectile shell = Flying();
             Assert.Equal(49, me.ActiveWeapon.Ammo.Value);
-            Assert.Equal(45f, Mathf.Atan2(shell.body.velocity.y, Mathf.Abs(shell.body.velocity.x)) * Mathf.Rad2Deg, 1);
+            Assert.Equal(40f, Mathf.Atan2(shell.body.velocity.y, Mathf.Abs(shell.body.velocity.x)) * Mathf.Rad2Deg, 1);
             Assert.Equal(speed, shell.body.velocity.magnitude, speed / 50f);
             Assert.InRange(Vector2.Distance(shell.transform.position, me.Muzzle.transform.position), 0f, 10f);
             while (Flying() != null) Game.Run("frames 1");
@@ -155,6 +156,36 @@ namespace Scorched.Tests
             Assert.False(enemy.Alive);
             Assert.True(enemy.Wreckage.activeSelf);
             Assert.False(enemy.Components.activeSelf);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheSelectorSwitchesWeaponsAndAnEmptyOneDoesNotFire()
+        {
+            // a second weapon bought in the Hangar (its grade raised from 0) with one round
+            var c = ToBattle(m => { Weapon big = m.Player.ActiveUnit.Weapons[1]; big.Grade++; big.Ammo.Value = 1; });
+            Unit me = PlayerTurn(c);
+            Unit enemy = c.UnitManager.Units.First(u => u != me);
+            Assert.Equal(new[] { "Shell", "Big Shell" }, me.Weapons.Select(w => w.Name));
+            Game.Run("key DownArrow");
+            Assert.Equal("Big Shell", me.ActiveWeapon.Name);
+            Assert.Equal("Big Shell", c.Dashboard.WeaponSelector.WeaponName.text);
+            Fire(me, enemy.transform.position);
+            Assert.Equal("BigShell", Flying().name);
+            Assert.Equal(0, me.ActiveWeapon.Ammo.Value);
+            Assert.Equal(0, c.Dashboard.WeaponSelector.Ammunition.Percent);
+            while (Flying() != null) Game.Run("frames 1");
+
+            PlayerTurn(c);
+            Fire(me, enemy.transform.position);
+            Assert.Null(Flying());
+            Assert.True(me.Active);
+            Game.Run("key DownArrow");
+            Assert.Equal("Shell", me.ActiveWeapon.Name);
+            float shells = me.ActiveWeapon.Ammo.Value;
+            Fire(me, enemy.transform.position);
+            Assert.Equal("Shell", Flying().name);
+            Assert.Equal(shells - 1, me.ActiveWeapon.Ammo.Value);
             Assert.Empty(Engine.Errors);
         }
     }
