@@ -40,10 +40,10 @@ namespace Scorched.Tests
             return Live<BattleSceneController>();
         }
 
-        /// <summary>Waits (at most a minute) until the player's unit has the turn.</summary>
+        /// <summary>Waits (at most a minute) until the player's unit, landed, has the turn.</summary>
         private static Unit PlayerTurn(BattleSceneController c)
         {
-            for (int i = 0; i < 120 && !(c.UnitManager?.PlayerUnit?.Active ?? false); i++) Game.Run("wait 0.5");
+            for (int i = 0; i < 120 && !(Time.timeSinceLevelLoad > 6f && c.UnitManager.PlayerUnit.Active); i++) Game.Run("wait 0.5");
             Assert.True(c.UnitManager.PlayerUnit.Active);
             return c.UnitManager.PlayerUnit;
         }
@@ -69,10 +69,11 @@ namespace Scorched.Tests
             return speed;
         }
 
-        /// <summary>How high the unit is above the ground under it.</summary>
+        /// <summary>How high the unit's base is above the highest ground under it.</summary>
         private static float Altitude(Unit unit)
         {
-            return unit.transform.position.y - Ground.Instance.transform.position.y - Ground.Instance.GetHeightAt((int)unit.transform.localPosition.x);
+            int x = (int)unit.transform.localPosition.x, half = unit.BaseWidth / 2;
+            return unit.transform.position.y - Ground.Instance.transform.position.y - Enumerable.Range(x - half, 2 * half + 1).Max(Ground.Instance.GetHeightAt);
         }
 
         private static int[] Heights()
@@ -111,7 +112,7 @@ namespace Scorched.Tests
             Game.Run("wait 4");
             Assert.All(first.UnitManager.Units, u =>
             {
-                Assert.InRange(Altitude(u), 0f, 8f);
+                Assert.InRange(Altitude(u), -1f, 3f);
                 Assert.False(u.GetComponentInChildren<Scorched.Units.Parachute>(true).Opened);
                 Assert.Equal(u.UnitDef.Parachute.Value, u.Parachute.Value);
             });
@@ -186,6 +187,44 @@ namespace Scorched.Tests
             Fire(me, enemy.transform.position);
             Assert.Equal("Shell", Flying().name);
             Assert.Equal(shells - 1, me.ActiveWeapon.Ammo.Value);
+            Assert.Empty(Engine.Errors);
+        }
+
+        private static void DoubleTap(Vector3 world)
+        {
+            Vector3 at = Screen(world);
+            Game.Run($"click {at.x} {at.y}");
+            Game.Run($"click {at.x} {at.y}");
+        }
+
+        [Fact]
+        public void ADoubleTapDrivesOnFuelPanningAndTheMinimapMoveTheViewAndTheTurnIsPassed()
+        {
+            var c = ToBattle();
+            Unit me = PlayerTurn(c);
+            float start = me.transform.position.x, fuel = me.Fuel.Value, side = start < 0 ? 1 : -1;
+            DoubleTap(me.transform.position + new Vector3(side * 100, 150));
+            Game.Run("wait 6");
+            Assert.Equal(start + side * 100, me.transform.position.x, 2f);
+            Assert.InRange(Altitude(me), -1f, 3f);
+            Assert.InRange(fuel - me.Fuel.Value, 3f, 6f);
+
+            me.Fuel.Value = 0;
+            DoubleTap(me.transform.position + new Vector3(-side * 100, 150));
+            Game.Run("wait 2");
+            Assert.Equal(start + side * 100, me.transform.position.x, 2f);
+
+            float view = Camera.main.transform.position.x;
+            Game.Run(side > 0 ? "drag 900 500 500 500" : "drag 400 500 800 500");
+            Assert.Equal(view + side * 400 * 700 / 720f, Camera.main.transform.position.x, 2f);
+            Vector3 minimap = Screen(GameObject.Find("Minimap").transform.position);
+            Game.Run($"click {minimap.x} {minimap.y}");
+            Game.Run("wait 1");
+            Assert.InRange(Camera.main.transform.position.x, me.transform.position.x - 50, me.transform.position.x + 50);
+
+            Game.Run("call BattleSceneController.OnClickPassTurn");
+            Assert.False(me.Active);
+            Assert.True(c.UnitManager.Units.Single(u => u.Active) != me);
             Assert.Empty(Engine.Errors);
         }
     }
