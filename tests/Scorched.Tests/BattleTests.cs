@@ -20,7 +20,7 @@ namespace Scorched.Tests
     {
         /// <summary>From the start through Title and the Hangar (a tank bought) to the fight; the
         /// level may be set up first. The battle's own draws are seeded so a test replays.</summary>
-        public static BattleSceneController ToBattle(Action<Mission> level = null, int seed = 1)
+        public static BattleSceneController ToBattle(Action<Mission> level = null, int seed = 1, Action<Level> battle = null)
         {
             Game.Start(NewSave(), null);
             Game.Run("wait 6");
@@ -35,6 +35,7 @@ namespace Scorched.Tests
             level?.Invoke(Session.Instance.ActiveMission);
             Game.Run("call HangarSceneController.OnGoFight");
             Game.Run("frames 2");
+            battle?.Invoke(Session.Instance.ActiveMission.ActiveLevel);
             Rnd.SetSeed(seed);
             Game.Run("call HelpFoil.OnHelpClick");
             return Live<BattleSceneController>();
@@ -226,6 +227,31 @@ namespace Scorched.Tests
             Assert.False(me.Active);
             Assert.True(c.UnitManager.Units.Single(u => u.Active) != me);
             Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void AnOpponentOnItsTurnFollowsItsStrategiesDrivingAndFiringAtThePlayer()
+        {
+            // seed 1: the opponent, right of the player, also runs to the left edge; seed 2: it
+            // stands left of the player and faces right
+            for (int seed = 1; seed <= 2; seed++)
+            {
+                var c = ToBattle(seed: seed, battle: level => level.Units[1].Strategies = new[] { "Runner", "RandomAttacking" });
+                Game.Run("wait 5");
+                Unit me = c.UnitManager.PlayerUnit, ai = c.UnitManager.Units.Single(u => u != me);
+                float start = ai.transform.localPosition.x, fuel = ai.Fuel.Value;
+                for (int i = 0; i < 120 && Flying()?.Unit != ai; i++) Game.Run("frames 5");
+                Projectile shell = Flying();
+                Assert.True(ai.Active);
+                Assert.Equal(Math.Sign(me.transform.position.x - ai.transform.position.x), Math.Sign(shell.body.velocity.x));
+                Assert.True(shell.body.velocity.y > 0);
+                if (seed == 1)
+                {
+                    Assert.True(ai.transform.localPosition.x < start - 10);
+                    Assert.True(ai.Fuel.Value < fuel);
+                }
+                Assert.Empty(Engine.Errors);
+            }
         }
     }
 }

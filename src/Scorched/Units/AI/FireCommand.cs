@@ -19,7 +19,7 @@ namespace Scorched.Units.AI
             Unit.SubscibeForUpdate(Update);
             var lastAngle = Unit.GetLocalAngle();
             if (lastAngle > 180) lastAngle -= 360f;
-            animAngle.StartAnimation(Animaton.AnimType.ConstantSpeed, lastAngle, -Angle, 40f, () =>
+            animAngle.StartAnimation(Animaton.AnimType.ConstantSpeed, lastAngle, Unit.Direction == Unit.UnitDirection.Right ? Angle : -Angle, 40f, () =>
             {
                 Unit.StartCoroutine(Fire());
             });
