@@ -82,9 +82,10 @@ namespace Scorched.Tests
             return Enumerable.Range(0, Ground.Instance.Width).Select(Ground.Instance.GetHeightAt).ToArray();
         }
 
-        private static Projectile Flying()
+        /// <summary>A projectile in flight (fired by the unit, if one is given).</summary>
+        private static Projectile Flying(Unit by = null)
         {
-            return Engine.FindAll(typeof(Projectile)).Cast<Projectile>().FirstOrDefault(p => p.gameObject.activeInHierarchy && p.body.simulated);
+            return Engine.FindAll(typeof(Projectile)).Cast<Projectile>().FirstOrDefault(p => p.gameObject.activeInHierarchy && p.body.simulated && (by == null || p.Unit == by));
         }
 
         [Fact]
@@ -240,8 +241,8 @@ namespace Scorched.Tests
                 Game.Run("wait 5");
                 Unit me = c.UnitManager.PlayerUnit, ai = c.UnitManager.Units.Single(u => u != me);
                 float start = ai.transform.localPosition.x, fuel = ai.Fuel.Value;
-                for (int i = 0; i < 120 && Flying()?.Unit != ai; i++) Game.Run("frames 5");
-                Projectile shell = Flying();
+                for (int i = 0; i < 120 && Flying(ai) == null; i++) Game.Run("frames 5");
+                Projectile shell = Flying(ai);
                 Assert.True(ai.Active);
                 Assert.Equal(Math.Sign(me.transform.position.x - ai.transform.position.x), Math.Sign(shell.body.velocity.x));
                 Assert.True(shell.body.velocity.y > 0);
@@ -252,6 +253,52 @@ namespace Scorched.Tests
                 }
                 Assert.Empty(Engine.Errors);
             }
+        }
+
+        [Fact]
+        public void TurnsGoInSequenceByTimerOrAllAtOnceAsTheLevelSays()
+        {
+            // level 4: sequential, the player and two opponents
+            var c = ToBattle(m => m.LevelIndex = 4);
+            Assert.Equal(BattleOrder.Sequential, Session.Instance.ActiveMission.ActiveLevel.Order);
+            Unit me = PlayerTurn(c);
+            var units = c.UnitManager.Units;
+            Fire(me, me.transform.position + new Vector3(me.Direction == Unit.UnitDirection.Right ? 200 : -200, 0));
+            var turns = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < 600 && turns.Count < 3; i++)
+            {
+                Game.Run("frames 3");
+                int active = units.FindIndex(u => u.Active);
+                if (turns.Count == 0 || turns.Last() != active) turns.Add(active);
+            }
+            int mine = units.IndexOf(me);
+            Assert.Equal(new[] { (mine + 1) % 3, (mine + 2) % 3, mine }, turns);
+
+            // level 0: timed, 14 seconds a turn
+            c = ToBattle();
+            Assert.Equal(14, Session.Instance.ActiveMission.ActiveLevel.TurnLength);
+            me = PlayerTurn(c);
+            while (me.Active) Game.Run("frames 1");
+            while (!me.Active) Game.Run("frames 1");
+            float begun = Time.time;
+            Game.Run("wait 7");
+            Assert.Equal(0.5f, c.Timer.fullImage.fillAmount, 1);
+            while (me.Active) Game.Run("frames 1");
+            Assert.Equal(14f, Time.time - begun, 0);
+            Assert.Single(c.UnitManager.Units, u => u.Active);
+
+            // level 8 for a general: continuous, everyone at once
+            c = ToBattle(m => { m.Player.Rank = Scorched.Core.Player.Rank.General; m.LevelIndex = 8; });
+            Assert.Equal(BattleOrder.Continuous, Session.Instance.ActiveMission.ActiveLevel.Order);
+            me = PlayerTurn(c);
+            Unit ai = c.UnitManager.Units.Single(u => u != me);
+            Assert.True(ai.Active);
+            Fire(me, ai.transform.position);
+            Assert.NotNull(Flying(me));
+            for (int i = 0; i < 300 && Flying(ai) == null; i++) Game.Run("frames 1");
+            Assert.NotNull(Flying(ai));
+            Assert.True(me.Active && ai.Active);
+            Assert.Empty(Engine.Errors);
         }
     }
 }
