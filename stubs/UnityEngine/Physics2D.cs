@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's 2D physics, plain: a dynamic Rigidbody2D moves by gravity,
 // velocity and drag each frame; colliders (box, circle, edge, polygon) give bounds and overlap
-// tests; a dynamic body that meets a solid collider stops there and both sides get
+// tests; a dynamic body sweeps its step (no tunnelling), and one that presses into a solid
+// collider stops there, or climbs a low step when moving sideways; both sides get
 // OnCollisionEnter2D, and OnCollisionExit2D when they part. Raycast with a zero direction is a
 // point test. No rotation dynamics, friction or bounce.
 using System;
@@ -70,7 +71,7 @@ namespace UnityEngine
         public Vector2 size = Vector2.one;
         internal override void Shape(out Vector2[] points, out bool closed, out Vector2 center, out float radius)
         {
-            Vector2 h = size * 0.5f;
+            Vector2 h = Vector2.Max(size * 0.5f - Vector2.one * Physics2D.skin, Vector2.zero);
             points = new[] { World(new Vector2(-h.x, -h.y)), World(new Vector2(-h.x, h.y)), World(new Vector2(h.x, h.y)), World(new Vector2(h.x, -h.y)) };
             closed = true; center = World(Vector2.zero); radius = -1f;
         }
@@ -83,7 +84,7 @@ namespace UnityEngine
         {
             points = null; closed = true; center = World(Vector2.zero);
             Vector3 s = transform.lossyScale;
-            r = radius * Math.Max(Math.Abs(s.x), Math.Abs(s.y));
+            r = Math.Max(radius * Math.Max(Math.Abs(s.x), Math.Abs(s.y)) - Physics2D.skin, 0f);
         }
     }
 
@@ -149,6 +150,7 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
         private static readonly HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
+        internal static float skin; // boxes and circles shrink by it while Solid tests them
 
         internal static IEnumerable<Collider2D> Colliders()
         {
@@ -313,14 +315,15 @@ namespace UnityEngine
                         Rigidbody2D otherBody = other.attachedRigidbody;
                         if (otherBody != null && !otherBody.simulated) continue;
                         bool overlap = Overlaps(mine, other);
+                        bool blocks = overlap && !mine.isTrigger && !other.isTrigger && body.bodyType == RigidbodyType2D.Dynamic && Solid(mine, other);
                         var key = (mine, other);
                         if (overlap && touching.Add(key))
                         {
-                            if (!mine.isTrigger && !other.isTrigger) blocked |= body.bodyType == RigidbodyType2D.Dynamic;
+                            blocked |= blocks;
                             Raise(mine, other, body.velocity, "OnCollisionEnter2D", "OnTriggerEnter2D");
                         }
-                        else if (overlap && !mine.isTrigger && !other.isTrigger && body.bodyType == RigidbodyType2D.Dynamic)
-                            blocked = true;
+                        else if (overlap)
+                            blocked |= blocks;
                         else if (!overlap && touching.Remove(key))
                             Raise(mine, other, body.velocity, "OnCollisionExit2D", "OnTriggerExit2D");
                     }
@@ -352,7 +355,16 @@ namespace UnityEngine
 
         private static bool Touches(Collider2D[] own, Collider2D[] solid)
         {
-            return own.Any(mine => !mine.isTrigger && solid.Any(other => Overlaps(mine, other)));
+            return own.Any(mine => !mine.isTrigger && solid.Any(other => Solid(mine, other)));
+        }
+
+        /// <summary>Whether two colliders press into each other: ones that only touch (side by side,
+        /// or resting on each other) do not block a move.</summary>
+        private static bool Solid(Collider2D mine, Collider2D other)
+        {
+            skin = 0.05f;
+            try { return Overlaps(mine, other); }
+            finally { skin = 0f; }
         }
 
         private static void Raise(Collider2D mine, Collider2D other, Vector2 velocity, string message, string trigger)

@@ -300,5 +300,72 @@ namespace Scorched.Tests
             Assert.True(me.Active && ai.Active);
             Assert.Empty(Engine.Errors);
         }
+
+        private static Box Landed()
+        {
+            return Engine.FindAll(typeof(Box)).Cast<Box>().FirstOrDefault(b => b.gameObject.activeInHierarchy && b.GetComponent<Rigidbody2D>().simulated && b.GetComponent<Rigidbody2D>().velocity == Vector2.zero);
+        }
+
+        [Fact]
+        public void BoxesParachuteDownAndAreCollectedByDrivingOrShootingAndTheCastleFallsRockByRock()
+        {
+            // fuel boxes only, dropped a little right of the player (a quarter of the way in)
+            var c = ToBattle(battle: level =>
+            {
+                level.Boxes.Types.RemoveAll(t => t.Type != BoxType.Fuel);
+                level.Boxes.LeftPosition = level.Boxes.RightPosition = 28;
+            });
+            Unit me = PlayerTurn(c);
+            Box box = null;
+            for (int i = 0; i < 600 && box == null; i++)
+            {
+                Game.Run("frames 1");
+                box = Engine.FindAll(typeof(Box)).Cast<Box>().FirstOrDefault(b => b.gameObject.activeInHierarchy);
+            }
+            Game.Run("wait 1");
+            Assert.True(box.Parachute.transform.localScale.x > 0.5f);
+            Assert.True(box.GetComponent<Rigidbody2D>().velocity.y < 0);
+            for (int i = 0; i < 900 && Landed() == null; i++) Game.Run("frames 1");
+            int bx = (int)box.transform.localPosition.x;
+            Assert.InRange(box.transform.localPosition.y - 12 - Enumerable.Range(bx - 12, 25).Max(Ground.Instance.GetHeightAt), -1f, 3f);
+            PlayerTurn(c);
+            me.Fuel.Value = 10;
+            DoubleTap(box.transform.position + new Vector3(10, 150));
+            Game.Run("wait 4");
+            Assert.False(box.gameObject.activeSelf);
+            Assert.Equal(1, me.StatBoxes);
+            Assert.True(me.Fuel.Value > 10);
+
+            // the next one, well left of the player, is shot
+            Session.Instance.ActiveMission.ActiveLevel.Boxes.LeftPosition = Session.Instance.ActiveMission.ActiveLevel.Boxes.RightPosition = 12;
+            for (int i = 0; i < 3000 && !(me.Active && (box = Landed()) != null); i++) Game.Run("frames 1");
+            int collected = me.StatBoxes + me.StatBooty;
+            Fire(me, box.transform.position);
+            while (Flying(me) != null) Game.Run("frames 1");
+            Game.Run("wait 1");
+            Assert.False(box.gameObject.activeSelf);
+            Assert.Equal(collected + 1, me.StatBoxes + me.StatBooty);
+            Assert.Empty(Engine.Errors);
+
+            // level 15: a Destroy challenge, the castle in the middle of three units
+            c = ToBattle(m => m.LevelIndex = 15);
+            CastleRock[] Rocks() => Engine.FindAll(typeof(CastleRock)).Cast<CastleRock>().Where(r => r.gameObject.activeInHierarchy).ToArray();
+            Game.Run("wait 1");
+            Assert.Equal(9, Rocks().Length);
+            Assert.Equal((int)(Ground.Instance.Width * 0.62f), Rocks().Average(r => r.transform.localPosition.x), 1);
+            for (int shot = 1; shot <= 2; shot++)
+            {
+                me = PlayerTurn(c);
+                CastleRock[] rocks = Rocks();
+                Fire(me, rocks.OrderBy(r => Mathf.Abs(r.transform.position.x - me.transform.position.x)).First().transform.position);
+                while (Flying(me) != null) Game.Run("frames 1");
+                Game.Run("wait 2");
+                Assert.InRange(Rocks().Length, 1, rocks.Length - 1);
+                Assert.Equal(9 - Rocks().Length, c.BattleProgress.Value);
+                Assert.All(Rocks(), r => Assert.Equal(RigidbodyType2D.Dynamic, r.Body.bodyType));
+                Assert.All(Rocks(), r => Assert.True(r.transform.localPosition.y - 10 * r.transform.localScale.y >= Ground.Instance.GetHeightAt((int)r.transform.localPosition.x) - 2));
+            }
+            Assert.Empty(Engine.Errors);
+        }
     }
 }
