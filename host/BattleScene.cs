@@ -85,6 +85,7 @@ namespace Host
                 Area(Build.Child<Transform>(b.Dashboard.gameObject, "Minimap"), "Minimap", new Vector2(-450, 0), new Vector2(300, Dashboard.Height));
                 b.BattleProgress.GetComponent<RectTransform>().sizeDelta = new Vector2(400, 30);
                 b.BattleProgress.OnDone = new BattleProgress.MyOnDone();
+                b.BattleProgress.OnDone.AddListener(() => Scorched.Core.Evaluate.Objective.Instance.TimeIsUp());
                 b.BattleProgress.StarEnabled = Blank(8, 8);
                 b.BattleProgress.StarDisabled = Blank(8, 8);
                 // the end-of-battle foils sit on the end foil

@@ -367,5 +367,53 @@ namespace Scorched.Tests
             }
             Assert.Empty(Engine.Errors);
         }
+
+        [Fact]
+        public void EachChallengeMovesItsBarAndTheBattleEndsByItsRule()
+        {
+            // Time (level 0): the clock runs on the player's turns only; the enemy destroyed wins
+            var c = ToBattle();
+            BattleProgress bar = c.BattleProgress;
+            Unit me = PlayerTurn(c), enemy = c.UnitManager.Units.Single(u => u != me);
+            float left = bar.Value;
+            Game.Run("wait 3");
+            Assert.Equal(left - 3, bar.Value, 0.1f);
+            while (me.Active) Game.Run("frames 1");
+            left = bar.Value;
+            Game.Run("wait 3");
+            Assert.Equal(left, bar.Value);
+            PlayerTurn(c);
+            enemy.Strength.Value = 1;
+            Fire(me, enemy.transform.position + new Vector3(0, 10));
+            while (Flying(me) != null) Game.Run("frames 1");
+            Game.Run("wait 10");
+            Assert.Equal(Result.Success, Objective.Instance.Result);
+            Assert.Equal(1, Session.Instance.ActiveMission.Player.WonBattles);
+            Assert.Equal(bar.ActiveStarCount, Session.Instance.ActiveMission.LevelData[0].StarCount);
+            Assert.True(c.ResultFoil.gameObject.activeSelf || c.BootyFoil.gameObject.activeSelf);
+
+            // Ammo (level 10): each of the player's shots counts down
+            c = ToBattle(m => m.LevelIndex = 10);
+            me = PlayerTurn(c);
+            left = c.BattleProgress.Value;
+            Fire(me, me.transform.position + new Vector3(me.Direction == Unit.UnitDirection.Right ? 200 : -200, 0));
+            Assert.Equal(left - 1, c.BattleProgress.Value);
+
+            // Survive (level 13): the clock runs on the opponent's turns; running out of it wins
+            c = ToBattle(m => m.LevelIndex = 13);
+            bar = c.BattleProgress;
+            me = PlayerTurn(c);
+            left = bar.Value;
+            Game.Run("wait 2");
+            Assert.Equal(left, bar.Value);
+            while (me.Active) Game.Run("frames 1");
+            Game.Run("wait 2");
+            Assert.Equal(left + 2, bar.Value, 0.1f);
+            bar.Value = bar.MaxValue - 1;
+            Game.Run("wait 2");
+            Assert.Equal(Result.Success, Objective.Instance.Result);
+            Assert.Equal(3, Objective.Instance.Challenge.GetStarCount());
+            Assert.Empty(Engine.Errors);
+        }
     }
 }

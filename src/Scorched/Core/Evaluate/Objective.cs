@@ -92,5 +92,15 @@ namespace Scorched.Core.Evaluate {
                 }
             }
         }
+
+        /// <summary>
+        /// The progress bar's clock has run out (its OnDone): surviving until then wins, any other
+        /// timed challenge is lost.
+        /// </summary>
+        public void TimeIsUp() {
+            Result = Challenge.Type == ChallengeType.Survive ? Result.Success : Result.Failed;
+            SceneController.Instance<BattleSceneController>().Timer.StopTimer(true);
+            Challenge.Stop();
+        }
     }
 }
