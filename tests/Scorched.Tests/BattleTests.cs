@@ -415,5 +415,152 @@ namespace Scorched.Tests
             Assert.Equal(3, Objective.Instance.Challenge.GetStarCount());
             Assert.Empty(Engine.Errors);
         }
+
+        // ---------------------------------------------------------------- the rules beneath
+
+        /// <summary>A Big Shell (power 28, reach 31) of the player's, falling straight down at a
+        /// point in the ground's coordinates, as near the camera as a fired one.</summary>
+        private static Projectile Drop(Unit by, Vector2 at)
+        {
+            var shell = ObjectPool.Instance.Spawn<Projectile>("BigShell", Ground.Instance.transform);
+            shell.Unit = by;
+            shell.Weapon = WeaponFactory.Instance.GetWeapon("Big Shell");
+            shell.Weapon.Grade = 1;
+            shell.transform.localPosition = new Vector3(at.x, at.y, by.transform.position.z - 30);
+            shell.body.simulated = true;
+            shell.body.velocity = new Vector2(0, -150);
+            return shell;
+        }
+
+        [Fact]
+        public void ABlastHurtsByDistanceWithinItsReachAndAStruckUnitFully()
+        {
+            var c = ToBattle();
+            Game.Run("wait 6");
+            Unit me = c.UnitManager.PlayerUnit, enemy = c.UnitManager.Units.Single(u => u != me);
+            float mod = enemy.GetArmourModifier(), x = Ground.Instance.transform.InverseTransformPoint(enemy.transform.position).x + 26;
+            Projectile shell = Drop(me, new Vector2(x, Ground.Instance.GetHeightAt((int)x) + 8));
+            Game.Run("frames 3");
+            float effect = (31f - Vector2.Distance(shell.transform.position, enemy.transform.position)) / 31f, impact = 28 * 20 * effect;
+            Assert.InRange(effect, 0.05f, 0.5f);
+            Assert.Equal(100 - 5 * impact / (100 * mod), enemy.Armour.Value, 0.01f);
+            Assert.Equal(100 - impact / (100 * mod), enemy.Strength.Value, 0.01f);
+
+            float armour = enemy.Armour.Value, strength = enemy.Strength.Value;
+            Drop(me, Ground.Instance.transform.InverseTransformPoint(enemy.transform.position + new Vector3(0, 40)));
+            Game.Run("frames 10");
+            Assert.Equal(armour - 5 * 560 / (armour * mod), enemy.Armour.Value, 0.01f);
+            Assert.Equal(strength - 560 / (armour * mod), enemy.Strength.Value, 0.01f);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void ACraterTakesItsCircleAndTheGroundAboveAHoleSettles()
+        {
+            var c = ToBattle();
+            Game.Run("wait 6");
+            var shell = ObjectPool.Instance.Spawn<Projectile>("Shell", Ground.Instance.transform);
+            shell.Unit = c.UnitManager.PlayerUnit;
+            shell.Weapon = shell.Unit.Weapons[0];
+            int x = Ground.Instance.Width / 2, h = Ground.Instance.GetHeightAt(x);
+            int[] before = Heights();
+            // power 20: a circle of radius 10, 30 under the surface
+            shell.transform.localPosition = new Vector3(x, h - 30);
+            Ground.Instance.Hit(shell.Unit, shell, 1f);
+            Assert.Equal(before, Heights());
+            Game.Run("wait 2");
+            int[] after = Heights();
+            Assert.InRange(h - after[x], 19, 22);
+            Assert.InRange(before[x - 6] - after[x - 6], 14, 18);
+            Assert.Equal(before.Take(x - 12).Concat(before.Skip(x + 13)), after.Take(x - 12).Concat(after.Skip(x + 13)));
+
+            // at the surface: a bowl of the same radius
+            x += 100;
+            h = after[x];
+            shell.transform.localPosition = new Vector3(x, h);
+            Ground.Instance.Hit(shell.Unit, shell, 1f);
+            Game.Run("wait 1");
+            Assert.InRange(Ground.Instance.GetHeightAt(x), h - 11, h - 9);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void EachChallengeSetsItsStarMarksAndTheClockEndsTheBattleItsWay()
+        {
+            // level 0: a private against one opponent
+            var c = ToBattle();
+            Game.Run("wait 6");
+            BattleProgress bar = c.BattleProgress;
+            var rules = new (ChallengeType, float, float[])[]
+            {
+                (ChallengeType.Time, 30 * 1.2f * 1.25f, new[] { 0.05f, 11.25f, 22.5f }),
+                (ChallengeType.Ammo, 24, new[] { 0.05f, 6f, 12f }),
+                (ChallengeType.Collect, 2, new[] { 1f, 1.5f, 2f }),
+                (ChallengeType.Destroy, 9, new[] { 4.5f, 6.75f, 9f }),
+                (ChallengeType.Survive, 30 * 0.8f * 1.5f, new[] { 18f, 27f, 36f }),
+            };
+            foreach (var (type, max, marks) in rules)
+            {
+                Objective.Initialize(bar, type);
+                Objective.Instance.Challenge.Start();
+                Assert.Equal(max, bar.MaxValue, 0.01f);
+                Assert.Equal(marks, new[] { bar.Star1Trigger, bar.Star2Trigger, bar.Star3Trigger }, (a, b) => Mathf.Abs(a - b) < 0.01f);
+                for (int stars = 0; stars <= 3; stars++)
+                {
+                    bar.Value = stars == 0 ? marks[0] - 0.01f : marks[stars - 1];
+                    Assert.Equal(stars, Objective.Instance.Challenge.GetStarCount());
+                }
+            }
+
+            // the clock out: surviving wins with three stars whatever the bar, the time challenge is lost
+            foreach (var (type, result) in new[] { (ChallengeType.Survive, Result.Success), (ChallengeType.Time, Result.Failed) })
+            {
+                Objective.Initialize(bar, type);
+                Objective.Instance.Challenge.Start();
+                bar.TimeBased = type == ChallengeType.Survive ? BattleProgress.TimeBase.Grow : BattleProgress.TimeBase.Wane;
+                bar.Value = type == ChallengeType.Survive ? bar.MaxValue - 0.01f : 0.01f;
+                Game.Run("frames 2");
+                Assert.Equal(result, Objective.Instance.Result);
+                Assert.Equal(type == ChallengeType.Survive ? 3 : 0, Objective.Instance.Challenge.GetStarCount());
+                Assert.Equal(BattleProgress.TimeBase.None, bar.TimeBased);
+            }
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void EachGroundTypeDrawsItsOutline()
+        {
+            ToBattle();
+            Game.Run("wait 1");
+            var def = new GroundDef { Width = 1.5f, Type = GroundType.Line, GroundLow = 200, GroundHigh = 300, InitialRange = 60, MaxDelta = 50, GroundFill = GroundFill.Solid, FillColor = Color.green };
+            Ground.Instance.InitGround(def);
+            Assert.InRange(Heights().Max() - Heights().Min(), 0, 1);
+            Assert.InRange(Heights()[0], 200, 400);
+
+            // the outline through the points (given top down)
+            def.Type = GroundType.Points;
+            def.Points = new System.Collections.Generic.List<IntVector2> { new IntVector2(0, 500), new IntVector2(500, 500), new IntVector2(1000, 300), new IntVector2(1500, 300) };
+            Ground.Instance.InitGround(def);
+            int[] heights = Heights();
+            Assert.InRange(heights[0], 199, 201);
+            Assert.InRange(heights[1499], 399, 401);
+            Assert.True(heights.Zip(heights.Skip(1), (a, b) => a <= b).All(rising => rising));
+
+            // random curves within the limits, the same for the same seed
+            foreach (GroundType type in new[] { GroundType.Bezier, GroundType.BalancedBezier })
+            {
+                def.Type = type;
+                Rnd.SetSeed(7);
+                Ground.Instance.InitGround(def);
+                heights = Heights();
+                Assert.True(heights.Distinct().Count() > 20);
+                Assert.InRange(heights.Min(), 150, 420);
+                Assert.InRange(heights.Max(), 150, 420);
+                Rnd.SetSeed(7);
+                Ground.Instance.InitGround(def);
+                Assert.Equal(heights, Heights());
+            }
+            Assert.Empty(Engine.Errors);
+        }
     }
 }

@@ -16,8 +16,9 @@ namespace Scorched.Units
         public float GetDistance(Projectile projectile)
         {
             // Measures from this collider's transform and not from the unit root, so several
-            // targets on one unit give different distances.
-            return Vector3.Distance(projectile.transform.position, transform.position);
+            // targets on one unit give different distances. The distance is taken in the plane:
+            // a flying shell sits 30 nearer the camera, which must not count as distance.
+            return Vector2.Distance(projectile.transform.position, transform.position);
         }
 
         public int GetUid()
