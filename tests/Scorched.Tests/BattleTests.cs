@@ -524,6 +524,15 @@ namespace Scorched.Tests
                 Assert.Equal(type == ChallengeType.Survive ? 3 : 0, Objective.Instance.Challenge.GetStarCount());
                 Assert.Equal(BattleProgress.TimeBase.None, bar.TimeBased);
             }
+
+            // the player's unit destroyed (by hard landings: the first takes its armour) loses,
+            // whatever the challenge
+            Objective.Initialize(bar, ChallengeType.Destroy);
+            c.UnitManager.PlayerUnit.Crash(10);
+            Assert.Equal(0, c.UnitManager.PlayerUnit.Armour.Value);
+            c.UnitManager.PlayerUnit.Crash(10);
+            Assert.False(c.UnitManager.PlayerUnit.Alive);
+            Assert.Equal(Result.Failed, Objective.Instance.Result);
             Assert.Empty(Engine.Errors);
         }
 
@@ -560,6 +569,29 @@ namespace Scorched.Tests
                 Ground.Instance.InitGround(def);
                 Assert.Equal(heights, Heights());
             }
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void EachBoxGivesItsContentsAndCountsForTheCollector()
+        {
+            var c = ToBattle();
+            Game.Run("wait 6");
+            Objective.Initialize(c.BattleProgress, ChallengeType.Collect);
+            Unit me = c.UnitManager.PlayerUnit;
+            me.Fuel.Value = me.Parachute.Value = 1;
+            me.Armour.Value = 50;
+            me.ActiveWeapon.Ammo.Value = 10;
+            foreach (BoxType type in new[] { BoxType.Ammo, BoxType.Fuel, BoxType.Parachute, BoxType.Armour, BoxType.Booty })
+            {
+                var box = ObjectPool.Instance.Spawn<Box>("Box", c.BoxManager.transform);
+                box.BoxBlower = c.BoxManager.BoxBlower;
+                box.Drop(type, 5, 50, false);
+                box.Hit(me);
+            }
+            Assert.Equal(new[] { 15f, 6f, 6f, 55f }, new[] { me.ActiveWeapon.Ammo.Value, me.Fuel.Value, me.Parachute.Value, me.Armour.Value });
+            Assert.Equal((4, 1), (me.StatBoxes, me.StatBooty));
+            Assert.Equal(5, c.BattleProgress.Value);
             Assert.Empty(Engine.Errors);
         }
     }
