@@ -18,9 +18,9 @@ namespace Host
         public static void Register()
         {
             Engine.SceneBuilders["Battle"] = Battle;
-            Unit<Tank>(47, t => t.Wheels = Children(t.Components, 7));
-            Unit<Scorched.Units.Cannon>(36, c => { });
-            Unit<Scorched.Units.Rocket>(38, r => r.Wheels = Children(r.Components, 3));
+            Unit<Tank>(47, t => t.Cannon, t => t.Wheels = Children(t.Components, 7));
+            Unit<Scorched.Units.Cannon>(36, c => c.Top);
+            Unit<Scorched.Units.Rocket>(38, r => r.LaunchPad, r => r.Wheels = Children(r.Components, 3));
             foreach (string name in new[] { "Shell", "BigShell", "Rocket", "BigRocket", "Bomb", "ABomb", "ARocket", "BigARocket" })
                 Build.Prefab<Projectile>("Prefabs/Battle/Projectiles/" + name, Shell);
             Build.Prefab<MultiHead>("Prefabs/Battle/Projectiles/Multihead", Shell);
@@ -40,19 +40,17 @@ namespace Host
             Build.Prefab<BootyCard>("Prefabs/Battle/BootyCard");
             Build.Prefab<Scorched.Scenes.Battle.Cloud>("Prefabs/Battle/Cloud");
             Build.Prefab<GroundPoint>("Prefabs/Battle/GroundPoint", p => p.tag = "GroundPoint");
-            foreach (System.Type sprite in new[] { typeof(Weaponry), typeof(OverviewPoint), typeof(TurnControl), typeof(Tracker), typeof(Sign),
+            foreach (System.Type sprite in new[] { typeof(OverviewPoint), typeof(TurnControl), typeof(Tracker), typeof(Sign),
                                                    typeof(Scorched.Scenes.Battle.Cloud), typeof(BoxParachute), typeof(Landscape), typeof(StarManager),
                                                    typeof(AdminGround), typeof(OverviewPane) })
                 Build.Extra(sprite, go => go.AddComponent<SpriteRenderer>());
             foreach (System.Type particles in new[] { typeof(SmokeControl), typeof(Trail), typeof(Explosion) })
                 Build.Extra(particles, go => go.AddComponent<ParticleSystem>());
-            foreach (System.Type image in new[] { typeof(WeaponSelector), typeof(BoxBlower), typeof(Star) })
+            foreach (System.Type image in new[] { typeof(WeaponSelector), typeof(BoxBlower) })
                 Build.Extra(image, go => go.AddComponent<Image>());
             Build.Extra(typeof(Weaponry), go => { go.AddComponent<SpriteRenderer>(); go.AddComponent<LineRenderer>(); });
             Build.Extra(typeof(ChallengeText), go => go.AddComponent<Text>());
             Build.Extra(typeof(ImageFader), go => Build.Child<Image>(go, "Image"));
-            Build.Extra(typeof(EndBattleFoil), go => go.AddComponent<CanvasGroup>());
-            Build.Extra(typeof(ShopForm), go => go.AddComponent<CanvasGroup>());
             Build.Extra(typeof(BootyWheel), go => go.AddComponent<CanvasGroup>());
         }
 
@@ -111,7 +109,7 @@ namespace Host
 
         /// <summary>A unit: a body that falls and drives, tagged and layered for aiming and hits;
         /// the barrel turns on the top, the muzzle at its pivot above the body.</summary>
-        private static void Unit<T>(int width, System.Action<T> setup) where T : Unit
+        private static void Unit<T>(int width, System.Func<T, GameObject> barrelOf, System.Action<T> setup = null) where T : Unit
         {
             Build.Prefab<T>("Prefabs/Battle/" + typeof(T).Name, u =>
             {
@@ -120,11 +118,11 @@ namespace Host
                 Build.Child<SpriteRenderer>(u.Components, "Sprite");
                 Build.Child<SpriteRenderer>(u.Wreckage, "Sprite");
                 Build.Child<Scorched.Units.Parachute>(u.gameObject, "Parachute");
-                GameObject barrel = (GameObject)typeof(T).GetField(u is Tank ? "Cannon" : u is Scorched.Units.Cannon ? "Top" : "LaunchPad").GetValue(u);
+                GameObject barrel = barrelOf(u);
                 barrel.transform.SetParent(u.Components.transform, false);
                 barrel.transform.localPosition = new Vector3(0, 28, 0);
                 u.Muzzle.transform.SetParent(barrel.transform, false);
-                setup(u);
+                setup?.Invoke(u);
             });
         }
 
@@ -132,7 +130,6 @@ namespace Host
         private static void Shell(Projectile p)
         {
             Body(p, 15f, 0f, "Projectile", new Vector2(10, 4), Vector2.zero);
-            p.gameObject.AddComponent<SpriteRenderer>();
         }
 
         private static Rigidbody2D Body(Component part, float gravityScale, float drag, string tag, Vector2 size, Vector2 offset)

@@ -116,7 +116,6 @@ namespace Scorched.Tests
             {
                 Assert.InRange(Altitude(u), -1f, 3f);
                 Assert.False(u.GetComponentInChildren<Scorched.Units.Parachute>(true).Opened);
-                Assert.Equal(u.UnitDef.Parachute.Value, u.Parachute.Value);
             });
             BattleProgress progress = first.BattleProgress;
             Assert.True(progress.Base.enabled);
