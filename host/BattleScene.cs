@@ -18,9 +18,9 @@ namespace Host
         public static void Register()
         {
             Engine.SceneBuilders["Battle"] = Battle;
-            Unit<Tank>(47, t => t.Wheels = Children(t.Components, 7));
-            Unit<Scorched.Units.Cannon>(36, c => { });
-            Unit<Scorched.Units.Rocket>(38, r => r.Wheels = Children(r.Components, 3));
+            Unit<Tank>(47, t => t.Cannon, t => t.Wheels = Children(t.Components, 7));
+            Unit<Scorched.Units.Cannon>(36, c => c.Top);
+            Unit<Scorched.Units.Rocket>(38, r => r.LaunchPad, r => r.Wheels = Children(r.Components, 3));
             foreach (string name in new[] { "Shell", "BigShell", "Rocket", "BigRocket", "Bomb", "ABomb", "ARocket", "BigARocket" })
                 Build.Prefab<Projectile>("Prefabs/Battle/Projectiles/" + name, Shell);
             Build.Prefab<MultiHead>("Prefabs/Battle/Projectiles/Multihead", Shell);
@@ -48,19 +48,17 @@ namespace Host
             {
                 foreach (Component point in new Component[] { p, p.ControlPoint1, p.ControlPoint2 }) Area(point, "GroundPoint", Vector2.zero, new Vector2(16, 16));
             });
-            foreach (System.Type sprite in new[] { typeof(Weaponry), typeof(OverviewPoint), typeof(TurnControl), typeof(Tracker), typeof(Sign),
+            foreach (System.Type sprite in new[] { typeof(OverviewPoint), typeof(TurnControl), typeof(Tracker), typeof(Sign),
                                                    typeof(Scorched.Scenes.Battle.Cloud), typeof(BoxParachute), typeof(Landscape), typeof(StarManager),
                                                    typeof(AdminGround), typeof(OverviewPane) })
                 Build.Extra(sprite, go => go.AddComponent<SpriteRenderer>());
             foreach (System.Type particles in new[] { typeof(SmokeControl), typeof(Trail), typeof(Explosion) })
                 Build.Extra(particles, go => go.AddComponent<ParticleSystem>());
-            foreach (System.Type image in new[] { typeof(WeaponSelector), typeof(BoxBlower), typeof(Star) })
+            foreach (System.Type image in new[] { typeof(WeaponSelector), typeof(BoxBlower) })
                 Build.Extra(image, go => go.AddComponent<Image>());
             Build.Extra(typeof(Weaponry), go => { go.AddComponent<SpriteRenderer>(); go.AddComponent<LineRenderer>(); });
             Build.Extra(typeof(ChallengeText), go => go.AddComponent<Text>());
             Build.Extra(typeof(ImageFader), go => Build.Child<Image>(go, "Image"));
-            Build.Extra(typeof(EndBattleFoil), go => go.AddComponent<CanvasGroup>());
-            Build.Extra(typeof(ShopForm), go => go.AddComponent<CanvasGroup>());
             Build.Extra(typeof(BootyWheel), go => go.AddComponent<CanvasGroup>());
         }
 
@@ -93,6 +91,7 @@ namespace Host
                 Area(Build.Child<Transform>(b.Dashboard.gameObject, "Minimap"), "Minimap", new Vector2(-450, 0), new Vector2(300, Dashboard.Height));
                 b.BattleProgress.GetComponent<RectTransform>().sizeDelta = new Vector2(400, 30);
                 b.BattleProgress.OnDone = new BattleProgress.MyOnDone();
+                b.BattleProgress.OnDone.AddListener(() => Scorched.Core.Evaluate.Objective.Instance.TimeIsUp());
                 b.BattleProgress.StarEnabled = Blank(8, 8);
                 b.BattleProgress.StarDisabled = Blank(8, 8);
                 // the end-of-battle foils sit on the end foil
@@ -152,7 +151,7 @@ namespace Host
 
         /// <summary>A unit: a body that falls and drives, tagged and layered for aiming and hits;
         /// the barrel turns on the top, the muzzle at its pivot above the body.</summary>
-        private static void Unit<T>(int width, System.Action<T> setup) where T : Unit
+        private static void Unit<T>(int width, System.Func<T, GameObject> barrelOf, System.Action<T> setup = null) where T : Unit
         {
             Build.Prefab<T>("Prefabs/Battle/" + typeof(T).Name, u =>
             {
@@ -161,11 +160,11 @@ namespace Host
                 Build.Child<SpriteRenderer>(u.Components, "Sprite");
                 Build.Child<SpriteRenderer>(u.Wreckage, "Sprite");
                 Build.Child<Scorched.Units.Parachute>(u.gameObject, "Parachute");
-                GameObject barrel = (GameObject)typeof(T).GetField(u is Tank ? "Cannon" : u is Scorched.Units.Cannon ? "Top" : "LaunchPad").GetValue(u);
+                GameObject barrel = barrelOf(u);
                 barrel.transform.SetParent(u.Components.transform, false);
                 barrel.transform.localPosition = new Vector3(0, 28, 0);
                 u.Muzzle.transform.SetParent(barrel.transform, false);
-                setup(u);
+                setup?.Invoke(u);
             });
         }
 
@@ -173,7 +172,6 @@ namespace Host
         private static void Shell(Projectile p)
         {
             Body(p, 15f, 0f, "Projectile", new Vector2(10, 4), Vector2.zero);
-            p.gameObject.AddComponent<SpriteRenderer>();
         }
 
         private static Rigidbody2D Body(Component part, float gravityScale, float drag, string tag, Vector2 size, Vector2 offset)
