@@ -27,14 +27,7 @@ namespace Scorched.Tests
         private static UplinkServer.Server ToBattle(Action<Mission> level = null, Action<UplinkServer.Server> seed = null)
         {
             var server = HangarTests.Hangar(seed);
-            Game.Run("call BuyForm.OnBuyClick");
-            Game.Run("call ConfirmForm.OnClickButtonA");
-            Game.Run("wait 1");
-            level?.Invoke(Session.Instance.ActiveMission);
-            Game.Run("call HangarSceneController.OnGoFight");
-            Game.Run("frames 2");
-            Rnd.SetSeed(1);
-            Game.Run("call HelpFoil.OnHelpClick");
+            BattleTests.Fight(level);
             Game.Run("wait 4");
             return server;
         }
@@ -57,7 +50,6 @@ namespace Scorched.Tests
         private static BattleSceneController C { get { return Live<BattleSceneController>(); } }
         private static MissionPlayer Player { get { return Session.Instance.ActiveMission.Player; } }
         private static CareerMission Saved { get { return Persistent.Load<CareerMission>(LocalData.Instance.MissionNames[0], false); } }
-        private static string Note() { return Live<Scorched.UI.QuickNote>().GetComponentInChildren<UnityEngine.UI.Text>(true).text; }
 
         private static void Until(Func<bool> done, int seconds = 30)
         {
@@ -178,7 +170,7 @@ namespace Scorched.Tests
                 Game.Run("wait 3");
                 BootyBoxFoil foil = C.BootyFoil;
                 Assert.True(foil.BootyCrate.enabled);
-                Assert.Equal(LangManager.GetText("Result.HaveBox"), Note());
+                Assert.Equal(LangManager.GetText("Result.HaveBox"), TitleTests.Note());
                 me.Armour.Value = me.Fuel.Value = 1;
                 Rnd.SetSeed(3);
                 Game.Run("call BootyBoxFoil.OnCrateClick");
@@ -202,7 +194,7 @@ namespace Scorched.Tests
 
                 Player.Stash = Defaults.Get<float>("Booty.Price") - 1;
                 Game.Run("call BootyBoxFoil.OnBuyMoreBootyClick");
-                Assert.Equal(LangManager.GetText("BuyForm.NotEnoughCoins"), Note());
+                Assert.Equal(LangManager.GetText("BuyForm.NotEnoughCoins"), TitleTests.Note());
                 Assert.Equal(Defaults.Get<float>("Booty.Price") - 1, Player.Stash);
                 Game.Run("call BootyBoxFoil.OnContinueClick");
                 Until(ResultShown);

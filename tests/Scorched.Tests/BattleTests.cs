@@ -23,12 +23,14 @@ namespace Scorched.Tests
         public static BattleSceneController ToBattle(Action<Mission> level = null, int seed = 1, Action<Level> battle = null)
         {
             Game.Start(NewSave(), null);
-            Game.Run("wait 6");
-            Game.Set("NameSelector.Name.text", "Dan");
-            Game.Run("call NameSelector.OnRegisterName");
-            Game.Run("wait 2");
-            Game.Run("call TitleSceneController.StartCareerMode");
-            Game.Run("wait 1");
+            ToHangar();
+            return Fight(level, seed, battle);
+        }
+
+        /// <summary>From the Hangar: the tank in front bought, the level set up, the fight on, its
+        /// help closed.</summary>
+        public static BattleSceneController Fight(Action<Mission> level = null, int seed = 1, Action<Level> battle = null)
+        {
             Game.Run("call BuyForm.OnBuyClick");
             Game.Run("call ConfirmForm.OnClickButtonA");
             Game.Run("wait 1");

@@ -31,12 +31,7 @@ namespace Scorched.Tests
             seed?.Invoke(server);
             Game.Start(TitleTests.NewSave(), server.Address);
             for (int i = 0; i < 500 && Uplink.Instance.Status != Status.Opened; i++) { Engine.Frame(); Thread.Sleep(10); }
-            Game.Run("wait 6");
-            Game.Set("NameSelector.Name.text", "Dan");
-            Game.Run("call NameSelector.OnRegisterName");
-            Game.Run("wait 2");
-            Game.Run("call TitleSceneController.StartCareerMode");
-            Game.Run("wait 1");
+            TitleTests.ToHangar();
             return server;
         }
 
@@ -54,7 +49,6 @@ namespace Scorched.Tests
 
         private static MissionPlayer Player { get { return Session.Instance.ActiveMission.Player; } }
         private static MissionPlayer Saved { get { return Persistent.Load<CareerMission>(LocalData.Instance.MissionNames[0], false).Player; } }
-        private static string Note() { return TitleTests.Live<QuickNote>().GetComponentInChildren<Text>(true).text; }
         private static CarouselCard Front() { return Engine.FindAll(typeof(CarouselCard)).Cast<CarouselCard>().Single(c => c.gameObject.activeSelf && c.transform.localScale.x == 1f); }
         internal static FeatureCard Card(string name) { return Engine.FindAll(typeof(FeatureCard)).Cast<FeatureCard>().Single(c => c.gameObject.activeSelf && c.Name.text == name); }
 
@@ -114,7 +108,7 @@ namespace Scorched.Tests
                 Game.Run("drag 640 360 340 360");
                 Game.Run("wait 1");
                 Game.Run("press Buy");
-                Assert.Equal(LangManager.GetText("BuyForm.NotEnoughCoins"), Note());
+                Assert.Equal(LangManager.GetText("BuyForm.NotEnoughCoins"), TitleTests.Note());
                 Assert.False(TitleTests.Live<ConfirmForm>().gameObject.activeSelf);
                 Assert.Single(Player.Units);
                 Assert.Empty(Engine.Errors);
@@ -149,10 +143,10 @@ namespace Scorched.Tests
                 BuyFront();
                 Assert.Equal(UnitType.Cannon, Player.ActiveUnit.Type);
                 Tap(Card("Bomb").Grade.Stars[0]);
-                Assert.Equal(LangManager.GetText("Hangar.NeedHigherRank"), Note());
+                Assert.Equal(LangManager.GetText("Hangar.NeedHigherRank"), TitleTests.Note());
                 Game.Set("Session.Instance.ActiveMission.Player.Stash", "0");
                 Tap(Card("Big Shell").Grade.Stars[0]);
-                Assert.Equal(string.Format(LangManager.GetText("Hangar.NeedMoreMoney"), GameMechanics.GetPriceOfNextGrade(Player.ActiveUnit.Weapons[1])), Note());
+                Assert.Equal(string.Format(LangManager.GetText("Hangar.NeedMoreMoney"), GameMechanics.GetPriceOfNextGrade(Player.ActiveUnit.Weapons[1])), TitleTests.Note());
                 Assert.Equal(0, Player.ActiveUnit.Weapons[1].Grade);
                 Assert.Empty(Engine.Errors);
             }
@@ -195,7 +189,7 @@ namespace Scorched.Tests
                 Game.Run("call HangarSceneController.OnEndEditUnitName");
                 Game.Set("HangarSceneController.UnitName.text", "Dumbass");
                 Game.Run("call HangarSceneController.OnEndEditUnitName");
-                Assert.Equal(LangManager.GetText("Hangar.SwearName"), Note());
+                Assert.Equal(LangManager.GetText("Hangar.SwearName"), TitleTests.Note());
                 Assert.Equal(("Rex", "Rex", "Rex"), (Game.Run("get HangarSceneController.UnitName.text"), Player.ActiveUnit.Name, Saved.Units[0].Name));
 
                 Color32 before = Player.ActiveUnit.Color;

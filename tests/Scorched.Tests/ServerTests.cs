@@ -50,8 +50,6 @@ namespace Scorched.Tests
             return done();
         }
 
-        static string Note() { return TitleTests.Live<QuickNote>().GetComponentInChildren<Text>(true).text; }
-
         static JObject Persistent(UplinkServer.Server server, string name)
         {
             return server.DocStores.Documents("persistent").FirstOrDefault(d => (string)d["PersistentName"] == name);
@@ -102,12 +100,12 @@ namespace Scorched.Tests
                 server.Handle("{request:'register_score',uid:'" + SystemInfo.deviceUniqueIdentifier + "',board:'battle',score:500,details:{}}");
                 Register(server);
                 string key = LocalData.Instance.LocalPlayer.UserKey;
-                Assert.Equal(LangManager.GetText("PlayerForm.RegisterSuccessful"), Note());
+                Assert.Equal(LangManager.GetText("PlayerForm.RegisterSuccessful"), TitleTests.Note());
                 Assert.Equal((1, key), (server.Users.Count, Uplink.Instance.UserKey));
                 Assert.True(Until(() => (string)JObject.Parse(server.Handle("{request:'get_topscores',board:'battle',count:5}"))["scores"][0]["uid"] == key));
 
                 Register(server);
-                Assert.Equal(LangManager.GetText("Error.301"), Note());
+                Assert.Equal(LangManager.GetText("Error.301"), TitleTests.Note());
                 Assert.Equal((1, null), (server.Users.Count, LocalData.Instance.LocalPlayer.UserKey));
             });
         }
@@ -125,7 +123,7 @@ namespace Scorched.Tests
 
                 Open(server);
                 LogIn("wrong");
-                Assert.Equal(LangManager.GetText("NameSelector.LoginError"), Note());
+                Assert.Equal(LangManager.GetText("NameSelector.LoginError"), TitleTests.Note());
                 LogIn("secret");
                 Assert.Equal((key, key, "Dan"), (LocalData.Instance.LocalPlayer.UserKey, Uplink.Instance.UserKey, LocalData.Instance.LocalPlayer.Name));
                 Game.Run("call TitleSceneController.StartCareerMode");
@@ -144,23 +142,23 @@ namespace Scorched.Tests
                 Game.Set("PlayerForm.OldPassword.text", "secret");
                 Game.Set("PlayerForm.NewPassword.text", "changed");
                 Game.Run("call PlayerForm.OnPasswordChange");
-                Assert.Equal(LangManager.GetText("PlayerForm.SuccessfulChangePass"), Note());
+                Assert.Equal(LangManager.GetText("PlayerForm.SuccessfulChangePass"), TitleTests.Note());
 
                 Open(server);
                 LogIn("secret");
-                Assert.Equal(LangManager.GetText("NameSelector.LoginError"), Note());
+                Assert.Equal(LangManager.GetText("NameSelector.LoginError"), TitleTests.Note());
                 LogIn("changed");
-                Assert.Equal(LangManager.GetText("NameSelector.LoginSuccess"), Note());
+                Assert.Equal(LangManager.GetText("NameSelector.LoginSuccess"), TitleTests.Note());
 
                 Open(server);
                 Game.Run("call NameSelector.OnForgot");
                 Game.Set("NameSelector.ForgotEmail.text", Mail);
                 Game.Run("call NameSelector.OnForgotConfirm");
-                Assert.Equal(LangManager.GetText("NameSelector.ForgotMailSent"), Note());
+                Assert.Equal(LangManager.GetText("NameSelector.ForgotMailSent"), TitleTests.Note());
                 LogIn("changed");
-                Assert.Equal(LangManager.GetText("NameSelector.LoginError"), Note());
+                Assert.Equal(LangManager.GetText("NameSelector.LoginError"), TitleTests.Note());
                 LogIn(server.Users.Mails.Single().Split(": ")[1]);
-                Assert.Equal(LangManager.GetText("NameSelector.LoginSuccess"), Note());
+                Assert.Equal(LangManager.GetText("NameSelector.LoginSuccess"), TitleTests.Note());
             });
         }
 

@@ -19,7 +19,17 @@ namespace Scorched.Tests
 
         public static T Live<T>() where T : Component { return (T)Game.Find(typeof(T)); }
 
-        private static string Note() { return Live<Scorched.UI.QuickNote>().GetComponentInChildren<Text>(true).text; }
+        public static string Note() { return Live<Scorched.UI.QuickNote>().GetComponentInChildren<Text>(true).text; }
+
+        /// <summary>A first start's Title played: the name Dan given, the career started, the Hangar on.</summary>
+        public static void ToHangar()
+        {
+            Game.Run("wait 6");
+            EnterName("Dan");
+            Game.Run("wait 2");
+            Game.Run("call TitleSceneController.StartCareerMode");
+            Game.Run("wait 1");
+        }
 
         private static void EnterName(string name)
         {
