@@ -28,7 +28,7 @@ namespace Scorched.Tests
         {
             var server = HangarTests.Hangar(seed);
             BattleTests.Fight(level);
-            Game.Run("wait 4");
+            Until(() => C.BattleProgress.Base.enabled);
             return server;
         }
 

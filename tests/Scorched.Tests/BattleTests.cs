@@ -22,7 +22,7 @@ namespace Scorched.Tests
         /// level may be set up first. The battle's own draws are seeded so a test replays.</summary>
         public static BattleSceneController ToBattle(Action<Mission> level = null, int seed = 1, Action<Level> battle = null)
         {
-            Game.Start(NewSave(), null);
+            Game.Start(NewSave(), TitleTests.NoServer);
             ToHangar();
             return Fight(level, seed, battle);
         }

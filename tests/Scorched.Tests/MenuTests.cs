@@ -130,7 +130,7 @@ namespace Scorched.Tests
             Assert.Equal(1f, Time.timeScale);
             Assert.Empty(Engine.Errors);
 
-            Game.Start(save, null);
+            Game.Start(save, TitleTests.NoServer);
             Assert.Equal((0.3f, 0.2f), (AudioController.Instance.MusicVolume, AudioController.Instance.SoundVolume));
             Assert.Equal((string)magyar["Title"]["EmptyNameError"], LangManager.GetText("Title.EmptyNameError"));
         }

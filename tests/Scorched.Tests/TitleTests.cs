@@ -15,6 +15,9 @@ namespace Scorched.Tests
     [Collection("Engine")]
     public class TitleTests
     {
+        /// <summary>A local address where no server listens: the link reports closed and the game goes on.</summary>
+        public const string NoServer = "ws://127.0.0.1:9";
+
         public static string NewSave() { return Directory.CreateTempSubdirectory("scorched").FullName; }
 
         public static T Live<T>() where T : Component { return (T)Game.Find(typeof(T)); }
@@ -41,7 +44,7 @@ namespace Scorched.Tests
         public void TitleAnimatesAndTheNamePromptRefusesBadNamesThenSavesAGoodOne()
         {
             string save = NewSave();
-            Game.Start(save, null);
+            Game.Start(save, TitleTests.NoServer);
             Game.Run("wait 2");
             Assert.True(Live<Title>().gameObject.activeSelf);
             Game.Run("wait 4");
@@ -68,10 +71,10 @@ namespace Scorched.Tests
         public void ASecondStartSkipsThePromptAndTheStartButtonLoadsTheHangar()
         {
             string save = NewSave();
-            Game.Start(save, null);
+            Game.Start(save, TitleTests.NoServer);
             Game.Run("wait 6");
             EnterName("Dan");
-            Game.Start(save, null);
+            Game.Start(save, TitleTests.NoServer);
             Game.Run("wait 6");
             Assert.False(Live<NameSelector>().gameObject.activeSelf);
             Assert.True(Live<ButtonFader>().gameObject.activeSelf);
@@ -86,7 +89,7 @@ namespace Scorched.Tests
         [Fact]
         public void LinkHandlersOpenTheirAddressesAndReportEvents()
         {
-            Game.Start(NewSave(), null);
+            Game.Start(NewSave(), TitleTests.NoServer);
             Application.OpenedUrls.Clear();
             foreach (string handler in new[] { "OnClickHome", "OnClickFacebook", "OnClickTwitter", "OpenSupportPage" })
                 Game.Run("call TitleSceneController." + handler);
@@ -99,7 +102,7 @@ namespace Scorched.Tests
         [Fact]
         public void CreditsScrollAndReturnToTheTitle()
         {
-            Game.Start(NewSave(), null);
+            Game.Start(NewSave(), TitleTests.NoServer);
             Game.Run("call TitleSceneController.OpenCredits");
             Game.Run("frames 2");
             Assert.Equal("Credits", Game.Run("scene"));
