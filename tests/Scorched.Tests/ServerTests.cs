@@ -110,15 +110,21 @@ namespace Scorched.Tests
             });
         }
 
+        // Dan registered, then multiplayer turned off on the player form: a change that is saved.
+        static string RegisterWithMultiplayerOff(UplinkServer.Server server)
+        {
+            Register(server);
+            Game.Set("PlayerForm.Multiplayer.isOn", "false");
+            Game.Run("call PlayerForm.OnMultiplayerEnabledClick");
+            return LocalData.Instance.LocalPlayer.UserKey;
+        }
+
         [Fact]
         public void LoggingInOnANewSaveLoadsThePlayerAndTheMissionFromTheServer()
         {
             Play(server =>
             {
-                Register(server);
-                string key = LocalData.Instance.LocalPlayer.UserKey;
-                Game.Set("PlayerForm.Multiplayer.isOn", "false");
-                Game.Run("call PlayerForm.OnMultiplayerEnabledClick");
+                string key = RegisterWithMultiplayerOff(server);
                 Assert.True(Until(() => Persistent(server, key + "_/scorched_career.mission") != null));
 
                 Open(server);
@@ -167,10 +173,7 @@ namespace Scorched.Tests
         {
             Play(server =>
             {
-                Register(server);
-                string key = LocalData.Instance.LocalPlayer.UserKey;
-                Game.Set("PlayerForm.Multiplayer.isOn", "false");
-                Game.Run("call PlayerForm.OnMultiplayerEnabledClick");
+                string key = RegisterWithMultiplayerOff(server);
                 Assert.True(Until(() => Persistent(server, key + "_/scorched_career.mission")?["MultiplayerEnabled"]?.Value<bool>() == false));
                 Assert.Equal(Mail, (string)Persistent(server, key + "_/scorched_local.data")["LocalPlayer"]["Email"]);
 
