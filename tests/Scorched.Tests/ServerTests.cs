@@ -168,6 +168,44 @@ namespace Scorched.Tests
             });
         }
 
+        // The Hangar of a second start on the same save folder, with or without the server.
+        static float StashAtStart(string save, string server)
+        {
+            Game.Run("quit");
+            Game.Start(save, server);
+            for (int i = 0; server != TitleTests.NoServer && i < 1000 && Uplink.Instance.Status != Status.Opened; i++) { Game.Run("frames 1"); Thread.Sleep(10); }
+            Game.Run("wait 6");
+            Game.Run("call TitleSceneController.StartCareerMode");
+            Game.Run("wait 1");
+            return Session.Instance.ActiveMission.Player.Stash;
+        }
+
+        [Fact]
+        public void ANewerLocalSaveMadeOfflineIsLoadedButANewerRemoteOneStillWins()
+        {
+            Play(server =>
+            {
+                Register(server);
+                Game.Run("wait 1");
+                Game.Run("call HangarSceneController.CloseAllForm");
+                Game.Run("wait 1");
+                HangarTests.BuyFront();
+                string save = Application.persistentDataPath, name = LocalData.Instance.LocalPlayer.UserKey + "_/scorched_career.mission";
+                Assert.True(Until(() => Persistent(server, name)?["Player"]["Units"].HasValues == true));
+
+                StashAtStart(save, TitleTests.NoServer);
+                Game.Set("Session.Instance.ActiveMission.Player.Stash", "350");
+                Game.Run("call PlayerForm.OnMultiplayerEnabledClick");
+                Assert.Equal(350f, StashAtStart(save, server.Address));
+
+                JObject remote = Persistent(server, name);
+                remote["Saved"] = DateTime.Now.AddHours(1);
+                remote["Player"]["Stash"] = 700;
+                server.Handle(new JObject { ["request"] = "update_docstore", ["store"] = "persistent", ["search"] = "PersistentName == '" + name + "'", ["document"] = remote }.ToString());
+                Assert.Equal(700f, StashAtStart(save, server.Address));
+            });
+        }
+
         [Fact]
         public void SavesGoToTheServerWhileLoggedInAndTheServersDefaultsOverrideTheGames()
         {

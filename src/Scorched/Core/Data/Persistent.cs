@@ -45,6 +45,8 @@ namespace Scorched.Core.Data
 			serializer.TypeNameHandling = TypeNameHandling.Auto;
 			            
             JObject       dataObject  = JObject.FromObject(this, serializer);
+			string        userKey     = userSpecific ? LocalData.Instance?.LocalPlayer.UserKey : null;
+			if (userKey != null) dataObject["PersistentName"] = userKey + "_" + filename;
 			
 			JsonSerializerSettings settings = new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.Auto };
 			string fileText = Crypt(JsonConvert.SerializeObject(dataObject, settings), false);
@@ -62,7 +64,7 @@ namespace Scorched.Core.Data
             string pairname = LocalData.Instance.LocalPlayer.UserKey + "_" + filename;
 
 			/*** To WELLAREN ***/			
-			content.Add("PersistentName" ,pairname);
+			content["PersistentName"] = pairname;
 			UpdateDocStore request = new UpdateDocStore();
 			request.SendAsync(Scorched.Communication.Store.persistent.ToString(), "PersistentName == '"+pairname+"'", content, true);
 		}
