@@ -107,7 +107,8 @@ namespace Host
                 b.BootyFoil.BootyWheel.GetComponent<RectTransform>().sizeDelta = new Vector2(1280, 200);
                 b.ResultFoil.ResultStarPanel.ReachedStar = Blank(8, 8);
                 b.ResultFoil.ResultStarPanel.MissedStar = Blank(8, 8);
-                b.ShopForm.CoinShopButtons = new[] { Build.Part<CoinShopButton>(b.ShopForm, "Coins1"), Build.Part<CoinShopButton>(b.ShopForm, "Coins2"), Build.Part<CoinShopButton>(b.ShopForm, "Coins3") };
+                HangarScene.JoinShop(b.ShopForm);
+                HangarScene.Listen(b.PassTurnButton, b.OnClickPassTurn);
             });
             // the sky, far layers and dashboard move with the camera (parallax in CameraPan); the
             // dashboard fills the bottom Dashboard.Height of the view

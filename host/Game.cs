@@ -73,7 +73,7 @@ namespace Host
                     case "click": Click(new Vector3(Number(words[1]), Number(words[2]))); return "";
                     case "drag": Drag(new Vector3(Number(words[1]), Number(words[2])), new Vector3(Number(words[3]), Number(words[4]))); return "";
                     case "key": Key(words[1]); return "";
-                    case "press": Press(words[1]); return "";
+                    case "press": Press(words[1], words.Length > 2 ? int.Parse(words[2]) : 0); return "";
                     case "call": return Format(Call(words[1], words.Skip(2).ToArray()));
                     case "set": Set(words[1], string.Join(" ", words.Skip(2))); return "";
                     case "get": return Format(Get(words[1]));
@@ -128,11 +128,13 @@ namespace Host
         }
 
         /// <summary>Presses the UI button on the object of that name (or path): it is selected and
-        /// its listeners run, as a touch on it would do.</summary>
-        public static void Press(string name)
+        /// its listeners run, as a touch on it would do. An N from 1 picks the Nth of like-named
+        /// buttons in hierarchy order.</summary>
+        public static void Press(string name, int nth = 0)
         {
-            var button = Engine.FindAll(typeof(UnityEngine.UI.Button)).Cast<UnityEngine.UI.Button>()
-                               .FirstOrDefault(b => b.name == name || PathOf(b.transform).EndsWith("/" + name));
+            var buttons = nth == 0 ? Engine.FindAll(typeof(UnityEngine.UI.Button)).Cast<UnityEngine.UI.Button>()
+                                   : Engine.FindAll(typeof(Transform)).Cast<Transform>().Where(t => t.parent == null).SelectMany(t => t.GetComponentsInChildren<UnityEngine.UI.Button>(true));
+            var button = buttons.Where(b => b.name == name || PathOf(b.transform).EndsWith("/" + name)).Skip(Math.Max(nth - 1, 0)).FirstOrDefault();
             if (button == null) throw new ArgumentException("no button " + name);
             button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         }

@@ -50,6 +50,17 @@ namespace Host
             button.onClick.AddListener(handler);
         }
 
+        /// <summary>The shop's coin buttons under its coin shop, its buy-the-game button under its
+        /// game shop and its watch-ad button, each joined to its handler.</summary>
+        internal static void JoinShop(ShopForm shop)
+        {
+            shop.CoinShopButtons = Enumerable.Range(1, 3).Select(i => Build.Part<CoinShopButton>(shop.CoinShop.transform, "Coins" + i)).ToArray();
+            foreach (CoinShopButton coins in shop.CoinShopButtons) Listen(coins, shop.OnPurchaseCoins);
+            shop.BuyGameButton.transform.SetParent(shop.GameShop.transform, false);
+            Listen(shop.BuyGameButton, shop.OnPurchaseGame);
+            Listen(shop, shop.OnWatchingAds, "WatchAds");
+        }
+
         private static void Hangar()
         {
             Build.Camera();
@@ -63,12 +74,7 @@ namespace Host
                 picker.sizeDelta = new Vector2(256, 256);
                 picker.pivot = Vector2.zero;
                 Collider(c.ColorPickerForm, new Vector2(600, 600), "Form");
-                ShopForm shop = c.ShopForm;
-                shop.CoinShopButtons = Enumerable.Range(1, 3).Select(i => Build.Part<CoinShopButton>(shop.CoinShop.transform, "Coins" + i)).ToArray();
-                foreach (CoinShopButton coins in shop.CoinShopButtons) Listen(coins, shop.OnPurchaseCoins);
-                shop.BuyGameButton.transform.SetParent(shop.GameShop.transform, false);
-                Listen(shop.BuyGameButton, shop.OnPurchaseGame);
-                Listen(shop, shop.OnWatchingAds, "WatchAds");
+                JoinShop(c.ShopForm);
                 c.Features.transform.localPosition = new Vector3(0, -240, 0);
                 c.HelpFoil.gameObject.SetActive(false);
                 c.ScoreBoardFoil.gameObject.SetActive(false);

@@ -14,6 +14,7 @@ using Scorched.Scenes.Map;
 using Scorched.Units;
 using Scorched.Units.Armament;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using Xunit;
 using static Scorched.Tests.TitleTests;
 
@@ -311,6 +312,42 @@ namespace Scorched.Tests
                 }
                 Assert.Equal(new[] { "25:", "50:", "100:", "500:", "1000:", "0:A", "0:F", "0:P", "0:a", "0:AFPa" + (others.Length > 0 ? "o" : "") }.OrderBy(k => k), seen.OrderBy(k => k));
                 Assert.Empty(Engine.Errors);
+            }
+        }
+
+        [Fact]
+        public void PassTurnGoesToTheEnemyAndTheGameShopAfterAVictoryDeclinedGoesThroughAnAdApprovedToTheHangar()
+        {
+            // a victory, "without ads" on the result, the game shop's buy button pressed: declined
+            void WinAndBuyTheGame()
+            {
+                Win();
+                Until(ResultShown);
+                Engine.Errors.Clear();
+                Game.Run("call ResultFoil.OnWithoutAdsClick");
+                Game.Run("wait 1");
+                Assert.Equal("", Game.Run("press BuyGameButton"));
+                Assert.Single(Engine.Errors, e => e.Contains("PaymentDeclined"));
+            }
+            using (ToBattle())
+            {
+                Unit me = BattleTests.PlayerTurn(C);
+                Assert.Equal("", Game.Run("press PassTurnButton"));
+                Assert.False(me.Active);
+
+                WinAndBuyTheGame();
+                Game.Run("call ShopForm.CallOut");
+                Game.Run("wait 1");
+                Assert.Equal("Ads", Game.Run("scene"));
+                Game.Run("wait 3");
+                Assert.Equal(("Hangar", false), (Game.Run("scene"), LocalData.Instance.GamePurchased));
+
+                Game.Run("call HangarSceneController.OnGoFight");
+                Until(() => Game.Run("scene") == "Battle" && C.BattleProgress.Base.enabled);
+                WinAndBuyTheGame();
+                UnityPurchasing.ApproveForTest(C.ShopForm.BuyGameButton.ShopId);
+                Game.Run("wait 1");
+                Assert.Equal(("Hangar", true), (Game.Run("scene"), LocalData.Instance.GamePurchased));
             }
         }
     }

@@ -44,7 +44,7 @@ namespace Scorched.Tests
         }
 
         /// <summary>Waits (at most a minute) until the player's unit, landed, has the turn.</summary>
-        private static Unit PlayerTurn(BattleSceneController c)
+        internal static Unit PlayerTurn(BattleSceneController c)
         {
             for (int i = 0; i < 120 && !(Time.timeSinceLevelLoad > 6f && c.UnitManager.PlayerUnit.Active); i++) Game.Run("wait 0.5");
             Assert.True(c.UnitManager.PlayerUnit.Active);

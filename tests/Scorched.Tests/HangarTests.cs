@@ -122,14 +122,19 @@ namespace Scorched.Tests
             {
                 Game.Set("Session.Instance.ActiveMission.Player.Stash", "100000");
                 BuyFront();
-                foreach (string name in new[] { "Engine", "Strength", "Armour", "Fuel", "Parachute", "Shell" })
+                string[] row = { "Engine", "Strength", "Armour", "Fuel", "Parachute", "Shell" };
+                for (int n = 1; n <= row.Length; n++)
                 {
-                    FeatureCard card = Card(name);
+                    FeatureCard card = Card(row[n - 1]);
                     int grade = card.Grade.ActualGrade;
-                    Weapon weapon = Player.ActiveUnit.Weapons.FirstOrDefault(w => w.Name == name);
+                    Weapon weapon = Player.ActiveUnit.Weapons.FirstOrDefault(w => w.Name == row[n - 1]);
                     float price = weapon != null ? GameMechanics.GetPriceOfNextGrade(weapon) : GameMechanics.GetPriceOfNextGrade(grade, Defaults.Get<float>("Defaults.FeatureFillingPrice"));
                     float stash = Player.Stash;
-                    Upgrade(card);
+                    // the next grade's star on the nth card of the row, then yes on the confirm form
+                    Game.Run("press Star" + (grade + 1) + " " + n);
+                    Game.Run("wait 1");
+                    Game.Run("press ButtonA");
+                    Game.Run("wait 1");
                     Assert.Equal((grade + 1, stash - price), (card.Grade.ActualGrade, Player.Stash));
                 }
                 UnitDef unit = Saved.Units[0];
