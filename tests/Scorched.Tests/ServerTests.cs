@@ -33,13 +33,13 @@ namespace Scorched.Tests
             }
         }
 
-        // The running game quits; a new one starts on a new save folder, frames run until the
-        // link is open, then the Title plays.
-        static void Open(UplinkServer.Server server)
+        // The running game quits; a new one starts on a new save folder (or the given one), frames
+        // run until the link is open (without a server: the link closed), then the Title plays.
+        static void Open(UplinkServer.Server server, string save = null)
         {
             Game.Run("quit");
-            Game.Start(TitleTests.NewSave(), server.Address);
-            for (int i = 0; i < 1000 && Uplink.Instance.Status != Status.Opened; i++) { Game.Run("frames 1"); Thread.Sleep(10); }
+            Game.Start(save ?? TitleTests.NewSave(), server?.Address ?? TitleTests.NoServer);
+            for (int i = 0; server != null && i < 1000 && Uplink.Instance.Status != Status.Opened; i++) { Game.Run("frames 1"); Thread.Sleep(10); }
             Game.Run("wait 6");
         }
 
@@ -169,12 +169,9 @@ namespace Scorched.Tests
         }
 
         // The Hangar of a second start on the same save folder, with or without the server.
-        static float StashAtStart(string save, string server)
+        static float StashAtStart(string save, UplinkServer.Server server)
         {
-            Game.Run("quit");
-            Game.Start(save, server);
-            for (int i = 0; server != TitleTests.NoServer && i < 1000 && Uplink.Instance.Status != Status.Opened; i++) { Game.Run("frames 1"); Thread.Sleep(10); }
-            Game.Run("wait 6");
+            Open(server, save);
             Game.Run("call TitleSceneController.StartCareerMode");
             Game.Run("wait 1");
             return Session.Instance.ActiveMission.Player.Stash;
@@ -193,16 +190,16 @@ namespace Scorched.Tests
                 string save = Application.persistentDataPath, name = LocalData.Instance.LocalPlayer.UserKey + "_/scorched_career.mission";
                 Assert.True(Until(() => Persistent(server, name)?["Player"]["Units"].HasValues == true));
 
-                StashAtStart(save, TitleTests.NoServer);
+                StashAtStart(save, null);
                 Game.Set("Session.Instance.ActiveMission.Player.Stash", "350");
                 Game.Run("call PlayerForm.OnMultiplayerEnabledClick");
-                Assert.Equal(350f, StashAtStart(save, server.Address));
+                Assert.Equal(350f, StashAtStart(save, server));
 
                 JObject remote = Persistent(server, name);
                 remote["Saved"] = DateTime.Now.AddHours(1);
                 remote["Player"]["Stash"] = 700;
                 server.Handle(new JObject { ["request"] = "update_docstore", ["store"] = "persistent", ["search"] = "PersistentName == '" + name + "'", ["document"] = remote }.ToString());
-                Assert.Equal(700f, StashAtStart(save, server.Address));
+                Assert.Equal(700f, StashAtStart(save, server));
             });
         }
 

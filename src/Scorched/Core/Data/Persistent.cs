@@ -64,7 +64,6 @@ namespace Scorched.Core.Data
             string pairname = LocalData.Instance.LocalPlayer.UserKey + "_" + filename;
 
 			/*** To WELLAREN ***/			
-			content["PersistentName"] = pairname;
 			UpdateDocStore request = new UpdateDocStore();
 			request.SendAsync(Scorched.Communication.Store.persistent.ToString(), "PersistentName == '"+pairname+"'", content, true);
 		}
