@@ -124,6 +124,23 @@ namespace Scorched.Tests
             Assert.Equal(first.Seeds, second.Seeds);
             Assert.Equal(first.Challenges, second.Challenges);
             Assert.Equal(first.LevelData.Select(l => (l.StopPosition, l.ControlPoint)), second.LevelData.Select(l => (l.StopPosition, l.ControlPoint)));
+
+            // An old save's level times become stars on the levels already there, one past them
+            // is added after them
+            second.Levels = Enumerable.Range(0, 21).Select(i => new LevelHead { Achievement = new Achievement(30f, 0f, i == 0 ? 25f : i == 20 ? 50f : 40f) }).ToList();
+            second.Save();
+            ForgetCachedData();
+            CareerMission converted = CareerMission.Default;
+            Assert.Empty(converted.Levels);
+            Assert.Equal(21, converted.LevelData.Distinct().Count());
+            Assert.Equal(new[] { 3 }.Concat(Enumerable.Repeat(2, 19)).Append(1), converted.LevelData.Select(l => l.StarCount));
+
+            // A long career has more levels than seeds; they take the seeds again from the first
+            converted.LevelData.AddRange(Enumerable.Range(0, 240).Select(i => new LevelData()));
+            converted.Save();
+            ForgetCachedData();
+            Assert.Equal(261, CareerMission.Default.LevelCount);
+            Assert.Empty(Engine.Errors);
         }
     }
 }

@@ -219,7 +219,7 @@ namespace Scorched.Core {
                 Rnd.SetSeed(Seeds[index]);
                 curLevelData.PreviousLevel = null;
             } else {
-                Rnd.SetSeed(Seeds[index - 1]);
+                Rnd.SetSeed(Seeds[(index - 1) % maxSeedCount]);
                 curLevelData.PreviousLevel = LevelData[index - 1];
             }
             // Promoting levels raise the lowest stop height by 85.
@@ -291,9 +291,9 @@ namespace Scorched.Core {
                 }
                 for (int i = 0; i < Levels.Count; i++) {
                     LevelData lvdata;
-                    // Any time LevelData holds no more entries than Levels, a new entry is made
-                    // and appended for each old one.
-                    if (LevelData.Count <= Levels.Count) {
+                    // An old level past the end of LevelData gets a new entry, appended below;
+                    // the others are written into the entry already there.
+                    if (LevelData.Count <= i) {
                         lvdata = new LevelData();
                     } else {
                         lvdata = LevelData[i];
@@ -314,7 +314,9 @@ namespace Scorched.Core {
                                 break;
                         }
                     }
-                    LevelData.Add(lvdata);
+                    if (LevelData.Count <= i) {
+                        LevelData.Add(lvdata);
+                    }
                 }
                 Levels = new List<LevelHead>();
                 Save(null, true);
