@@ -112,7 +112,7 @@ namespace Scorched.Core {
 				this.LevelData.Add(newLevel);
 				this.InitLevel(this.LevelData.Count - 1);
 				// Only the new last entry gets its score refreshed.
-				ScoreBoard.Instance.UpdateAllLevelScores(instance.LevelData.Count - 1, instance.LevelData.Count, Defaults.Get<int>("Defaults.LevelScoresSize"));
+				ScoreBoard.Instance.UpdateAllLevelScores(this.LevelData.Count - 1, this.LevelData.Count, Defaults.Get<int>("Defaults.LevelScoresSize"));
 			}
 			
 			Scorched.Communication.Events.ReportEvent("BattleStat", battleController.BattleStat.GetReport());

@@ -71,9 +71,7 @@ namespace Scorched.Core
         /// <returns>The active scene.</returns>
         public static T Instance<T>()
         {
-            // Convert.ChangeType needs IConvertible and a MonoBehaviour does not implement it, so
-            // calls like the ones in AbortForm can fail at run time.
-            return (T)Convert.ChangeType(instance, typeof(T));
+            return (T)(object)instance;
         }
 
         public static SceneController Base { get { return instance; } }
@@ -231,7 +229,7 @@ namespace Scorched.Core
 			if(hit.collider != null)
 			{
 				// Tags needed for detection?
-				if (tag != null)
+				if (tag != null && tag.Length > 0)
 				{
 					// If the hit object has the right tag, then return with it.
 					if(Array.IndexOf(tag, hit.transform.tag) != -1)
@@ -268,7 +266,7 @@ namespace Scorched.Core
 					if(hit.collider != null)
 					{
 						// Tags needed for detection?
-						if (tag != null)
+						if (tag != null && tag.Length > 0)
 						{
 							// If the hit object has the right tag, then return with it.
 							if(Array.IndexOf(tag, hit.transform.tag) != -1)

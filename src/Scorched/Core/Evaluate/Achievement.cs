@@ -51,8 +51,9 @@ namespace Scorched.Core.Evaluate {
 
         public void SetLevelTime(float time) {
             LevelTime = time;
-            // Only a faster time replaces the best one; equal or slower times leave it unchanged.
-            if (LevelTime < BestLevelTime) {
+            // The first time is the best one (zero means none yet); after that only a faster time
+            // replaces it, and equal or slower times leave it unchanged.
+            if (BestLevelTime == 0.0f || LevelTime < BestLevelTime) {
                 BestLevelTime = time;
             }
         }

@@ -85,10 +85,11 @@ namespace Scorched.Core.Evaluate {
         public void UnitDestroyed() {
             Evaluate();
             if (Result != Result.Ongoing) {
-                // Adds the final running stretch once the battle ends; StartTime is not cleared,
-                // so a second call would count it again.
+                // Adds the final running stretch once the battle ends; StartTime is cleared, so a
+                // second call does not count it again.
                 if (StartTime > 0.0f) {
                     LevelTime += Time.realtimeSinceStartup - StartTime;
+                    StartTime = 0.0f;
                 }
             }
         }
