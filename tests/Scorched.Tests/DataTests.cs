@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Scorched.Core;
 using Scorched.Core.Battle;
@@ -72,6 +73,21 @@ namespace Scorched.Tests
             Assert.NotEqual(english, magyar);
             ForgetCachedData();
             Assert.Equal(magyar, LangManager.GetText("UI.QuestionRetreat"));
+
+            // kept as well when the link to the server is open before the local data is first read
+            using (var server = new UplinkServer.Server { Log = false })
+            {
+                server.Start(0);
+                Uplink.ServerAddress = server.Address;
+                var link = new GameObject("Uplink");
+                link.SetActive(false);
+                link.AddComponent<Uplink>().AutoConnect = true;
+                link.SetActive(true);
+                for (int i = 0; i < 500 && Uplink.Instance.Status != Status.Opened; i++) Thread.Sleep(10);
+                ForgetCachedData();
+                Assert.Equal(magyar, LangManager.GetText("UI.QuestionRetreat"));
+                Uplink.Instance.Close();
+            }
         }
 
         [Fact]
