@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
+using System.Net;
 using System.Linq;
 using System.Threading;
 using Scorched.Communication;
@@ -10,6 +12,7 @@ using Scorched.Units;
 using UnityEngine;
 using Wellaren.Uplink;
 using Wellaren.Uplink.Message;
+using WebSocketSharp.Server;
 using Xunit;
 
 namespace Scorched.Tests
@@ -72,6 +75,44 @@ namespace Scorched.Tests
                 Assert.Equal((Session.Instance.UID, 2, 2), ((string)level.scores[1]["uid"], (int)level.scores[1]["place"],
                              (int)level.scores[1]["details"]["starcount"]));
             }
+        }
+
+        // A server that takes requests and has not answered yet.
+        class Unanswering : WebSocketBehavior { }
+
+        [Fact]
+        public void ARequestPendingWhenTheLinkClosesFailsOnceAndAfterAConnectTheHeartbeatRunsAgain()
+        {
+            Engine.Reset();
+            int port = UplinkServer.Server.FreePort();
+            var server = new WebSocketServer(IPAddress.Loopback, port);
+            server.AddWebSocketService<Unanswering>("/api");
+            server.Start();
+            try
+            {
+                var uplink = StartUplink("ws://127.0.0.1:" + port, false, Status.Opened);
+                uplink.Timeout = 1;
+                uplink.HeartBeatInterval = 1;
+                var codes = new ConcurrentQueue<int>();
+                new GetTopScores().SendAsync("battle", 10, r => codes.Enqueue(r.code));
+                uplink.Close();
+                for (int i = 0; i < 60; i++) Engine.Frame();
+                Assert.Equal(new[] { Uplink.LinkClosed }, codes);
+
+                uplink.Connect();
+                for (int i = 0; i < 500 && uplink.Status != Status.Opened; i++) { Engine.Frame(); Thread.Sleep(10); }
+                uplink.LogLevel = WebSocketSharp.LogLevel.Trace;
+                var log = new StringWriter();
+                TextWriter stdout = Console.Out;
+                Console.SetOut(TextWriter.Synchronized(log));
+                new GetTopScores().SendAsync("battle", 10);
+                for (int i = 0; i < 45; i++) Engine.Frame();
+                Console.SetOut(stdout);
+                uplink.Close();
+                Assert.Contains("Uplink heartbeat...", log.ToString());
+                Assert.Empty(Engine.Errors);
+            }
+            finally { server.Stop(); }
         }
 
         [Fact]

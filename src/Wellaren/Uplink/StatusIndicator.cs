@@ -140,12 +140,13 @@ namespace Wellaren.Uplink
         }
         void Update()
         {
-            if (Status != Status.Unknown)
+            // Taking the status and resetting it to Unknown in one step makes each status apply
+            // once, and a status a socket thread writes meanwhile waits for the next frame. Unknown
+            // itself never reaches ChangeStatus from here.
+            Status status = System.Threading.Interlocked.Exchange(ref Status, Status.Unknown); //will react only once
+            if (status != Status.Unknown)
             {
-                ChangeStatus(Status);
-                // Resetting to Unknown makes each status apply once. Unknown itself never reaches
-                // ChangeStatus from here.
-                Status = Status.Unknown; //will react only once             
+                ChangeStatus(status);
             }
             if (animBlink.IsAnimating)
             {

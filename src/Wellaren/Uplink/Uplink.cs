@@ -98,6 +98,9 @@ namespace Wellaren.Uplink
 
         private WebSocketSharp.WebSocket socket;
         private Dictionary<string, ResponseHandler> handlers;
+        // Replies and closes reach the handler table on socket threads, requests and timeouts on
+        // the main thread, so every use of the table holds this lock.
+        private readonly object handlersLock = new object();
         private int requestCounter = 0;
         private bool sendAppkey = true;
         private bool heartBeat = true;
@@ -162,8 +165,16 @@ namespace Wellaren.Uplink
                 DebugLog("Uplink Closed");
                 Status = Status.Closed;
                 // Every registered handler gets a LinkClosed error with its key as the echo. This
-                // includes subscriptions, which have no request outstanding.
-                foreach (var item in this.handlers)
+                // includes subscriptions, which have no request outstanding. The table is replaced
+                // first, so a later timeout or reply finds nothing and reports no second result, and
+                // subscriptions must be registered again.
+                Dictionary<string, ResponseHandler> closed;
+                lock (this.handlersLock)
+                {
+                    closed = this.handlers;
+                    this.handlers = new Dictionary<string, ResponseHandler>();
+                }
+                foreach (var item in closed)
                 {
                     if (item.Value != null)
                     {
@@ -177,11 +188,8 @@ namespace Wellaren.Uplink
                 }
                 Status = Status.Reconnection;
                 DebugLog("Uplink Reconnecting...");
-                // This blocks the socket's event thread for ReconnectionTimeout seconds. The
-                // handler table is then replaced, so subscriptions must be registered again after
-                // a reconnect.
+                // This blocks the socket's event thread for ReconnectionTimeout seconds.
                 Thread.Sleep(TimeSpan.FromSeconds(ReconnectionTimeout));
-                this.handlers = new Dictionary<string, ResponseHandler>();
                 this.Connect();
             };
             this.socket.OnError += (sender, e) =>
@@ -298,8 +306,15 @@ namespace Wellaren.Uplink
             if (handler != null)
             {
                 // The handler is removed before dispatch, so a later timeout finds nothing and
-                // does not report a second error.
-                this.handlers.Remove(key);
+                // does not report a second error. If a timeout or the link's close took it first,
+                // that one has reported and this reply is dropped.
+                lock (this.handlersLock)
+                {
+                    if (!this.handlers.Remove(key))
+                    {
+                        return;
+                    }
+                }
                 handler.Code = response.code;
                 handler.RequestType = response.response;
                 handler.Response = data;
@@ -354,6 +369,9 @@ namespace Wellaren.Uplink
             if (this.crHeartbeat != null)
             {
                 StopCoroutine(this.crHeartbeat);
+                // The stopped loop cannot clear the flag itself; the next Send after Connect starts
+                // a new one.
+                this.heartBeat = true;
             }
             this.socket.Close();
             this.socket = null;
@@ -393,7 +411,10 @@ namespace Wellaren.Uplink
             string jsonRequest = JsonConvert.SerializeObject(jrequest);
             // Null handlers are stored too, so a reply to a request without a handler is matched
             // and ignored.
-            this.handlers.Add(this.requestCounter++.ToString(), handler);
+            lock (this.handlersLock)
+            {
+                this.handlers.Add(this.requestCounter++.ToString(), handler);
+            }
 
             if (this.LogMessages)
             {
@@ -448,11 +469,14 @@ namespace Wellaren.Uplink
         public ResponseHandler ExecTimeout(string requestId)
         {
             ResponseHandler handler;
-            this.handlers.TryGetValue(requestId, out handler);
-            if (handler != null)
+            lock (this.handlersLock)
             {
-                this.handlers.Remove(requestId);
-                this.sendAppkey = true;
+                this.handlers.TryGetValue(requestId, out handler);
+                if (handler != null)
+                {
+                    this.handlers.Remove(requestId);
+                    this.sendAppkey = true;
+                }
             }
             return handler;
         }
@@ -476,9 +500,12 @@ namespace Wellaren.Uplink
         {
             // Keyed by request type. A second handler for the same type is ignored, and the first
             // one stays.
-            if (!this.handlers.ContainsKey(requestType))
+            lock (this.handlersLock)
             {
-                this.handlers.Add(requestType, handler); //register handler
+                if (!this.handlers.ContainsKey(requestType))
+                {
+                    this.handlers.Add(requestType, handler); //register handler
+                }
             }
         }
 
@@ -514,7 +541,10 @@ namespace Wellaren.Uplink
                 handler = null;
                 return false;
             }
-            return (this.handlers.TryGetValue(key, out handler));
+            lock (this.handlersLock)
+            {
+                return (this.handlers.TryGetValue(key, out handler));
+            }
         }
 
         private void DebugLog(string message)

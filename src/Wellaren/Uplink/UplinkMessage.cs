@@ -30,8 +30,9 @@ namespace Wellaren.Uplink
       if (Uplink.Instance.Status != Status.Opened)
         return CreateTimeoutError(string.Empty);
 
-      // A fresh latch per call; a second Send on the same instance replaces it, so one instance
-      // should carry one blocking call at a time.
+      // A fresh latch per call, disposed before Send returns once nothing can release it any more;
+      // a second Send on the same instance replaces it, so one instance should carry one blocking
+      // call at a time.
       this.latch = new ManualResetEvent(false);
 
       // Both result and error replies go to the same handler, so the latch is released either way.
@@ -39,19 +40,25 @@ namespace Wellaren.Uplink
                                               new Handler(new Action<T>(this.handler)), timeout);
       // A null id means nothing was sent, so there is nothing to wait for.
       if (requestId == null)
+      {
+        this.latch.Dispose();
         return CreateTimeoutError(string.Empty);
+      }
 
       // The wait always uses Uplink.Instance.Timeout in seconds; the timeout argument only goes to
       // Uplink.Instance.Send.
       if (this.latch.WaitOne(TimeSpan.FromSeconds(Uplink.Instance.Timeout)))
       {
+        this.latch.Dispose();
         return this.Response;
       }
       else
       {
         // Hands the expired request id back to Uplink so it can drop or time out that pending
-        // request.
-        Uplink.Instance.ExecTimeout(requestId);
+        // request. Only when it was still pending can no reply release the latch any more;
+        // otherwise the reply that took it still sets the latch, which is then left to the GC.
+        if (Uplink.Instance.ExecTimeout(requestId) != null)
+          this.latch.Dispose();
 
         return CreateTimeoutError(requestId);
       }
