@@ -203,6 +203,37 @@ namespace Scorched.Tests
             });
         }
 
+        // The Hangar's score board check walks the weekly races since the stored week: the short
+        // last week of 2025 and the short first week of 2026 are races of their own, each offered.
+        // The checks within the day leave the beginner's bonus day as it was.
+        [Fact]
+        public void WeeklyRacesAcrossAYearEndAreEachOfferedAndChecksWithinADayKeepTheBonusDay()
+        {
+            string me = SystemInfo.deviceUniqueIdentifier;
+            DateTime now = DateTime.Now, hourAgo = now.AddHours(-1);
+            Play(server =>
+            {
+                server.Handle("{request:'write_docstore',store:'check',document:{uid:'" + me + "',date:'" + now.ToString("s") + "',datebb:'" + hourAgo.ToString("s") + "',week:'2025-12-26T12:00:00'}}");
+                foreach (string week in new[] { "202553", "202601" })
+                    server.Handle("{request:'register_score',uid:'" + me + "',board:'weekly_" + week + "',score:300,details:{name:'Dan'}}");
+                Open(server);
+                TitleTests.ToHangar();
+                float prize = GameMechanics.GetScoreBoardWinnerReward(1) * Defaults.Get<float>("Calculation.ScoreBoardWeeklyMultiplier");
+                foreach (int week in new[] { 53, 1 })
+                {
+                    Game.Run("press ScoreBoardButton");
+                    Game.Run("wait 1");
+                    Assert.Equal(string.Format(LangManager.GetText("ScoreBoard.WonWeekly"), LangManager.GetOrdinal(1), LangManager.GetOrdinal(week), prize),
+                                 Game.Run("get ScoreBoardForm.RewardText.text"));
+                    Game.Run("press Claim");
+                    Game.Run("wait 1");
+                }
+                Func<string, DateTime> check = name => server.DocStores.Documents("check").Single()[name].ToObject<DateTime>();
+                Assert.True(Until(() => check("week") > now.AddDays(-7)));
+                Assert.InRange((check("datebb") - hourAgo).TotalSeconds, -1.5, 1.5);
+            });
+        }
+
         [Fact]
         public void SavesGoToTheServerWhileLoggedInAndTheServersDefaultsOverrideTheGames()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Linq;
@@ -8,6 +9,7 @@ using Scorched.Communication;
 using Scorched.Core;
 using Scorched.Core.Battle;
 using Scorched.Core.Data;
+using Scorched.Core.Player;
 using Scorched.Units;
 using UnityEngine;
 using Wellaren.Uplink;
@@ -56,6 +58,7 @@ namespace Scorched.Tests
                 server.Start(0);
                 server.Handle("{request:'register_score',uid:'rival',board:'battle',score:2000,details:{}}");
                 server.Handle("{request:'register_score',uid:'rival',board:'level_007',score:2000,details:{}}");
+                server.Handle("{request:'register_score',uid:'rival',board:'level_047',score:2000,details:{name:'Ann'}}");
                 var uplink = StartUplink(server.Address, true, Status.Opened);
                 Assert.Equal(Status.Opened, uplink.Status);
                 Session.Instance = null;
@@ -64,9 +67,18 @@ namespace Scorched.Tests
                 Session.Instance.ActiveMission.Player.Units.Add(UnitManager.PurchaseUnit(UnitType.Tank));
                 Session.Instance.ActiveMission.Player.Name = "Alex";
 
-                ScoreBoard.Register(1234f, 2, 7);
+                // a device whose culture counts in another calendar: the week is the one every
+                // other device reads
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("fa-IR");
+                try { ScoreBoard.Register(1234f, 2, 7); }
+                finally { CultureInfo.CurrentCulture = culture; }
                 var battle = Answered(() => ScoreBoard.GetScores("battle", 1, 10));
                 var level = Answered(() => ScoreBoard.GetTopScores("level_007", 10));
+                var weekly = Answered(() => ScoreBoard.GetTopScores("weekly_" + DateTime.Now.Year + ScoreBoard.GetWeek(DateTime.Now).ToString("00"), 10));
+                // the level scores of a rank with only one of its levels fetched so far
+                ScoreBoard.Instance.UpdateLevelScore(47, 10);
+                var winners = ScoreBoard.Instance.GetRankWinners(Rank.Staff_Sergeant);
                 uplink.Close();
 
                 Assert.Equal(new[] { "rival", Session.Instance.UID }, battle.scores.Select(r => (string)r["uid"]));
@@ -74,6 +86,8 @@ namespace Scorched.Tests
                              (string)battle.scores[1]["details"]["name"], (string)battle.scores[1]["details"]["unit"]));
                 Assert.Equal((Session.Instance.UID, 2, 2), ((string)level.scores[1]["uid"], (int)level.scores[1]["place"],
                              (int)level.scores[1]["details"]["starcount"]));
+                Assert.Equal(new[] { Session.Instance.UID }, weekly.scores.Select(r => (string)r["uid"]));
+                Assert.Equal(new[] { "Ann" }, winners.Select(w => w.name));
             }
         }
 

@@ -121,9 +121,19 @@ namespace Scorched.Communication
         public static int GetWeek(DateTime date)
         {
             // Week 1 is the week containing 1 January, and weeks start on Monday. If 1 January is
-            // a Sunday, it is week 1 and 2 January is week 2. The result follows the device's
-            // current culture calendar.
-            return CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(date, CalendarWeekRule.FirstDay, DayOfWeek.Monday);
+            // a Sunday, it is week 1 and 2 January is week 2. The Gregorian calendar is used on
+            // every device, as the board keys pair the week with the Gregorian year.
+            return CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(date, CalendarWeekRule.FirstDay, DayOfWeek.Monday);
+        }
+
+        /// <summary>
+        /// The first day of the week after the one holding date: the next Monday, or 1 January when
+        /// the year ends first, as GetWeek counts a short last week and a short week 1.
+        /// </summary>
+        static DateTime NextWeek(DateTime date)
+        {
+            DateTime next = date.AddDays(7 - ((int)date.DayOfWeek + 6) % 7);
+            return next.Year == date.Year ? next : next.AddDays(1 - next.Day);
         }
 
         public void CheckScoreBoards()
@@ -208,10 +218,14 @@ namespace Scorched.Communication
                     return;
                 }
             }
-            // Reached whenever no bonus is given, including the first three game starts, so the
-            // next roll waits at least a day.
-            this.CheckedBbDate = DateTime.Now;
-            this.storeChecks = true;
+            // Reached whenever no bonus is given, including the first three game starts. A day
+            // that has passed is marked checked, so the next roll waits at least a day; checks
+            // within the day leave the date, so a roll is still reached a day after it.
+            if ((DateTime.Now - this.CheckedBbDate).Days != 0)
+            {
+                this.CheckedBbDate = DateTime.Now;
+                this.storeChecks = true;
+            }
         }
         private void CheckDailyRace()
         {
@@ -253,8 +267,9 @@ namespace Scorched.Communication
         private void CheckWeeklyRace()
         {
             int safety = 100;
-            // Same walk as the daily race, in 7-day steps. The week number comes from GetWeek on
-            // the checked date, paired with that date's year, to match the key Register writes.
+            // Same walk as the daily race, one week of GetWeek at a time. The week number comes
+            // from GetWeek on the checked date, paired with that date's year, to match the key
+            // Register writes.
             while ((DateTime.Now - this.CheckedWeek).Days >= 7)
             {
                 string date = Boards.weekly + "_" + this.CheckedWeek.Year + GetWeek(this.CheckedWeek).ToString("00");
@@ -278,7 +293,7 @@ namespace Scorched.Communication
                         }
                     }
                 }
-                this.CheckedWeek = this.CheckedWeek.AddDays(7);
+                this.CheckedWeek = NextWeek(this.CheckedWeek);
                 this.storeChecks = true;
                 if (safety-- < 0) break;
             }
@@ -302,7 +317,7 @@ namespace Scorched.Communication
                     break;
 
                 case EPrizeType.Weekly:
-                    this.CheckedWeek = this.CheckedWeek.AddDays(7);
+                    this.CheckedWeek = NextWeek(this.CheckedWeek);
                     break;
 
                 case EPrizeType.BestBeginner:
@@ -447,7 +462,8 @@ namespace Scorched.Communication
             for (int i = minLevel; i < maxLevel; i++)
             {
                 // add the scores from these levels into one store
-                JArray scores = (JArray)this.LevelScores[LevelName(i)];
+                // A level the cache does not hold yet adds no scores.
+                JArray scores = (JArray)this.LevelScores[LevelName(i)] ?? new JArray();
                 foreach (JObject score in scores)
                 {
                     // A player's scores are summed across those levels. The name is taken from the

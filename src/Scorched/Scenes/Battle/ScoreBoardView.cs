@@ -55,7 +55,7 @@ namespace Scorched.Scenes.Battle
             this.PrepareContent(response, LangManager.GetText("ScoreBoard.DailyRace"));
 
             // weekly race
-            var week = CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(date, CalendarWeekRule.FirstDay, DayOfWeek.Monday);
+            var week = CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(date, CalendarWeekRule.FirstDay, DayOfWeek.Monday);
             // Year plus a two digit week, e.g. weekly_202405, built from the calendar year of the
             // date.
             board = ScoreBoard.Boards.weekly + "_" + date.Year + week.ToString("00");
