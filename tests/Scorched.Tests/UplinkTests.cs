@@ -1,15 +1,20 @@
 using System;
+using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
+using System.Net;
 using System.Linq;
 using System.Threading;
 using Scorched.Communication;
 using Scorched.Core;
 using Scorched.Core.Battle;
 using Scorched.Core.Data;
+using Scorched.Core.Player;
 using Scorched.Units;
 using UnityEngine;
 using Wellaren.Uplink;
 using Wellaren.Uplink.Message;
+using WebSocketSharp.Server;
 using Xunit;
 
 namespace Scorched.Tests
@@ -53,6 +58,7 @@ namespace Scorched.Tests
                 server.Start(0);
                 server.Handle("{request:'register_score',uid:'rival',board:'battle',score:2000,details:{}}");
                 server.Handle("{request:'register_score',uid:'rival',board:'level_007',score:2000,details:{}}");
+                server.Handle("{request:'register_score',uid:'rival',board:'level_047',score:2000,details:{name:'Ann'}}");
                 var uplink = StartUplink(server.Address, true, Status.Opened);
                 Assert.Equal(Status.Opened, uplink.Status);
                 Session.Instance = null;
@@ -61,9 +67,18 @@ namespace Scorched.Tests
                 Session.Instance.ActiveMission.Player.Units.Add(UnitManager.PurchaseUnit(UnitType.Tank));
                 Session.Instance.ActiveMission.Player.Name = "Alex";
 
-                ScoreBoard.Register(1234f, 2, 7);
+                // a device whose culture counts in another calendar: the week is the one every
+                // other device reads
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("fa-IR");
+                try { ScoreBoard.Register(1234f, 2, 7); }
+                finally { CultureInfo.CurrentCulture = culture; }
                 var battle = Answered(() => ScoreBoard.GetScores("battle", 1, 10));
                 var level = Answered(() => ScoreBoard.GetTopScores("level_007", 10));
+                var weekly = Answered(() => ScoreBoard.GetTopScores("weekly_" + DateTime.Now.Year + ScoreBoard.GetWeek(DateTime.Now).ToString("00"), 10));
+                // the level scores of a rank with only one of its levels fetched so far
+                ScoreBoard.Instance.UpdateLevelScore(47, 10);
+                var winners = ScoreBoard.Instance.GetRankWinners(Rank.Staff_Sergeant);
                 uplink.Close();
 
                 Assert.Equal(new[] { "rival", Session.Instance.UID }, battle.scores.Select(r => (string)r["uid"]));
@@ -71,7 +86,47 @@ namespace Scorched.Tests
                              (string)battle.scores[1]["details"]["name"], (string)battle.scores[1]["details"]["unit"]));
                 Assert.Equal((Session.Instance.UID, 2, 2), ((string)level.scores[1]["uid"], (int)level.scores[1]["place"],
                              (int)level.scores[1]["details"]["starcount"]));
+                Assert.Equal(new[] { Session.Instance.UID }, weekly.scores.Select(r => (string)r["uid"]));
+                Assert.Equal(new[] { "Ann" }, winners.Select(w => w.name));
             }
+        }
+
+        // A server that takes requests and has not answered yet.
+        class Unanswering : WebSocketBehavior { }
+
+        [Fact]
+        public void ARequestPendingWhenTheLinkClosesFailsOnceAndAfterAConnectTheHeartbeatRunsAgain()
+        {
+            Engine.Reset();
+            int port = UplinkServer.Server.FreePort();
+            var server = new WebSocketServer(IPAddress.Loopback, port);
+            server.AddWebSocketService<Unanswering>("/api");
+            server.Start();
+            try
+            {
+                var uplink = StartUplink("ws://127.0.0.1:" + port, false, Status.Opened);
+                uplink.Timeout = 1;
+                uplink.HeartBeatInterval = 1;
+                var codes = new ConcurrentQueue<int>();
+                new GetTopScores().SendAsync("battle", 10, r => codes.Enqueue(r.code));
+                uplink.Close();
+                for (int i = 0; i < 60; i++) Engine.Frame();
+                Assert.Equal(new[] { Uplink.LinkClosed }, codes);
+
+                uplink.Connect();
+                for (int i = 0; i < 500 && uplink.Status != Status.Opened; i++) { Engine.Frame(); Thread.Sleep(10); }
+                uplink.LogLevel = WebSocketSharp.LogLevel.Trace;
+                var log = new StringWriter();
+                TextWriter stdout = Console.Out;
+                Console.SetOut(TextWriter.Synchronized(log));
+                new GetTopScores().SendAsync("battle", 10);
+                for (int i = 0; i < 45; i++) Engine.Frame();
+                Console.SetOut(stdout);
+                uplink.Close();
+                Assert.Contains("Uplink heartbeat...", log.ToString());
+                Assert.Empty(Engine.Errors);
+            }
+            finally { server.Stop(); }
         }
 
         [Fact]
