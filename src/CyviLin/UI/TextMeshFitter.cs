@@ -113,9 +113,9 @@ namespace CyviLin.UI
 
             int mid = (int) (begin.Length/2);
             // Removes two characters before the midpoint. Example: "abcdefgh" gives mid 4, and
-            // "ab"+"efgh" makes "abefgh". Text shorter than 4 characters makes the Substring call
-            // throw.
-            begin = begin.Substring(0, mid-2) + begin.Substring(mid);
+            // "ab"+"efgh" makes "abefgh". Text shorter than 4 characters loses what is before the
+            // midpoint.
+            begin = begin.Substring(0, Mathf.Max(mid-2, 0)) + begin.Substring(mid);
 
             mesh.text = begin + end;
         }
