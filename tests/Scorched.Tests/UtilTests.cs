@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using System.Globalization;
+using CyviLin.Extension;
 using CyviLin.Util;
+using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
@@ -52,6 +55,21 @@ namespace Scorched.Tests
             Assert.Equal("12345678", hex);
             Assert.Equal(color, (Color32)ColorUtil.ToColor(hex));
             Assert.Equal(new Color(0, 0, 0, 0), ColorUtil.ToColor("12"));
+        }
+
+        [Fact]
+        public void Vector3StringConverterReadsBackWhatItWroteUnderADecimalCommaCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var converter = new Vector3StringConverter();
+                string json = JsonConvert.SerializeObject(new Vector3(1.5f, -2.25f, 3f), converter);
+                Assert.Equal("\"1.5,-2.25,3\"", json);
+                Assert.Equal(new Vector3(1.5f, -2.25f, 3f), JsonConvert.DeserializeObject<Vector3>(json, converter));
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         [Fact]

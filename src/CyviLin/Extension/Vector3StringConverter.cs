@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using Newtonsoft.Json;
 
 namespace CyviLin.Extension
@@ -14,10 +15,9 @@ namespace CyviLin.Extension
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
             Vector3 v = (Vector3)value;
-            // Writes the vector as one "x,y,z" string, formatted with the current culture. A
-            // culture that uses a decimal comma would produce extra commas that ReadJson cannot
-            // split back.
-            writer.WriteValue(v.x+","+v.y +","+v.z);
+            // Writes the vector as one "x,y,z" string, formatted with the invariant culture so a
+            // culture that uses a decimal comma adds no commas that ReadJson cannot split back.
+            writer.WriteValue(v.x.ToString(CultureInfo.InvariantCulture)+","+v.y.ToString(CultureInfo.InvariantCulture) +","+v.z.ToString(CultureInfo.InvariantCulture));
         }
         
         public override object ReadJson (JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
@@ -25,7 +25,7 @@ namespace CyviLin.Extension
             // Expects the "x,y,z" form that WriteJson produces. Fewer than three parts throws an
             // index error, and a null token value throws before the split.
             var vector = reader.Value.ToString().Split(',');
-            var v = new Vector3(float.Parse(vector[0]),float.Parse(vector[1]),float.Parse(vector[2]));
+            var v = new Vector3(float.Parse(vector[0], CultureInfo.InvariantCulture),float.Parse(vector[1], CultureInfo.InvariantCulture),float.Parse(vector[2], CultureInfo.InvariantCulture));
             return v;
         }
     }
