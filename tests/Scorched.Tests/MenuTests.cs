@@ -72,6 +72,8 @@ namespace Scorched.Tests
             var c = BattleTests.ToBattle();
             Game.Run("wait 5");
             var abort = Live<AbortForm>();
+            // a landslide's sound pauses with the battle and goes on after it
+            Tasid landslide = AudioController.Instance.PlayTimescaleDependantSound(Sound.landslide);
             Game.Run("press AbortButton");
             Game.Run("wait 0.5");
             float time = Time.time;
@@ -83,6 +85,7 @@ namespace Scorched.Tests
             Game.Run("wait 0.5");
             Assert.False(abort.gameObject.activeSelf);
             Assert.Equal(1f, Time.timeScale);
+            Assert.True(!landslide.IsExpired && landslide.Player.TimeDependant && landslide.Player.Source.isPlaying);
             Assert.Equal(units, c.UnitManager.Units.Select(u => u.transform.position));
             Assert.Same(c, Live<BattleSceneController>());
 

@@ -220,7 +220,7 @@ namespace Scorched.Audio
 					return PlaySound(sound, dynaRange);
 				}
 
-				if (player.Source.isActiveAndEnabled &&  !player.Source.isPlaying && !player.External)
+				if (player.Source.isActiveAndEnabled &&  !player.Source.isPlaying && !player.Paused && !player.External)
 				{
 					//Load the sound
 					player.Source.clip = LoadSound(sound);
