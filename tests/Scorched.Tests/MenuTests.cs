@@ -117,6 +117,8 @@ namespace Scorched.Tests
             string save = Application.persistentDataPath;
             var magyar = JObject.Parse(File.ReadAllText(Path.Combine(Engine.ResourcesPath, "Languages", "magyar.json")));
             var settings = Live<SettingsForm>();
+            // a new playlist fades the playing music out; the volume set during the fade holds after it
+            AudioController.Instance.PlayMusic(new[] { Music.industrial_cinematic });
             Game.Run("press SettingsButton");
             Game.Run("wait 0.5");
             Assert.True(settings.gameObject.activeSelf);
@@ -132,6 +134,14 @@ namespace Scorched.Tests
             Assert.False(settings.gameObject.activeSelf);
             Assert.Equal(1f, Time.timeScale);
             Assert.Empty(Engine.Errors);
+            Game.Run("wait 3");
+            Assert.Equal(0.3f, (float)Game.Get("AudioController.MusicPlayer.volume"));
+            // asked for again during its fade, it still comes back at the set volume
+            AudioController.Instance.PlayMusic(new[] { Music.industrial_cinematic });
+            Game.Run("frames 1");
+            AudioController.Instance.PlayMusic(new[] { Music.industrial_cinematic });
+            Game.Run("wait 3");
+            Assert.Equal(0.3f, (float)Game.Get("AudioController.MusicPlayer.volume"));
 
             Game.Start(save, TitleTests.NoServer);
             Assert.Equal((0.3f, 0.2f), (AudioController.Instance.MusicVolume, AudioController.Instance.SoundVolume));

@@ -100,10 +100,10 @@ namespace Scorched.Audio
 				{
 					this.musicFading = false;
 					this.MusicPlayer.Stop();
-					// The volume is restored after stopping so the next track plays at the level
-					// set before the fade. The next frame sees the source idle and starts the new
+					// The volume is restored after stopping so the next track plays at the set
+					// MusicVolume. The next frame sees the source idle and starts the new
 					// list.
-					this.MusicPlayer.volume = this.musicPrevVolume;
+					this.MusicPlayer.volume = this.musicVolume;
 				}
 			}
 			else
