@@ -111,6 +111,18 @@ namespace Scorched.Tests
             Assert.True(Live<Carrier>().transform.localPosition.y > start);
             Game.Run("wait 20");
             Assert.Equal("Title", Game.Run("scene"));
+
+            // Continue pressed twice goes back once
+            Game.Run("call TitleSceneController.OpenCredits");
+            Game.Run("frames 2");
+            var carrier = Live<Carrier>();
+            int finished = 0;
+            System.Action back = carrier.Finished;
+            carrier.Finished = () => { finished++; back(); };
+            Game.Run("call StorySceneController.OnContinuePressed");
+            Game.Run("call StorySceneController.OnContinuePressed");
+            Game.Run("frames 1");
+            Assert.Equal(("Title", 1), (Game.Run("scene"), finished));
         }
     }
 }

@@ -106,8 +106,10 @@ namespace Scorched.Scenes.Story
                 if (lastElement.position.y >= Camera.main.orthographicSize + lastElement.sizeDelta.y)
                 {
                     Running = false;
-                    if (Finished != null)
-                        Finished();
+                    Action finished = Finished;
+                    Finished = null;
+                    if (finished != null)
+                        finished();
                 }
             }
         }

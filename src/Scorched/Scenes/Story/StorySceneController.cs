@@ -64,8 +64,10 @@ namespace Scorched.Scenes.Story
         public void OnContinuePressed()
         {
             AudioController.Instance.PlaySound(Sound.click);
-            if (Carrier.Finished != null)
-                Carrier.Finished();
+            Action finished = Carrier.Finished;
+            Carrier.Finished = null;
+            if (finished != null)
+                finished();
         }
 
         private void Update()
