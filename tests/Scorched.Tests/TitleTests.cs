@@ -50,6 +50,8 @@ namespace Scorched.Tests
             Game.Run("wait 4");
             Assert.InRange(Live<SubTitleCtrl>().transform.localScale.y, 1.49f, 1.51f);
             Assert.True(Live<NameSelector>().gameObject.activeSelf);
+            Game.Run("call Title.SetTransparency 128");
+            Assert.All(Live<Title>().GetComponentsInChildren<Text>(), t => Assert.Equal(128 / 255f, t.color.a, 3));
 
             EnterName("");
             Assert.Equal(LangManager.GetText("Title.EmptyNameError"), Note());

@@ -35,7 +35,7 @@ public class TitleCharacter : MonoBehaviour
         for(int i=0;i<texts.Length;i++)
         {
             Color crt = texts[i].color;
-            crt.a = value;
+            crt.a = value / 255f;
             texts[i].color = crt;
         }
     }
