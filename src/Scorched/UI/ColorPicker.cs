@@ -27,8 +27,8 @@ namespace Scorched.UI
                 mousePos = Input.mousePosition;
             }
 
-            Vector3 s = Camera.main.ViewportToScreenPoint(this.transform.position);
-            Vector3 v = new Vector3(s.x + tex.width / 2f, s.y + tex.height / 2f, 0);
+            Vector3 s = Camera.main.WorldToScreenPoint(this.transform.position);
+            Vector3 v = new Vector3(s.x - tex.width / 2f, s.y - tex.height / 2f, 0);
             Vector2 pickCoordinate = mousePos - v;
 
             Debug.Log("CO: " + pickCoordinate);
