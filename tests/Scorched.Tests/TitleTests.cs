@@ -50,6 +50,8 @@ namespace Scorched.Tests
             Game.Run("wait 4");
             Assert.InRange(Live<SubTitleCtrl>().transform.localScale.y, 1.49f, 1.51f);
             Assert.True(Live<NameSelector>().gameObject.activeSelf);
+            Game.Run("call Title.SetTransparency 128");
+            Assert.All(Live<Title>().GetComponentsInChildren<Text>(), t => Assert.Equal(128 / 255f, t.color.a, 3));
 
             EnterName("");
             Assert.Equal(LangManager.GetText("Title.EmptyNameError"), Note());
@@ -111,6 +113,18 @@ namespace Scorched.Tests
             Assert.True(Live<Carrier>().transform.localPosition.y > start);
             Game.Run("wait 20");
             Assert.Equal("Title", Game.Run("scene"));
+
+            // Continue pressed twice goes back once
+            Game.Run("call TitleSceneController.OpenCredits");
+            Game.Run("frames 2");
+            var carrier = Live<Carrier>();
+            int finished = 0;
+            System.Action back = carrier.Finished;
+            carrier.Finished = () => { finished++; back(); };
+            Game.Run("call StorySceneController.OnContinuePressed");
+            Game.Run("call StorySceneController.OnContinuePressed");
+            Game.Run("frames 1");
+            Assert.Equal(("Title", 1), (Game.Run("scene"), finished));
         }
     }
 }

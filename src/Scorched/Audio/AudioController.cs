@@ -100,10 +100,10 @@ namespace Scorched.Audio
 				{
 					this.musicFading = false;
 					this.MusicPlayer.Stop();
-					// The volume is restored after stopping so the next track plays at the level
-					// set before the fade. The next frame sees the source idle and starts the new
+					// The volume is restored after stopping so the next track plays at the set
+					// MusicVolume. The next frame sees the source idle and starts the new
 					// list.
-					this.MusicPlayer.volume = this.musicPrevVolume;
+					this.MusicPlayer.volume = this.musicVolume;
 				}
 			}
 			else
@@ -220,7 +220,7 @@ namespace Scorched.Audio
 					return PlaySound(sound, dynaRange);
 				}
 
-				if (player.Source.isActiveAndEnabled &&  !player.Source.isPlaying && !player.External)
+				if (player.Source.isActiveAndEnabled &&  !player.Source.isPlaying && !player.Paused && !player.External)
 				{
 					//Load the sound
 					player.Source.clip = LoadSound(sound);
