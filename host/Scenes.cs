@@ -62,6 +62,8 @@ namespace Host
                 c.Carrier.transform.localPosition = new Vector3(0, 200, 0);
                 c.Carrier.Title.text = "Credits";
                 c.Carrier.Text.text = "Scorched";
+                c.ContinueButton.gameObject.AddComponent<ButtonFader>();
+                c.ContinueButton.onClick.AddListener(c.OnContinuePressed);
             });
         }
     }

@@ -114,15 +114,16 @@ namespace Scorched.Tests
             Game.Run("wait 20");
             Assert.Equal("Title", Game.Run("scene"));
 
-            // Continue pressed twice goes back once
+            // A tap shows Continue; pressed twice it goes back once
             Game.Run("call TitleSceneController.OpenCredits");
             Game.Run("frames 2");
             var carrier = Live<Carrier>();
             int finished = 0;
             System.Action back = carrier.Finished;
             carrier.Finished = () => { finished++; back(); };
-            Game.Run("call StorySceneController.OnContinuePressed");
-            Game.Run("call StorySceneController.OnContinuePressed");
+            Assert.Equal("", Game.Run("click 640 360"));
+            Game.Run("press ContinueButton");
+            Game.Run("press ContinueButton");
             Game.Run("frames 1");
             Assert.Equal(("Title", 1), (Game.Run("scene"), finished));
         }
