@@ -1,6 +1,6 @@
-// Stand-in for the engine's ad service (UnityEngine.Advertisements): an ad is always ready, and
-// showing one "plays" for a few seconds, then reports Finished through the caller's callback in a
-// later frame, as the service does. No ad is shown.
+// Stand-in for the engine's ad service (UnityEngine.Advertisements): an ad is ready (unless a test
+// says none is, NotReadyForTest), and showing one "plays" for a few seconds, then reports Finished
+// through the caller's callback in a later frame, as the service does. No ad is shown.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -17,8 +17,10 @@ namespace UnityEngine.Advertisements
     {
         public static bool isInitialized { get { return true; } }
         public static bool isShowing { get; private set; }
-        public static bool IsReady() { return true; }
-        public static bool IsReady(string placementId) { return true; }
+        /// <summary>For tests only: no ad is ready, as when offline.</summary>
+        internal static bool NotReadyForTest;
+        public static bool IsReady() { return !NotReadyForTest; }
+        public static bool IsReady(string placementId) { return !NotReadyForTest; }
         public const float Length = 2f;
 
         public static void Show(string placementId, ShowOptions options)

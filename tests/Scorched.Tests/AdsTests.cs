@@ -3,6 +3,7 @@ using Scorched.Audio;
 using Scorched.Core;
 using Scorched.Core.Data;
 using UnityEngine;
+using UnityEngine.Advertisements;
 using Xunit;
 
 namespace Scorched.Tests
@@ -11,7 +12,7 @@ namespace Scorched.Tests
     public class AdsTests
     {
         [Fact]
-        public void WatchingAnAdMutesTheAudioPaysTheRewardAndReturnsToTheCaller()
+        public void WatchingAnAdMutesTheAudioPaysTheRewardAndReturnsToTheCallerAsNoAdReadyDoesUnpaid()
         {
             using (HangarTests.Hangar())
             {
@@ -29,6 +30,22 @@ namespace Scorched.Tests
                 Assert.Equal("Hangar", Game.Run("scene"));
                 Assert.Equal(stash + Defaults.Get<float>("Defaults.AdsReward"), Session.Instance.ActiveMission.Player.Stash);
                 Assert.Equal((music, sound), (AudioController.Instance.MusicVolume, AudioController.Instance.SoundVolume));
+
+                // with no ad ready (as when offline) the scene goes back at once, unpaid, the audio restored
+                stash = Session.Instance.ActiveMission.Player.Stash;
+                Advertisement.NotReadyForTest = true;
+                try
+                {
+                    Game.Run("call HangarSceneController.OnStash");
+                    Game.Run("wait 1");
+                    Game.Run("press WatchAds");
+                    Game.Run("wait 0.5");
+                    Assert.Equal("Hangar", Game.Run("scene"));
+                }
+                finally { Advertisement.NotReadyForTest = false; }
+                Assert.Equal(stash, Session.Instance.ActiveMission.Player.Stash);
+                Assert.Equal((music, sound), (AudioController.Instance.MusicVolume, AudioController.Instance.SoundVolume));
+                Assert.Empty(Engine.Errors);
             }
         }
     }

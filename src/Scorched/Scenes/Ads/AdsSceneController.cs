@@ -44,23 +44,30 @@ namespace Scorched.Scenes.Ads
             AudioController.Instance.MusicVolume = 0;
             AudioController.Instance.SoundVolume = 0;
 
-            // If no ad is ready, HandleShowResult never runs, so the volumes stay muted and the
-            // scene does not return to its caller.
+            // If no ad is ready, it counts as a failed ad (a frame later, once SetUpScene has run):
+            // the volumes come back and the scene returns to its caller.
             if (Advertisement.IsReady( "rewardedVideo"))
             {
                 ShowOptions options = new ShowOptions { resultCallback = HandleShowResult};
                 Advertisement.Show("rewardedVideo", options);
             }
+            else
+                Invoke("NoAdReady", 0f);
         }
 
         /// <summary>
-        /// Must be called before StartScene runs, because HandleShowResult reads Caller and
-        /// Rewarded.
+        /// Called by the caller as the scene loads, right after StartScene and before
+        /// HandleShowResult, which reads Caller and Rewarded.
         /// </summary>
         public void SetUpScene(bool rewarded, Scene caller)
         {
             Rewarded = rewarded;
             Caller = caller;
+        }
+
+        private void NoAdReady()
+        {
+            HandleShowResult(ShowResult.Failed);
         }
 
         private void HandleShowResult(ShowResult result)
