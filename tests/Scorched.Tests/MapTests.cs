@@ -90,9 +90,14 @@ namespace Scorched.Tests
                 Game.Run("key RightArrow");
                 Assert.Equal(start + 458.9f, CameraX, 1);
 
+                var paths = Slices().Where(s => s.path.enabled).ToDictionary(s => s, s => s.path.sprite);
                 Game.Run("call MapController.OnBackToUnit");
+                Game.Run("frames 1");
                 Assert.Equal(start, CameraX);
                 MapSlice[] slices = Slices();
+                // a slice drawn again has let its old path's sprite and texture go
+                Assert.NotEmpty(slices.Where(s => paths.ContainsKey(s) && s.path.enabled));
+                Assert.All(slices.Where(s => paths.ContainsKey(s) && s.path.enabled), s => Assert.True(paths[s] == null && paths[s].texture == null));
                 Assert.Equal(Enumerable.Range(0, 10), slices.Select(s => s.Level.Index));
                 Assert.Equal(At(slices[0].stop), At(TitleTests.Live<MapTank>()));
                 Assert.Empty(Engine.Errors);
@@ -110,6 +115,21 @@ namespace Scorched.Tests
                 Click(slices[2].stop);
                 Assert.Equal(("Map", 0), (Game.Run("scene"), mission.LevelIndex));
                 Assert.Equal(LangManager.GetText("Map.BattleNotAvailable"), TitleTests.Live<Scorched.UI.QuickNote>().GetComponentInChildren<Text>(true).text);
+
+                // a click on an open form in front of the stop stays with the form
+                var form = Build.Root<Scorched.UI.Form>("Form", f =>
+                {
+                    f.gameObject.tag = "Form";
+                    f.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(100, 100);
+                    f.transform.position = slices[1].stop.transform.position + new Vector3(0, 0, -1);
+                });
+                Game.Run("frames 1");
+                form.CallIn();
+                Game.Run("wait 1");
+                Click(slices[1].stop);
+                Assert.Equal(("Map", true), (Game.Run("scene"), form.gameObject.activeSelf));
+                Game.Run("call MapController.CloseAllForm");
+                Game.Run("wait 1");
 
                 Click(slices[1].stop);
                 Assert.Equal(("Battle", 1, Session.MapTankMove.FORWARD), (Game.Run("scene"), mission.LevelIndex, Session.Instance.MapTankStatus));

@@ -73,12 +73,14 @@ namespace Scorched.Scenes.Map
 		    if (this.IsAnyFormActive)
 		    {
                 RaycastHit2D hit = this.RaycastForCollider(position, "Form");
-                // A click outside every form closes them, but the click still goes on to hit a map
-                // stop.
+                // A click on a form stays with it; a click outside every form closes them, but the
+                // click still goes on to hit a map stop.
                 if (hit == default(RaycastHit2D))
 		        {
                     this.CloseAllForm();
 		        }
+                else
+                    return;
 		    }
 
 			RaycastHit2D stopHit = this.RaycastForAllCollider(position, "MapStop");

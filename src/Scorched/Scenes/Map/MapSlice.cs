@@ -209,6 +209,12 @@ namespace Scorched.Scenes.Map
 			path.transform.localPosition = path_position;
 
 			this.path.enabled = true;
+			// The previous path's texture and sprite are released before new ones are made.
+			if (this.pathTexture != null)
+			{
+				Destroy(this.path.sprite);
+				Destroy(this.pathTexture);
+			}
 			// The path sprite uses one pixel per unit, so texture pixels match world units.
 			this.pathTexture = new Texture2D (width, height, TextureFormat.ARGB32, false);
 			this.pathTexture.filterMode = FilterMode.Point;
