@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Host;
 using Scorched.Communication;
@@ -7,6 +9,7 @@ using Scorched.Core;
 using Scorched.Core.Battle;
 using Scorched.Core.Data;
 using Scorched.Core.Player;
+using Scorched.Scenes;
 using Scorched.Scenes.Hangar;
 using Scorched.UI;
 using Scorched.Units;
@@ -50,6 +53,8 @@ namespace Scorched.Tests
         private static MissionPlayer Player { get { return Session.Instance.ActiveMission.Player; } }
         private static MissionPlayer Saved { get { return Persistent.Load<CareerMission>(LocalData.Instance.MissionNames[0], false).Player; } }
         private static CarouselCard Front() { return Engine.FindAll(typeof(CarouselCard)).Cast<CarouselCard>().Single(c => c.gameObject.activeSelf && c.transform.localScale.x == 1f); }
+        // The carousel card drawn over the others (the last in its parent).
+        private static CarouselCard OnTop() { return Engine.FindAll(typeof(CarouselCard)).Cast<CarouselCard>().Where(c => c.gameObject.activeSelf).OrderBy(c => c.transform.GetSiblingIndex()).Last(); }
         internal static FeatureCard Card(string name) { return Engine.FindAll(typeof(FeatureCard)).Cast<FeatureCard>().Single(c => c.gameObject.activeSelf && c.Name.text == name); }
 
         // A touch on a part's button.
@@ -86,11 +91,30 @@ namespace Scorched.Tests
                 Assert.Equal(1, Front().CardIndex);
                 Assert.Contains("Tank", Game.Run("get BuyForm.Description.text"));
                 Assert.True(TitleTests.Live<BuyForm>().gameObject.activeSelf);
-                Game.Run("call Carousel.Pull -300");
+                // The card coming in from the right is drawn over the front one only past halfway.
+                Game.Run("call Carousel.Pull -100");
+                Assert.Equal(1, OnTop().CardIndex);
+                Game.Run("call Carousel.Pull -200");
+                Assert.Equal(2, OnTop().CardIndex);
                 Game.Run("call Carousel.Release");
                 Game.Run("wait 1");
                 Assert.Equal(2, Front().CardIndex);
                 Assert.Contains("Cannon", Game.Run("get BuyForm.Description.text"));
+
+                // a Rocket's long feature row panned to its end; back on the Tank, its shorter row
+                // is brought back into view
+                Game.Set("Session.Instance.ActiveMission.Player.Stash", "100000");
+                Game.Run("drag 640 360 340 360");
+                Game.Run("wait 1");
+                BuyFront();
+                Assert.Equal(UnitType.Rocket, Player.ActiveUnit.Type);
+                Features features = TitleTests.Live<Features>();
+                for (int i = 0; i < 8; i++) Game.Run("key RightArrow");
+                Assert.InRange(Math.Abs(features.transform.localPosition.x), 250f, 300f);
+                Game.Run("drag 640 360 940 360");
+                Game.Run("wait 1");
+                Assert.Equal(UnitType.Tank, Player.ActiveUnit.Type);
+                Assert.InRange(Math.Abs(features.transform.localPosition.x), 0f, 3f);
                 Assert.Empty(Engine.Errors);
             }
         }
@@ -213,9 +237,9 @@ namespace Scorched.Tests
         }
 
         [Fact]
-        public void PlayerFormShowsStatsAndBadgesKeepsTheMultiplayerChoiceAndResetClearsTheSave()
+        public void PlayerFormShowsStatsAndBadgesRegistersKeepsTheMultiplayerChoiceAndResetClearsTheSave()
         {
-            using (Hangar())
+            using (var server = Hangar(s => s.Handle("{request:'create_user',user:{name:'dan@example.com',password:'x',vault:{}}}")))
             {
                 BuyFront();
                 Player.WonBattles = 12;
@@ -224,6 +248,17 @@ namespace Scorched.Tests
                 Game.Run("wait 1");
                 Assert.Equal(("Dan", "12"), (Game.Run("get PlayerForm.PlayerName.text"), Game.Run("get PlayerForm.WonBattles.text")));
                 Assert.Equal(new[] { 1f, 0.2f }, new[] { Badge.Won10, Badge.Won25 }.Select(b => Engine.FindAll(typeof(BadgeCtrl)).Cast<BadgeCtrl>().Single(c => c.Badge == b).Base.color.a));
+
+                // an e-mail already taken is refused and leaves no register record; another one registers
+                Game.Run("call PlayerForm.OnTabClick 3");
+                Game.Set("PlayerForm.Email.text", "dan@example.com");
+                Game.Set("PlayerForm.Password.text", "secret");
+                Game.Run("call PlayerForm.OnRegister");
+                Assert.Equal(LangManager.GetText("Error.301"), TitleTests.Note());
+                Game.Set("PlayerForm.Email.text", "dan2@example.com");
+                Game.Run("call PlayerForm.OnRegister");
+                for (int i = 0; i < 500 && !server.DocStores.Documents("register").Any(); i++) Thread.Sleep(10);
+                Assert.Equal(LocalData.Instance.LocalPlayer.UserKey, (string)server.DocStores.Documents("register").Single()["Userkey"]);
 
                 Game.Set("PlayerForm.Multiplayer.isOn", "false");
                 Assert.False(Persistent.Load<CareerMission>(LocalData.Instance.MissionNames[0], false).MultiplayerEnabled);
@@ -269,6 +304,33 @@ namespace Scorched.Tests
                 Assert.Contains("Ann - 700", TitleTests.Live<RankPanel>().GoldText.text);
                 Assert.Contains("01. Ann - 700", Game.Run("get ScoreBoardFoil.DailyList.text"));
                 Assert.Contains("01. Ann - 700", Game.Run("get ScoreBoardFoil.WeeklyList.text"));
+                // opened again, it shows the one rank panel of a Private once more
+                Game.Run("press ScoreBoardFoil");
+                Game.Run("wait 1");
+                Game.Run("press ScoreBoardButton");
+                Game.Run("wait 1");
+                Assert.Single(Engine.FindAll(typeof(RankPanel)), p => p.gameObject.activeInHierarchy);
+                Assert.Empty(Engine.Errors);
+            }
+        }
+
+        [Fact]
+        public void ALowStashOnEnteringTheHangarOffersTheCoinShopWithTheSetChance()
+        {
+            using (Hangar())
+            {
+                BuyFront();
+                string saved = Application.persistentDataPath + "/defaults18529.data";
+                foreach (int chance in new[] { 0, 100 })
+                {
+                    // no rating request in the way
+                    File.WriteAllText(saved, Regex.Replace(File.ReadAllText(saved).Replace("\"RatingReward\":500", "\"RatingReward\":0"), "\"CheckStashChance\":\\d+", "\"CheckStashChance\":" + chance));
+                    Defaults.Update();
+                    Game.Set("Session.Instance.ActiveMission.Player.Stash", "50");
+                    SceneController.Base.LoadScene(Scene.Hangar);
+                    Game.Run("wait 2");
+                    Assert.Equal(chance == 100, TitleTests.Note() == LangManager.GetText("Hangar.CheckStashQuestion"));
+                }
                 Assert.Empty(Engine.Errors);
             }
         }

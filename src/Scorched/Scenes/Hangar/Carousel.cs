@@ -419,7 +419,7 @@ namespace Scorched.Scenes.Hangar
 
             // A card moving into the front slot is drawn on top once it is past the midpoint, so
             // it overlaps the outgoing front card only from then on.
-            if (delta < 0 && fract < 0.5f && LeftPos == Carousel.Position.FRONT)
+            if (delta < 0 && fract > 0.5f && LeftPos == Carousel.Position.FRONT)
             {
                 transform.SetAsLastSibling();
             }

@@ -196,16 +196,20 @@ namespace Scorched.Scenes.Hangar
 
 			// Set limiters
 			float cameraWidth = Camera.main.orthographicSize * 2 * Camera.main.aspect;
-			// When all cards fit on screen both limiters are zero and PanCarousel does nothing.
+			// When all cards fit on screen the carousel is centred again, both limiters are zero
+			// and PanCarousel does nothing.
 			if (cameraWidth > cards.Count * (cardWidth + cardSpace))
 			{
 				leftLimiter = rightLimiter = 0;
+				transform.localPosition = new Vector3(0, transform.localPosition.y, transform.localPosition.z);
 				return;
 			}
 			// The limiters keep the carousel's panned x between the edge positions that bring the
 			// first or last card fully to a screen edge.
 			leftLimiter = cards[0].transform.localPosition.x - cardWidth / 2 + cameraWidth / 2;
 			rightLimiter = cards[cards.Count - 1].transform.localPosition.x + cardWidth / 2 - cameraWidth / 2;
+			// A position panned on an earlier, longer row is brought within the new limiters.
+			PanCarousel(0);
 		}
 
 		// <summary>

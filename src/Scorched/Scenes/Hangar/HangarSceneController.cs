@@ -143,7 +143,7 @@ namespace Scorched.Scenes.Hangar
 			ScoreBoard.Instance.CheckScoreBoards();
 
 			// Ask for store rate
-			if (!AskForStoreRate() && Session.Instance.ActiveMission.Player.Stash <= Defaults.Get<float>("Defaults.CheckStashLowLimit") && Defaults.Get<float>("Defaults.CheckStashChance") < Rnd.Range(0f, 100f))
+			if (!AskForStoreRate() && Session.Instance.ActiveMission.Player.Stash <= Defaults.Get<float>("Defaults.CheckStashLowLimit") && Rnd.Range(0f, 100f) < Defaults.Get<float>("Defaults.CheckStashChance"))
 				StartCoroutine(CheckStash());
 		}
 

@@ -183,6 +183,7 @@ namespace Scorched.Scenes.Hangar
             else
             {
                 QuickNote.Instance.ShowError(LangManager.GetText("Error." + response.code));
+                return;
             }
             LocalData.Instance.Save();
 

@@ -68,6 +68,9 @@ namespace Scorched.Scenes.Hangar
 		void PrepareStats( )
 		{
 			BattlesTitle.text = LangManager.GetText("ScoreBoard.BestWarriors");
+			// The panels of an earlier opening go back to the pool first.
+			foreach (RankPanel old in RankList.GetComponentsInChildren<RankPanel>(true))
+				ObjectPool.Instance.Recycle(old.gameObject);
 			if(ScoreBoard.Instance.LevelScoresAvailable == true)
 			{
 				int playerRank = ((int)Session.Instance.ActiveMission.Player.Rank);
