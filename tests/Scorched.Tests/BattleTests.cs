@@ -556,6 +556,16 @@ namespace Scorched.Tests
             Assert.InRange(heights[1499], 399, 401);
             Assert.True(heights.Zip(heights.Skip(1), (a, b) => a <= b).All(rising => rising));
 
+            // a hill: a unit's base (as a cannon's) is levelled to its higher side at either edge
+            def.Points = new System.Collections.Generic.List<IntVector2> { new IntVector2(0, 500), new IntVector2(250, 400), new IntVector2(500, 300), new IntVector2(750, 300), new IntVector2(1000, 300), new IntVector2(1250, 400), new IntVector2(1500, 500) };
+            Ground.Instance.InitGround(def);
+            foreach (int x in new[] { 10, 1470, 1490 })
+            {
+                int h = Math.Max(Ground.Instance.GetHeightAt(x - 20), Ground.Instance.GetHeightAt(x + 20)), begin = Math.Max(x - 20, 0);
+                Ground.Instance.PrepareUnitBase(x, h, 40);
+                Assert.All(Heights().Skip(begin).Take(Math.Min(x + 20, 1499) - begin), y => Assert.InRange(y, h - 1, h));
+            }
+
             // random curves within the limits, the same for the same seed
             foreach (GroundType type in new[] { GroundType.Bezier, GroundType.BalancedBezier })
             {

@@ -493,14 +493,12 @@ namespace Scorched.Scenes.Battle {
         begin = 0;
       }
       int end = xc + basewidth / 2;
-      if (end > texture.width) {
-        end = texture.width;
+      if (end >= texture.width) {
+        end = texture.width - 1;
       }
 
       // Erase color related stuff
       int beginHeight = colHeights[begin];
-      // colHeights[end] is read before clamping protects it, so end == width would index past the
-      // array.
       int endHeight = colHeights[end];
       for (int x = begin; x < end; x++) {
         if (colHeights[x] == height) {
@@ -523,7 +521,7 @@ namespace Scorched.Scenes.Battle {
       float slopeWidth = Math.Abs((begin - end) / 0.8f);
       if (beginHeight > endHeight) {
         Color color = texture.GetPixel(end, colHeights[end] - 1);
-        for (int x = end; x < end + slopeWidth; x++) {
+        for (int x = end; x < end + slopeWidth && x < texture.width; x++) {
           float aslope = (x - end) / slopeWidth;
           int diffHeight = (int)((beginHeight - endHeight) * aslope);
           diffHeight = (beginHeight - endHeight) - diffHeight;
@@ -531,20 +529,20 @@ namespace Scorched.Scenes.Battle {
             texture.SetPixel(x, y, color);
           }
         }
-        end += (int)slopeWidth;
+        end = Math.Min(end + (int)slopeWidth, texture.width - 1);
       } else {
-        // The left ramp is built from begin - slopeWidth, so start may be negative near the left
-        // edge.
+        // The left ramp is built from begin - slopeWidth; near the left edge only its part on the
+        // map is drawn.
         int start = (int)(begin - slopeWidth);
-        Color color = texture.GetPixel(start, colHeights[start] - 1);
-        for (int x = start; x < begin; x++) {
+        Color color = texture.GetPixel(Math.Max(start, 0), colHeights[Math.Max(start, 0)] - 1);
+        for (int x = Math.Max(start, 0); x < begin; x++) {
           float aslope = (x - start) / slopeWidth;
           int diffHeight = (int)((endHeight - beginHeight) * aslope);
           for (int y = colHeights[x]; y < colHeights[x] + diffHeight; y++) {
             texture.SetPixel(x, y, color);
           }
         }
-        begin -= (int)slopeWidth;
+        begin = Math.Max(begin - (int)slopeWidth, 0);
       }
 
       texture.Apply();
