@@ -603,6 +603,39 @@ namespace Scorched.Tests
             Assert.Equal(new[] { 15f, 6f, 6f, 55f }, new[] { me.ActiveWeapon.Ammo.Value, me.Fuel.Value, me.Parachute.Value, me.Armour.Value });
             Assert.Equal((4, 1), (me.StatBoxes, me.StatBooty));
             Assert.Equal(5, c.BattleProgress.Value);
+
+            // a type without a chance is never dropped: the one roll of a one-in-one set is fuel
+            Session.Instance.ActiveMission.ActiveLevel.Boxes.Types = new System.Collections.Generic.List<TypeDef>
+            {
+                new TypeDef { Type = BoxType.Ammo, Chance = 0, Amount = new[] { 5, 5 } },
+                new TypeDef { Type = BoxType.Fuel, Chance = 1, Amount = new[] { 5, 5 } },
+            };
+            for (int i = 0; i < 3; i++)
+            {
+                c.BoxManager.Drop();
+                Engine.FindAll(typeof(Box)).Cast<Box>().Where(b => b.gameObject.activeInHierarchy).OrderBy(b => b.GetUid()).Last().Hit(me);
+            }
+            Assert.Equal(15f, me.ActiveWeapon.Ammo.Value);
+            Assert.Empty(Engine.Errors);
+
+            // level 4 (two opponents): a box falling onto a wreck is not collected and expires as
+            // one on the ground
+            c = ToBattle(m => m.LevelIndex = 4);
+            Game.Run("wait 6");
+            Unit wreck = c.UnitManager.Units.First(u => u != c.UnitManager.PlayerUnit);
+            wreck.Crash(10);
+            wreck.Crash(10);
+            Assert.False(wreck.Alive);
+            var crate = ObjectPool.Instance.Spawn<Box>("Box", c.BoxManager.transform);
+            crate.BoxBlower = c.BoxManager.BoxBlower;
+            crate.Drop(BoxType.Fuel, 5, wreck.transform.localPosition.x * 100f / Ground.Instance.Width, false);
+            Game.Run("wait 1");
+            for (int i = 0; i < 900 && crate.GetComponent<Rigidbody2D>().velocity != Vector2.zero; i++) Game.Run("frames 1");
+            Assert.InRange(crate.transform.position.x, wreck.transform.position.x - 20, wreck.transform.position.x + 20);
+            Assert.True(crate.transform.position.y > wreck.transform.position.y + 5);
+            Assert.Equal(0, wreck.StatBoxes);
+            Game.Run("wait " + (Scorched.Core.Data.Defaults.Get<float>("Boxes.Expires") + 1));
+            Assert.False(crate.gameObject.activeSelf);
             Assert.Empty(Engine.Errors);
         }
     }

@@ -120,8 +120,8 @@ namespace Scorched.Scenes.Battle
         }
 
         /// <summary>
-        /// The first contact closes the parachute. A non-unit contact starts a single expiry timer;
-        /// after a pickup, further contacts are ignored.
+        /// The first contact closes the parachute. A contact that is not a live unit starts a single
+        /// expiry timer; after a pickup, further contacts are ignored.
         /// </summary>
         private void OnCollisionEnter2D(Collision2D ocollider)
         {
@@ -137,7 +137,7 @@ namespace Scorched.Scenes.Battle
                 Parachute.Close();
             }
 
-            if (ocollider.gameObject.tag == "Unit")
+            if (ocollider.gameObject.tag == "Unit" && ocollider.gameObject.GetComponent<Unit>().Alive)
                 Hit(ocollider.gameObject.GetComponent<Unit>());
             else if (crExpire == null)
                 crExpire = StartCoroutine(StartExpire());

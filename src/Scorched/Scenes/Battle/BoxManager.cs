@@ -63,7 +63,7 @@ namespace Scorched.Scenes.Battle {
         public void Drop() {
 
             // Picks a type by weighted chance: with chances 30 and 70, result is drawn from 0..99
-            // and values up to 30 select the first type.
+            // and values below 30 select the first type.
             float x = Rnd.Range(definition.LeftPosition, definition.RightPosition);
             int chance = 0;
             for (int i = 0; i < definition.Types.Count; i++) {
@@ -76,8 +76,8 @@ namespace Scorched.Scenes.Battle {
             for (int i = 0; i < definition.Types.Count; i++) {
                 j = i;
                 chance += definition.Types[i].Chance;
-                // If all chances are zero, result is 0 and the first type is taken.
-                if (result <= chance) break;
+                // If all chances are zero, no type passes and the last one is taken.
+                if (result < chance) break;
             }
 
             BoxType boxType = definition.Types[j].Type;
