@@ -479,9 +479,17 @@ namespace Scorched.Tests
             x += 100;
             h = after[x];
             shell.transform.localPosition = new Vector3(x, h);
+            Color ground = Ground.Instance.GetColorAt(x);
             Ground.Instance.Hit(shell.Unit, shell, 1f);
+            Explosion blast = Engine.FindAll(typeof(Explosion)).Cast<Explosion>().Single(e => e.gameObject.activeInHierarchy);
+            Assert.Equal(ground, blast.GetComponent<ParticleSystem>().main.startColor.color);
             Game.Run("wait 1");
             Assert.InRange(Ground.Instance.GetHeightAt(x), h - 11, h - 9);
+            // the pooled blast used again without a colour of its own takes the prefab's again
+            Game.Run("wait 0.5");
+            Assert.Same(blast, ObjectPool.Instance.Spawn<Explosion>("Explosion", Ground.Instance.transform));
+            blast.Ignition(Color.clear);
+            Assert.Equal(Resources.Load<GameObject>("Prefabs/Battle/Explosion").GetComponent<ParticleSystem>().main.startColor.color, blast.GetComponent<ParticleSystem>().main.startColor.color);
             Assert.Empty(Engine.Errors);
         }
 

@@ -7,16 +7,18 @@ namespace Scorched.Scenes.Battle {
     public class Explosion : MonoBehaviour {
 
         private ParticleSystem explosion;
+        private ParticleSystem.MinMaxGradient startColor;
 
         private void Awake() {
             explosion = GetComponent<ParticleSystem>();
+            startColor = explosion.main.startColor;
         }
 
 
         public void Ignition(Color color) {
             var main = explosion.main;
             // Color.clear means keep the prefab's start color.
-            if(color!=Color.clear)main.startColor = color;
+            main.startColor = color!=Color.clear ? color : startColor;
             explosion.Play();
             StartCoroutine(Recycle());
         }
