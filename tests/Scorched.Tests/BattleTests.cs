@@ -105,6 +105,8 @@ namespace Scorched.Tests
             Level level = Session.Instance.ActiveMission.ActiveLevel;
             Assert.Equal(level.Clouds.Count, first.CloudManager.transform.childCount);
             Assert.Equal(level.Stars == null, first.Sun.Tail.enabled);
+            // level 0 is calm: no wind blows, so none has a speed
+            Assert.Equal((Wind.Direction.None, 0f), (first.Wind.direction, first.Wind.speed));
             Assert.True(level.Units.Count > 1 && level.Units.Skip(1).All(u => u.Owner == Owner.AI));
             Assert.All(first.UnitManager.Units, u =>
             {

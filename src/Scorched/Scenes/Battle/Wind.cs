@@ -71,7 +71,8 @@ namespace Scorched.Scenes.Battle
             this.realDirection = direction;
             this.minimum = minimum;
             this.maximum = maximum;
-            // Speed is drawn even when the direction ends up None, unlike in Update.
+            // Speed is drawn even when the direction ends up None; a calm wind then drops it to
+            // zero, as in Update.
             this.speed = Rnd.Range(minimum, maximum);
 
             if (direction == Direction.Variable)
@@ -83,6 +84,11 @@ namespace Scorched.Scenes.Battle
             else
             {
                 this.direction = direction;
+            }
+
+            if (this.direction == Direction.None)
+            {
+                this.speed = 0;
             }
         }
 
