@@ -167,6 +167,7 @@ namespace Scorched.Tests
             {
                 Unit me = C.UnitManager.PlayerUnit;
                 Crate();
+                Crate();
                 Win();
                 Game.Run("wait 3");
                 BootyBoxFoil foil = C.BootyFoil;
@@ -179,6 +180,14 @@ namespace Scorched.Tests
                 BootyCard stop = foil.BootyWheel.GetComponentsInChildren<BootyCard>().OrderBy(k => k.Scale).Last();
                 Assert.Equal("Full service", stop.Value.text);
                 Assert.Equal((me.Armour.Maximum, me.Fuel.Maximum), (me.Armour.Value, me.Fuel.Value));
+                // the second crate is opened with the button that says so
+                Assert.Equal(LangManager.GetText("Result.OpenBox"), foil.ContinueButtonText.text);
+                Game.Run("call BootyBoxFoil.OnContinueClick");
+                Game.Run("wait 1");
+                Assert.True(foil.BootyCrate.enabled);
+                Assert.False(C.ResultFoil.gameObject.activeSelf);
+                Game.Run("call BootyBoxFoil.OnCrateClick");
+                Until(() => foil.BootyButtons.gameObject.activeSelf);
                 Assert.Equal(LangManager.GetText("Result.ButtonContinue"), foil.ContinueButtonText.text);
 
                 float stash = Player.Stash;
@@ -301,16 +310,23 @@ namespace Scorched.Tests
                 Amount[] parts = { me.Armour, me.Fuel, me.Parachute, me.ActiveWeapon.Ammo };
                 Amount[] others = me.Weapons.Where(w => w != me.ActiveWeapon).Select(w => w.Ammo).ToArray();
                 var seen = new HashSet<string>();
+                var shown = new List<string>();
                 for (int seed = 0; seed < 300; seed++)
                 {
                     foreach (Amount a in parts.Concat(others)) a.Value = a.Maximum - 1;
                     float stash = Player.Stash;
                     Rnd.SetSeed(seed);
                     Game.Run("call BootyBoxFoil.OnCrateClick");
+                    shown.AddRange(C.BootyFoil.BootyWheel.GetComponentsInChildren<BootyCard>().Select(k => k.Value.text));
                     seen.Add((Player.Stash - stash) + ":" + string.Concat(parts.Select((a, i) => a.Value == a.Maximum ? "AFPa"[i].ToString() : ""))
                              + (others.Length > 0 && others.All(a => a.Value == a.Maximum) ? "o" : ""));
                 }
                 Assert.Equal(new[] { "25:", "50:", "100:", "500:", "1000:", "0:A", "0:F", "0:P", "0:a", "0:AFPa" + (others.Length > 0 ? "o" : "") }.OrderBy(k => k), seen.OrderBy(k => k));
+                // the cards around the prize are drawn from the whole catalogue, its last entry too:
+                // that one shows no more rarely than the rarest other
+                string last = (string)JObject.Parse(Resources.Load<TextAsset>("BootyPrizes").text)["Prizes"].Last["Label"];
+                var shownCounts = shown.GroupBy(k => k).ToDictionary(g => g.Key, g => g.Count());
+                Assert.True(shownCounts[last] >= shownCounts.Where(k => k.Key != last).Min(k => k.Value));
                 Assert.Empty(Engine.Errors);
             }
         }

@@ -181,6 +181,13 @@ namespace Scorched.Scenes.Battle
         {
             AudioController.Instance.PlaySound(Sound.click, 0f);
 
+            if (Booty.BootyBoxes > 0)
+            {
+                BootyWheel.PullDown();
+                StartBootySequence();
+                return;
+            }
+
             ResultFoil.StartVictorySequence();
             gameObject.SetActive(false);
         }

@@ -125,13 +125,13 @@ namespace Scorched.Scenes.Battle
                         prizes.Add(item);
                 }
                 else
-                    prizes.Add(array[Rnd.Range(0, array.Count - 1)].ToObject<JObject>());
+                    prizes.Add(array[Rnd.Range(0, array.Count)].ToObject<JObject>());
             }
 
             // Swaps random pairs remainingCard times five.
             for (int i = 0; i < remainingCard * 5; i++)
             {
-                int p = Rnd.Range(0, prizes.Count - 1), q = Rnd.Range(0, prizes.Count - 1);
+                int p = Rnd.Range(0, prizes.Count), q = Rnd.Range(0, prizes.Count);
 
                 JObject swap = prizes[p];
                 prizes[p] = prizes[q];
