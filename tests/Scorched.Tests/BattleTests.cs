@@ -105,6 +105,8 @@ namespace Scorched.Tests
             Level level = Session.Instance.ActiveMission.ActiveLevel;
             Assert.Equal(level.Clouds.Count, first.CloudManager.transform.childCount);
             Assert.Equal(level.Stars == null, first.Sun.Tail.enabled);
+            // level 0 is calm: no wind blows, so none has a speed
+            Assert.Equal((Wind.Direction.None, 0f), (first.Wind.direction, first.Wind.speed));
             Assert.True(level.Units.Count > 1 && level.Units.Skip(1).All(u => u.Owner == Owner.AI));
             Assert.All(first.UnitManager.Units, u =>
             {
@@ -479,9 +481,17 @@ namespace Scorched.Tests
             x += 100;
             h = after[x];
             shell.transform.localPosition = new Vector3(x, h);
+            Color ground = Ground.Instance.GetColorAt(x);
             Ground.Instance.Hit(shell.Unit, shell, 1f);
+            Explosion blast = Engine.FindAll(typeof(Explosion)).Cast<Explosion>().Single(e => e.gameObject.activeInHierarchy);
+            Assert.Equal(ground, blast.GetComponent<ParticleSystem>().main.startColor.color);
             Game.Run("wait 1");
             Assert.InRange(Ground.Instance.GetHeightAt(x), h - 11, h - 9);
+            // the pooled blast used again without a colour of its own takes the prefab's again
+            Game.Run("wait 0.5");
+            Assert.Same(blast, ObjectPool.Instance.Spawn<Explosion>("Explosion", Ground.Instance.transform));
+            blast.Ignition(Color.clear);
+            Assert.Equal(Resources.Load<GameObject>("Prefabs/Battle/Explosion").GetComponent<ParticleSystem>().main.startColor.color, blast.GetComponent<ParticleSystem>().main.startColor.color);
             Assert.Empty(Engine.Errors);
         }
 
@@ -556,6 +566,16 @@ namespace Scorched.Tests
             Assert.InRange(heights[1499], 399, 401);
             Assert.True(heights.Zip(heights.Skip(1), (a, b) => a <= b).All(rising => rising));
 
+            // a hill: a unit's base (as a cannon's) is levelled to its higher side at either edge
+            def.Points = new System.Collections.Generic.List<IntVector2> { new IntVector2(0, 500), new IntVector2(250, 400), new IntVector2(500, 300), new IntVector2(750, 300), new IntVector2(1000, 300), new IntVector2(1250, 400), new IntVector2(1500, 500) };
+            Ground.Instance.InitGround(def);
+            foreach (int x in new[] { 10, 1470, 1490 })
+            {
+                int h = Math.Max(Ground.Instance.GetHeightAt(x - 20), Ground.Instance.GetHeightAt(x + 20)), begin = Math.Max(x - 20, 0);
+                Ground.Instance.PrepareUnitBase(x, h, 40);
+                Assert.All(Heights().Skip(begin).Take(Math.Min(x + 20, 1499) - begin), y => Assert.InRange(y, h - 1, h));
+            }
+
             // random curves within the limits, the same for the same seed
             foreach (GroundType type in new[] { GroundType.Bezier, GroundType.BalancedBezier })
             {
@@ -593,6 +613,39 @@ namespace Scorched.Tests
             Assert.Equal(new[] { 15f, 6f, 6f, 55f }, new[] { me.ActiveWeapon.Ammo.Value, me.Fuel.Value, me.Parachute.Value, me.Armour.Value });
             Assert.Equal((4, 1), (me.StatBoxes, me.StatBooty));
             Assert.Equal(5, c.BattleProgress.Value);
+
+            // a type without a chance is never dropped: the one roll of a one-in-one set is fuel
+            Session.Instance.ActiveMission.ActiveLevel.Boxes.Types = new System.Collections.Generic.List<TypeDef>
+            {
+                new TypeDef { Type = BoxType.Ammo, Chance = 0, Amount = new[] { 5, 5 } },
+                new TypeDef { Type = BoxType.Fuel, Chance = 1, Amount = new[] { 5, 5 } },
+            };
+            for (int i = 0; i < 3; i++)
+            {
+                c.BoxManager.Drop();
+                Engine.FindAll(typeof(Box)).Cast<Box>().Where(b => b.gameObject.activeInHierarchy).OrderBy(b => b.GetUid()).Last().Hit(me);
+            }
+            Assert.Equal(15f, me.ActiveWeapon.Ammo.Value);
+            Assert.Empty(Engine.Errors);
+
+            // level 4 (two opponents): a box falling onto a wreck is not collected and expires as
+            // one on the ground
+            c = ToBattle(m => m.LevelIndex = 4);
+            Game.Run("wait 6");
+            Unit wreck = c.UnitManager.Units.First(u => u != c.UnitManager.PlayerUnit);
+            wreck.Crash(10);
+            wreck.Crash(10);
+            Assert.False(wreck.Alive);
+            var crate = ObjectPool.Instance.Spawn<Box>("Box", c.BoxManager.transform);
+            crate.BoxBlower = c.BoxManager.BoxBlower;
+            crate.Drop(BoxType.Fuel, 5, wreck.transform.localPosition.x * 100f / Ground.Instance.Width, false);
+            Game.Run("wait 1");
+            for (int i = 0; i < 900 && crate.GetComponent<Rigidbody2D>().velocity != Vector2.zero; i++) Game.Run("frames 1");
+            Assert.InRange(crate.transform.position.x, wreck.transform.position.x - 20, wreck.transform.position.x + 20);
+            Assert.True(crate.transform.position.y > wreck.transform.position.y + 5);
+            Assert.Equal(0, wreck.StatBoxes);
+            Game.Run("wait " + (Scorched.Core.Data.Defaults.Get<float>("Boxes.Expires") + 1));
+            Assert.False(crate.gameObject.activeSelf);
             Assert.Empty(Engine.Errors);
         }
     }
