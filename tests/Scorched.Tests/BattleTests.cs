@@ -229,6 +229,23 @@ namespace Scorched.Tests
             Assert.False(me.Active);
             Assert.True(c.UnitManager.Units.Single(u => u.Active) != me);
             Assert.Empty(Engine.Errors);
+
+            // a climb steeper than the unit can take slows it down to stop it 5 seconds later; a
+            // new move meanwhile ends that wait, and drives on past it
+            c = ToBattle();
+            me = PlayerTurn(c);
+            side = me.transform.position.x < 0 ? 1 : -1;
+            DoubleTap(me.transform.position + new Vector3(side * 300, 150));
+            Game.Run("wait 1");
+            me.transform.rotation = Quaternion.Euler(0, 0, side * (me.ClimbingAngle + 10));
+            Game.Run("frames 10");
+            me.transform.rotation = Quaternion.identity;
+            DoubleTap(me.transform.position + new Vector3(side * me.UnitDef.Speed * 10, 150));
+            Game.Run("wait 6");
+            float driven = me.transform.position.x;
+            Game.Run("wait 1");
+            Assert.True(side * (me.transform.position.x - driven) > 10);
+            Assert.Empty(Engine.Errors);
         }
 
         [Fact]

@@ -204,7 +204,10 @@ namespace Scorched.Units
             // A pending stuck-engine release is run now, so its delayed stop cannot end the new
             // move.
             if (crStuckEngine != null)
+            {
+                StopCoroutine(crStuckEngine);
                 DoReleaseStuckEngine();
+            }
             audioPlayer.Play(0.5f);
 
             movingTargetX = x;
@@ -378,7 +381,8 @@ namespace Scorched.Units
             if (!animPitch.IsAnimating && audioPlayer.Source.pitch < 1.5f)
                 animPitch.StartAnimation(Animaton.AnimType.ConstantTime, 1f, 1.8f, 1);
             // Release ram
-            crStuckEngine = StartCoroutine(ReleaseStuckEngine());
+            if (crStuckEngine == null)
+                crStuckEngine = StartCoroutine(ReleaseStuckEngine());
         }
 
         private IEnumerator ReleaseStuckEngine()
