@@ -134,6 +134,23 @@ namespace Scorched.Tests
             var c = ToBattle();
             Unit me = PlayerTurn(c);
             Unit enemy = c.UnitManager.Units.First(u => u != me);
+            // with the trajectory shown (a private's levels), an aim out of the gun's limits shows
+            // none and fires nothing
+            LineRenderer trajectory = me.Weaponry.GetComponent<LineRenderer>();
+            float back = me.Direction == Unit.UnitDirection.Right ? -1 : 1;
+            Input.SetMousePosition(Screen(me.transform.position + new Vector3(0, 10)));
+            Input.SetMouseButton(0, true);
+            Game.Run("frames 1");
+            Input.SetMousePosition(Screen(me.Weaponry.transform.position + new Vector3(back * 60, -50)));
+            Game.Run("frames 1");
+            Assert.Equal(100, trajectory.positionCount);
+            Input.SetMousePosition(Screen(me.Weaponry.transform.position + new Vector3(back * 30, 80)));
+            Game.Run("frames 1");
+            Assert.Equal(0, trajectory.positionCount);
+            Input.SetMouseButton(0, false);
+            Game.Run("frames 1");
+            Assert.Null(Flying());
+
             // first at the ground in front of the enemy, then (next turn) at the enemy
             int x = (int)enemy.transform.localPosition.x + (me.transform.position.x < enemy.transform.position.x ? -60 : 60);
             int[] before = Heights();
@@ -160,6 +177,27 @@ namespace Scorched.Tests
             Assert.False(enemy.Alive);
             Assert.True(enemy.Wreckage.activeSelf);
             Assert.False(enemy.Components.activeSelf);
+            Assert.Empty(Engine.Errors);
+
+            // a touch held on a destroyed unit of the player's, while another of theirs fights
+            // on, does not take the wreck up to aim (nor zoom in on it)
+            c = ToBattle(m => m.LevelIndex = 4, battle: level => level.Units[2].Owner = Owner.Player);
+            Game.Run("wait 6");
+            Unit wreck = c.UnitManager.Units.Last(u => u.IsPlayerControlled);
+            wreck.Crash(10);
+            wreck.Crash(10);
+            Assert.False(wreck.Alive);
+            float size = Camera.main.orthographicSize;
+            Vector2 on = Screen(wreck.transform.position + new Vector3(0, 10));
+            Input.SetTouches(new Touch { position = on, phase = TouchPhase.Began });
+            Game.Run("frames 1");
+            Input.SetTouches(new Touch { position = on, phase = TouchPhase.Stationary });
+            Game.Run("wait 1");
+            Assert.Equal(size, Camera.main.orthographicSize);
+            Input.SetTouches(new Touch { position = on, phase = TouchPhase.Ended });
+            Game.Run("frames 1");
+            Input.SetTouches();
+            Assert.Null(Flying());
             Assert.Empty(Engine.Errors);
         }
 

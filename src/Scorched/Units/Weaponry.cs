@@ -202,7 +202,8 @@ namespace Scorched.Units
                     unit.SetAngle(a);
             }
 
-            DrawPrediction();
+            if (target.Valid)
+                DrawPrediction();
         }
 
         void DrawPrediction()

@@ -845,8 +845,8 @@ namespace Scorched.Scenes.Battle
                 if (hit.collider != null && hit.transform.tag == "Unit")
                 {
                     activeUnit = hit.transform.GetComponent<Unit>();
-                    // The touch path checks only player control, not Alive, on touch start.
-                    if (activeUnit.IsPlayerControlled)
+                    // Only a living, player-controlled unit starts aiming, as with the mouse.
+                    if (activeUnit.IsPlayerControlled && activeUnit.Alive)
                     {
                         return true;
                     }
