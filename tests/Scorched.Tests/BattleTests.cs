@@ -209,6 +209,9 @@ namespace Scorched.Tests
             Unit me = PlayerTurn(c);
             Unit enemy = c.UnitManager.Units.First(u => u != me);
             Assert.Equal(new[] { "Shell", "Big Shell" }, me.Weapons.Select(w => w.Name));
+            // panning sideways by key leaves the roller still
+            Game.Run("key LeftArrow");
+            Assert.Equal("Shell", me.ActiveWeapon.Name);
             Game.Run("key DownArrow");
             Assert.Equal("Big Shell", me.ActiveWeapon.Name);
             Assert.Equal("Big Shell", c.Dashboard.WeaponSelector.WeaponName.text);
@@ -228,6 +231,21 @@ namespace Scorched.Tests
             Fire(me, enemy.transform.position);
             Assert.Equal("Shell", Flying().name);
             Assert.Equal(shells - 1, me.ActiveWeapon.Ammo.Value);
+            Assert.Empty(Engine.Errors);
+
+            // two units of the player's with all their weapons: the roller steps on from the weapon
+            // of the unit whose turn it is
+            c = ToBattle(m => m.Player.ActiveUnit.Weapons[1].Grade++, battle: level => { level.Units[1].Owner = Owner.Player; level.Units[1].Weapons.ForEach(w => w.Grade = Math.Max(w.Grade, 1)); });
+            Unit first = PlayerTurn(c);
+            Game.Run("key DownArrow");
+            Assert.Equal("Big Shell", first.ActiveWeapon.Name);
+            Game.Run("call BattleSceneController.OnClickPassTurn");
+            Unit second = c.UnitManager.Units.Single(u => u.Active);
+            Assert.NotEqual(first, second);
+            Assert.Equal(second.Weapons[0].Name, c.Dashboard.WeaponSelector.WeaponName.text);
+            Game.Run("wait 0.5");
+            Game.Run("key DownArrow");
+            Assert.Equal(second.Weapons[1].Name, second.ActiveWeapon.Name);
             Assert.Empty(Engine.Errors);
         }
 

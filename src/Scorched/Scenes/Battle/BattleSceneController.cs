@@ -571,7 +571,10 @@ namespace Scorched.Scenes.Battle
                 // The keyboard path pans with the opposite sign to the drag path below, because
                 // for a drag the world delta already points opposite to the desired camera move.
                 CameraPan(-cameraDisplace.x * 1f);
-                RollerPan(cameraDisplace.y);
+                if (cameraDisplace.y != 0)
+                {
+                    RollerPan(cameraDisplace.y);
+                }
             }
 
             // For a drag, the raycast under the finger decides the target: background or box pans

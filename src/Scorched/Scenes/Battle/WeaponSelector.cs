@@ -97,12 +97,13 @@ namespace Scorched.Scenes.Battle
         }
 
         /// <summary>
-        /// weaponIndex is not set from the unit here, so rolling starts counting from index 0, not
-        /// from the current active weapon.
+        /// weaponIndex is set from the unit's active weapon, so rolling steps on from the weapon
+        /// shown.
         /// </summary>
         public void Init(Units.Unit unit)
         {
             this.Unit = unit;
+            this.weaponIndex = unit.Weapons.IndexOf(unit.ActiveWeapon);
 
             // display unit's active weapon
             this.ShowActiveWeapon(false);
