@@ -327,6 +327,20 @@ namespace Scorched.Tests
                 }
                 Assert.Empty(Engine.Errors);
             }
+
+            // level 4 with two units of the player's, the opponent between them: the last of the
+            // player's in the list destroyed, at its next shot it turns to the one still alive
+            var c4 = ToBattle(m => m.LevelIndex = 4, battle: level => level.Units[2].Owner = Owner.Player);
+            Game.Run("wait 5");
+            Unit wreck = c4.UnitManager.Units.Last(u => u.IsPlayerControlled), alive = c4.UnitManager.Units.First(u => u.IsPlayerControlled);
+            Unit opponent = c4.UnitManager.Units.Single(u => !u.IsPlayerControlled);
+            Assert.NotEqual(Math.Sign(wreck.transform.position.x - opponent.transform.position.x), Math.Sign(alive.transform.position.x - opponent.transform.position.x));
+            wreck.Crash(10);
+            wreck.Crash(10);
+            Assert.False(wreck.Alive);
+            Game.Run("wait 4");
+            Assert.Equal(alive.transform.position.x < opponent.transform.position.x ? Unit.UnitDirection.Left : Unit.UnitDirection.Right, opponent.Direction);
+            Assert.Empty(Engine.Errors);
         }
 
         [Fact]

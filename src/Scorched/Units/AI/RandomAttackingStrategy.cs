@@ -35,7 +35,7 @@ namespace Scorched.Units.AI
 
             foreach (var unit in environment.Units)
             {
-                if (!unit.IsPlayerControlled) continue;
+                if (!unit.IsPlayerControlled || !unit.Alive) continue;
                 targetUnit = unit;
 
                 if (targetUnit.transform.localPosition.x < Unit.transform.localPosition.x) Unit.TurnLeft(false);
