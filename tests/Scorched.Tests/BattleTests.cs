@@ -600,6 +600,12 @@ namespace Scorched.Tests
                 }
             }
 
+            // a clock ticking while the bar is hidden leaves its stars hidden too
+            Objective.Initialize(bar, ChallengeType.Survive);
+            bar.TimeBased = BattleProgress.TimeBase.Grow;
+            Game.Run("frames 2");
+            Assert.False(bar.Star1.enabled || bar.Star2.enabled || bar.Star3.enabled);
+
             // the clock out: surviving wins with three stars whatever the bar, the time challenge is lost
             foreach (var (type, result) in new[] { (ChallengeType.Survive, Result.Success), (ChallengeType.Time, Result.Failed) })
             {

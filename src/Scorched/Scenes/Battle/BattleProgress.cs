@@ -78,7 +78,8 @@ namespace Scorched.Scenes.Battle
                     value = 0;
                     OnDone.Invoke();
                 }
-                Refresh();
+                if (Base.enabled)
+                    Refresh();
             }
 
             // Counts seconds up to MaxValue; like Wane, landing exactly on MaxValue stops without
@@ -91,7 +92,8 @@ namespace Scorched.Scenes.Battle
                     value = MaxValue;
                     OnDone.Invoke();
                 }
-                Refresh();
+                if (Base.enabled)
+                    Refresh();
             }
         }
 
