@@ -136,6 +136,23 @@ namespace Scorched.Tests
             var c = ToBattle();
             Unit me = PlayerTurn(c);
             Unit enemy = c.UnitManager.Units.First(u => u != me);
+            // with the trajectory shown (a private's levels), an aim out of the gun's limits shows
+            // none and fires nothing
+            LineRenderer trajectory = me.Weaponry.GetComponent<LineRenderer>();
+            float back = me.Direction == Unit.UnitDirection.Right ? -1 : 1;
+            Input.SetMousePosition(Screen(me.transform.position + new Vector3(0, 10)));
+            Input.SetMouseButton(0, true);
+            Game.Run("frames 1");
+            Input.SetMousePosition(Screen(me.Weaponry.transform.position + new Vector3(back * 60, -50)));
+            Game.Run("frames 1");
+            Assert.Equal(100, trajectory.positionCount);
+            Input.SetMousePosition(Screen(me.Weaponry.transform.position + new Vector3(back * 30, 80)));
+            Game.Run("frames 1");
+            Assert.Equal(0, trajectory.positionCount);
+            Input.SetMouseButton(0, false);
+            Game.Run("frames 1");
+            Assert.Null(Flying());
+
             // first at the ground in front of the enemy, then (next turn) at the enemy
             int x = (int)enemy.transform.localPosition.x + (me.transform.position.x < enemy.transform.position.x ? -60 : 60);
             int[] before = Heights();
@@ -163,6 +180,27 @@ namespace Scorched.Tests
             Assert.True(enemy.Wreckage.activeSelf);
             Assert.False(enemy.Components.activeSelf);
             Assert.Empty(Engine.Errors);
+
+            // a touch held on a destroyed unit of the player's, while another of theirs fights
+            // on, does not take the wreck up to aim (nor zoom in on it)
+            c = ToBattle(m => m.LevelIndex = 4, battle: level => level.Units[2].Owner = Owner.Player);
+            Game.Run("wait 6");
+            Unit wreck = c.UnitManager.Units.Last(u => u.IsPlayerControlled);
+            wreck.Crash(10);
+            wreck.Crash(10);
+            Assert.False(wreck.Alive);
+            float size = Camera.main.orthographicSize;
+            Vector2 on = Screen(wreck.transform.position + new Vector3(0, 10));
+            Input.SetTouches(new Touch { position = on, phase = TouchPhase.Began });
+            Game.Run("frames 1");
+            Input.SetTouches(new Touch { position = on, phase = TouchPhase.Stationary });
+            Game.Run("wait 1");
+            Assert.Equal(size, Camera.main.orthographicSize);
+            Input.SetTouches(new Touch { position = on, phase = TouchPhase.Ended });
+            Game.Run("frames 1");
+            Input.SetTouches();
+            Assert.Null(Flying());
+            Assert.Empty(Engine.Errors);
         }
 
         [Fact]
@@ -173,6 +211,9 @@ namespace Scorched.Tests
             Unit me = PlayerTurn(c);
             Unit enemy = c.UnitManager.Units.First(u => u != me);
             Assert.Equal(new[] { "Shell", "Big Shell" }, me.Weapons.Select(w => w.Name));
+            // panning sideways by key leaves the roller still
+            Game.Run("key LeftArrow");
+            Assert.Equal("Shell", me.ActiveWeapon.Name);
             Game.Run("key DownArrow");
             Assert.Equal("Big Shell", me.ActiveWeapon.Name);
             Assert.Equal("Big Shell", c.Dashboard.WeaponSelector.WeaponName.text);
@@ -192,6 +233,21 @@ namespace Scorched.Tests
             Fire(me, enemy.transform.position);
             Assert.Equal("Shell", Flying().name);
             Assert.Equal(shells - 1, me.ActiveWeapon.Ammo.Value);
+            Assert.Empty(Engine.Errors);
+
+            // two units of the player's with all their weapons: the roller steps on from the weapon
+            // of the unit whose turn it is
+            c = ToBattle(m => m.Player.ActiveUnit.Weapons[1].Grade++, battle: level => { level.Units[1].Owner = Owner.Player; level.Units[1].Weapons.ForEach(w => w.Grade = Math.Max(w.Grade, 1)); });
+            Unit first = PlayerTurn(c);
+            Game.Run("key DownArrow");
+            Assert.Equal("Big Shell", first.ActiveWeapon.Name);
+            Game.Run("call BattleSceneController.OnClickPassTurn");
+            Unit second = c.UnitManager.Units.Single(u => u.Active);
+            Assert.NotEqual(first, second);
+            Assert.Equal(second.Weapons[0].Name, c.Dashboard.WeaponSelector.WeaponName.text);
+            Game.Run("wait 0.5");
+            Game.Run("key DownArrow");
+            Assert.Equal(second.Weapons[1].Name, second.ActiveWeapon.Name);
             Assert.Empty(Engine.Errors);
         }
 
@@ -231,6 +287,23 @@ namespace Scorched.Tests
             Assert.False(me.Active);
             Assert.True(c.UnitManager.Units.Single(u => u.Active) != me);
             Assert.Empty(Engine.Errors);
+
+            // a climb steeper than the unit can take slows it down to stop it 5 seconds later; a
+            // new move meanwhile ends that wait, and drives on past it
+            c = ToBattle();
+            me = PlayerTurn(c);
+            side = me.transform.position.x < 0 ? 1 : -1;
+            DoubleTap(me.transform.position + new Vector3(side * 300, 150));
+            Game.Run("wait 1");
+            me.transform.rotation = Quaternion.Euler(0, 0, side * (me.ClimbingAngle + 10));
+            Game.Run("frames 10");
+            me.transform.rotation = Quaternion.identity;
+            DoubleTap(me.transform.position + new Vector3(side * me.UnitDef.Speed * 10, 150));
+            Game.Run("wait 6");
+            float driven = me.transform.position.x;
+            Game.Run("wait 1");
+            Assert.True(side * (me.transform.position.x - driven) > 10);
+            Assert.Empty(Engine.Errors);
         }
 
         [Fact]
@@ -256,6 +329,20 @@ namespace Scorched.Tests
                 }
                 Assert.Empty(Engine.Errors);
             }
+
+            // level 4 with two units of the player's, the opponent between them: the last of the
+            // player's in the list destroyed, at its next shot it turns to the one still alive
+            var c4 = ToBattle(m => m.LevelIndex = 4, battle: level => level.Units[2].Owner = Owner.Player);
+            Game.Run("wait 5");
+            Unit wreck = c4.UnitManager.Units.Last(u => u.IsPlayerControlled), alive = c4.UnitManager.Units.First(u => u.IsPlayerControlled);
+            Unit opponent = c4.UnitManager.Units.Single(u => !u.IsPlayerControlled);
+            Assert.NotEqual(Math.Sign(wreck.transform.position.x - opponent.transform.position.x), Math.Sign(alive.transform.position.x - opponent.transform.position.x));
+            wreck.Crash(10);
+            wreck.Crash(10);
+            Assert.False(wreck.Alive);
+            Game.Run("wait 4");
+            Assert.Equal(alive.transform.position.x < opponent.transform.position.x ? Unit.UnitDirection.Left : Unit.UnitDirection.Right, opponent.Direction);
+            Assert.Empty(Engine.Errors);
         }
 
         [Fact]
@@ -522,6 +609,12 @@ namespace Scorched.Tests
                     Assert.Equal(stars, Objective.Instance.Challenge.GetStarCount());
                 }
             }
+
+            // a clock ticking while the bar is hidden leaves its stars hidden too
+            Objective.Initialize(bar, ChallengeType.Survive);
+            bar.TimeBased = BattleProgress.TimeBase.Grow;
+            Game.Run("frames 2");
+            Assert.False(bar.Star1.enabled || bar.Star2.enabled || bar.Star3.enabled);
 
             // the clock out: surviving wins with three stars whatever the bar, the time challenge is lost
             foreach (var (type, result) in new[] { (ChallengeType.Survive, Result.Success), (ChallengeType.Time, Result.Failed) })

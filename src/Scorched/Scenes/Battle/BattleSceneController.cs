@@ -571,7 +571,10 @@ namespace Scorched.Scenes.Battle
                 // The keyboard path pans with the opposite sign to the drag path below, because
                 // for a drag the world delta already points opposite to the desired camera move.
                 CameraPan(-cameraDisplace.x * 1f);
-                RollerPan(cameraDisplace.y);
+                if (cameraDisplace.y != 0)
+                {
+                    RollerPan(cameraDisplace.y);
+                }
             }
 
             // For a drag, the raycast under the finger decides the target: background or box pans
@@ -845,8 +848,8 @@ namespace Scorched.Scenes.Battle
                 if (hit.collider != null && hit.transform.tag == "Unit")
                 {
                     activeUnit = hit.transform.GetComponent<Unit>();
-                    // The touch path checks only player control, not Alive, on touch start.
-                    if (activeUnit.IsPlayerControlled)
+                    // Only a living, player-controlled unit starts aiming, as with the mouse.
+                    if (activeUnit.IsPlayerControlled && activeUnit.Alive)
                     {
                         return true;
                     }
