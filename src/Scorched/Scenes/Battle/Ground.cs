@@ -533,9 +533,9 @@ namespace Scorched.Scenes.Battle {
       } else {
         // The left ramp is built from begin - slopeWidth; near the left edge only its part on the
         // map is drawn.
-        int start = (int)(begin - slopeWidth);
-        Color color = texture.GetPixel(Math.Max(start, 0), colHeights[Math.Max(start, 0)] - 1);
-        for (int x = Math.Max(start, 0); x < begin; x++) {
+        int start = (int)(begin - slopeWidth), first = Math.Max(start, 0);
+        Color color = texture.GetPixel(first, colHeights[first] - 1);
+        for (int x = first; x < begin; x++) {
           float aslope = (x - start) / slopeWidth;
           int diffHeight = (int)((endHeight - beginHeight) * aslope);
           for (int y = colHeights[x]; y < colHeights[x] + diffHeight; y++) {
