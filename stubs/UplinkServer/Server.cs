@@ -255,7 +255,7 @@ namespace UplinkServer
         public RequestError(int code, string message) : base(message) { Code = code; }
     }
 
-    /// <summary>The codes used here, with the client's names (UplinkError in Uplink.2.cs).</summary>
+    /// <summary>The codes used here, with the client's names (UplinkError in UplinkError.cs).</summary>
     public static class ErrorCodes
     {
         public const int General = 1;                 // ERR_SYS_GENERAL

@@ -1,19 +1,6 @@
 namespace Wellaren.Uplink
 {
   /// <summary>
-  /// Connection state; UplinkMessage.Send sends only when it is Opened.
-  /// </summary>
-  public enum Status
-  {
-    Unknown,
-    Closed,
-    Connecting,
-    Opened,
-    Reconnection,
-    Error
-  }
-
-  /// <summary>
   /// Server error codes are grouped by hundreds or tens per subsystem, and these values must match
   /// the server's.
   /// </summary>
