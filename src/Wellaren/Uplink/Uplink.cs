@@ -103,7 +103,7 @@ namespace Wellaren.Uplink
         private readonly object handlersLock = new object();
         private int requestCounter = 0;
         private bool sendAppkey = true;
-        private bool heartBeat = true;
+        private bool heartBeatStopped = true;
         private Coroutine crHeartbeat;
         private JsonSerializer jserializer;
         private bool invokeOnOpen = false;
@@ -232,15 +232,15 @@ namespace Wellaren.Uplink
 
         private void ProcessBinaryMessage(byte[] data)
         {
-            byte[] ctext = QuickLZ.decompress(data);
+            byte[] decompressed = QuickLZ.decompress(data);
 
             float compressed   = data.Length;
-            float uncompressed = ctext.Length;
+            float uncompressed = decompressed.Length;
 
             // The ratio is compressed over uncompressed, e.g. 400 bytes expanding to 1000 logs
             // "40.00%".
             DebugLog("Uplink message compression ratio: " + (((compressed / uncompressed) * 100).ToString("#,##0.00")) + "%");
-            this.ProcessTextMessage(Encoding.UTF8.GetString(ctext));
+            this.ProcessTextMessage(Encoding.UTF8.GetString(decompressed));
         }
         private void ProcessTextMessage(string data)
         {
@@ -369,9 +369,9 @@ namespace Wellaren.Uplink
             if (this.crHeartbeat != null)
             {
                 StopCoroutine(this.crHeartbeat);
-                // The stopped loop cannot clear the flag itself; the next Send after Connect starts
+                // The stopped loop cannot set the flag itself; the next Send after Connect starts
                 // a new one.
-                this.heartBeat = true;
+                this.heartBeatStopped = true;
             }
             this.socket.Close();
             this.socket = null;
@@ -444,9 +444,9 @@ namespace Wellaren.Uplink
             }
 
             // The heartbeat starts on the first send, and on the next send after it has stopped.
-            if(this.HeartBeatInterval > 0 && this.heartBeat)
+            if(this.HeartBeatInterval > 0 && this.heartBeatStopped)
             {
-               this.heartBeat = false;
+               this.heartBeatStopped = false;
                this.crHeartbeat = StartCoroutine(HeartBeat());
             }
             return echo;
@@ -523,7 +523,7 @@ namespace Wellaren.Uplink
                 }
                 else
                 {
-                    this.heartBeat = true;
+                    this.heartBeatStopped = true;
                     break;
                 }
 
