@@ -37,7 +37,7 @@ namespace Wellaren.Uplink
 
       // Both result and error replies go to the same handler, so the latch is released either way.
       string requestId = Uplink.Instance.Send(request,
-                                              new Handler(new Action<T>(this.handler)), timeout);
+                                              new Handler(this.OnReply), timeout);
       // A null id means nothing was sent, so there is nothing to wait for.
       if (requestId == null)
       {
@@ -68,7 +68,7 @@ namespace Wellaren.Uplink
     /// Runs on whatever thread delivers the reply; Response is stored before Set so the waiting
     /// thread reads it after waking.
     /// </summary>
-    private void handler(T response)
+    private void OnReply(T response)
     {
       this.Response = response;
       this.latch.Set();
@@ -122,7 +122,7 @@ namespace Wellaren.Uplink
     {
       string json = JsonConvert.SerializeObject(new UplinkResponse {
         response = "error",
-        code = 10001,
+        code = Uplink.TimeoutError,
         echo = requestId,
         message = "Timeout Error",
       });
