@@ -118,10 +118,10 @@ namespace CyviLin.UI
 
                 if (action == Action.Hold)
                 {
-                    // This is the time elapsed since the press began, not the time remaining.
-                    float timeLeft = ActualTime - startOfAction;
+                    // The time elapsed since the press began
+                    float timeHeld = ActualTime - startOfAction;
 
-                    if (timeLeft >= longTouchThreshold)
+                    if (timeHeld >= longTouchThreshold)
                     {
                         // The status returns to Idle, so while the button stays down the next Hold
                         // starts a new gesture and the long click fires again.
@@ -155,15 +155,15 @@ namespace CyviLin.UI
             else
             {
                 // Without a camera the delta is in screen pixels. With one it is in world units.
-                Vector3 end;
+                Vector3 delta;
                 if (Camera == null)
-                    end = endOfAction - originOfAction;
+                    delta = endOfAction - originOfAction;
                 else
-                    end = Camera.ScreenToWorldPoint(endOfAction) - Camera.ScreenToWorldPoint(originOfAction);
+                    delta = Camera.ScreenToWorldPoint(endOfAction) - Camera.ScreenToWorldPoint(originOfAction);
 
                 // Hold calls reset originOfAction after each call, so this is the movement since
                 // the last frame, not since the press.
-                OnPan.Invoke(source, endOfAction, end);
+                OnPan.Invoke(source, endOfAction, delta);
                 status = Status.PanInProgress;
             }
         }

@@ -134,9 +134,9 @@ namespace Wellaren.Uplink
         {
             animBlink.StopAnimation();
             BlinkingActive = true;
-            Color32 tmp = Image.color;
-            tmp.a = 255;
-            Image.color = tmp;
+            Color32 color = Image.color;
+            color.a = 255;
+            Image.color = color;
         }
         void Update()
         {
