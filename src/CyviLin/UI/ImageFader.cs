@@ -33,13 +33,13 @@ namespace CyviLin.UI
 			gameObject.SetActive(true);
         	// Update only runs while the object is active, so SetActive comes first. A fade over a
         	// constant time goes from 0 to 255 alpha in Speed seconds.
-        	animFader.StartAnimation(Animaton.AnimType.ConstantTime, (byte)0, (byte)255, Speed);
+        	animFader.StartAnimation(Animaton.AnimType.ConstantTime, 0, 255, Speed);
     	}
 
     	public void FadeOut()
     	{
         	// Deactivates the object after the last alpha step, which also stops Update.
-        	animFader.StartAnimation(Animaton.AnimType.ConstantTime, (byte)255, (byte)0, Speed, () => gameObject.SetActive(false));
+        	animFader.StartAnimation(Animaton.AnimType.ConstantTime, 255, 0, Speed, () => gameObject.SetActive(false));
     	}
 	}
 }

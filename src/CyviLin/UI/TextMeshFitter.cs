@@ -111,7 +111,7 @@ namespace CyviLin.UI
                 end = text.Substring(index);
             }
 
-            int mid = (int) (begin.Length/2);
+            int mid = begin.Length/2;
             // Removes two characters before the midpoint. Example: "abcdefgh" gives mid 4, and
             // "ab"+"efgh" makes "abefgh". Text shorter than 4 characters loses what is before the
             // midpoint.

@@ -26,7 +26,7 @@ namespace CyviLin.Util
 
                 for (var s = 1; s <= segments; s++)
                 {
-                    var t = (float) s/(float) segments;
+                    var t = (float) s/segments;
                     drawingPoints.Add(CalculateBezierPoint(t, p0, p1, p2, p3));
                 }
             }

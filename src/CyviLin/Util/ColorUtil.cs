@@ -22,8 +22,8 @@ namespace CyviLin.Util
             string red, green, blue, alpha;
 
             red = color.r.ToString("X").ToUpper();
-            green = color.g.ToString("X").ToUpper(); ;
-            blue = color.b.ToString("X").ToUpper(); ;
+            green = color.g.ToString("X").ToUpper();
+            blue = color.b.ToString("X").ToUpper();
             alpha = color.a.ToString("X").ToUpper();
 
             while (red.Length < 2) red = "0" + red;
