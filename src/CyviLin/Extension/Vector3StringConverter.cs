@@ -24,9 +24,8 @@ namespace CyviLin.Extension
         {
             // Expects the "x,y,z" form that WriteJson produces. Fewer than three parts throws an
             // index error, and a null token value throws before the split.
-            var vector = reader.Value.ToString().Split(',');
-            var v = new Vector3(float.Parse(vector[0], CultureInfo.InvariantCulture),float.Parse(vector[1], CultureInfo.InvariantCulture),float.Parse(vector[2], CultureInfo.InvariantCulture));
-            return v;
+            var parts = reader.Value.ToString().Split(',');
+            return new Vector3(float.Parse(parts[0], CultureInfo.InvariantCulture),float.Parse(parts[1], CultureInfo.InvariantCulture),float.Parse(parts[2], CultureInfo.InvariantCulture));
         }
     }
 }

@@ -114,8 +114,7 @@ namespace CyviLin.Util
         public static void SetTransparency(CanvasGroup group, byte value)
         {
             // Maps 0 to 255 onto CanvasGroup alpha from 0 to 1.
-            float trans = value / 255f;
-            group.alpha = trans;
+            group.alpha = value / 255f;
         }
         #endregion
 

@@ -51,9 +51,7 @@ namespace CyviLin.Util
         // Display some text and restart the count if needed
         public void Display(string message)
         {
-            var m = new Message(this, message);
-
-            messages.Add(m);
+            messages.Add(new Message(this, message));
             // Keeps at most MaxLineCount messages by dropping the oldest.
             if (messages.Count > MaxLineCount)
             {
