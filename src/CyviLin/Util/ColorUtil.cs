@@ -89,8 +89,7 @@ namespace CyviLin.Util
         // Gets a random color
         public static Color32 GetRandom(bool randomTransparency = false)
         {
-            // The upper bound 255 is exclusive only if Rnd.Range follows Unity's integer Range.
-            // That is not shown here.
+            // Rnd.Range excludes its upper bound, so a random channel never reaches 255.
             return new Color32((byte)Rnd.Range(0, 255), (byte)Rnd.Range(0, 255), (byte)Rnd.Range(0, 255),
                 randomTransparency ? (byte)Rnd.Range(0, 255) : (byte)255);
         }

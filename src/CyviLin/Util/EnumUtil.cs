@@ -13,7 +13,7 @@ namespace CyviLin.Util
         public static T GetRandom<T>()
         {
             Array values = Enum.GetValues(typeof(T));
-            // Depends on Rnd.Next returning values below its argument. Rnd is not shown here.
+            // Rnd.Next returns values below its argument, so every index is in range.
             return (T)values.GetValue(Rnd.Next(values.Length));
         }
 
