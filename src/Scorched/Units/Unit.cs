@@ -399,20 +399,20 @@ namespace Scorched.Units
             if (Armour.Value <= 0)
                 Armour.Value = 1;
 
-            float strDmg;
+            float armourLoss;
             // Armour of 5 or more scales the armour loss by 5. Example: impact 30, armour 10,
             // modifier 1 gives an armour loss of 15 and a strength loss of 3.
             if (Armour.Value >= 5)
-                strDmg = 5 * impact / (Armour.Value * GetArmourModifier());
+                armourLoss = 5 * impact / (Armour.Value * GetArmourModifier());
             else
-                strDmg = impact / (Armour.Value * GetArmourModifier());
+                armourLoss = impact / (Armour.Value * GetArmourModifier());
 
-            float armDmg = impact / (Armour.Value * GetArmourModifier());
+            float strengthLoss = impact / (Armour.Value * GetArmourModifier());
 
             // Armour
-            if (Armour.Value - strDmg > 1)
+            if (Armour.Value - armourLoss > 1)
             {
-                AdjustArmour(-strDmg);
+                AdjustArmour(-armourLoss);
             }
             else
             {
@@ -427,9 +427,9 @@ namespace Scorched.Units
             strenghtAtDie = Strength.Percent;
 
             // Strength
-            if (Strength.Value - armDmg > 0)
+            if (Strength.Value - strengthLoss > 0)
             {
-                AdjustStrength(-armDmg);
+                AdjustStrength(-strengthLoss);
             }
             else
             {
