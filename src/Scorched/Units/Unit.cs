@@ -41,7 +41,7 @@ namespace Scorched.Units
                     {
                         AudioController.Instance.PlaySound(Sound.voice_ready);
                         // The "you're next" note is skipped on the first activation and shown only
-                        // while the player's rank is below Rank.I.
+                        // while the player's rank is below Lance Corporal.
                         if (!FirstActivate && Session.Instance.ActiveMission.Player.Rank < Core.Player.Rank.Lance_Corporal)
                         {
                             QuickNote.Instance.ShowNote("Battle.YoureNext");
@@ -245,7 +245,7 @@ namespace Scorched.Units
 
         public Color32 GetColor()
         {
-            return (Color32)Components.GetComponentInChildren<SpriteRenderer>().color;
+            return Components.GetComponentInChildren<SpriteRenderer>().color;
         }
         #endregion
 
@@ -387,7 +387,7 @@ namespace Scorched.Units
             }
             else
             {
-                NotifyStrategy(Notification.UnitCrash); ;
+                NotifyStrategy(Notification.UnitCrash);
             }
         }
 
