@@ -132,9 +132,9 @@ namespace Scorched.Units
         }
         #endregion
         #region OnCollision
-        private void OnCollisionEnter2D(Collision2D _collider)
+        private void OnCollisionEnter2D(Collision2D collision)
         {
-            if (_collider.gameObject.tag == "Ground")
+            if (collision.gameObject.tag == "Ground")
             {
                 onGround = true;
                 if (isFalling)
@@ -156,9 +156,9 @@ namespace Scorched.Units
             }
         }
 
-        private void OnCollisionExit2D(Collision2D _collider)
+        private void OnCollisionExit2D(Collision2D collision)
         {
-            if (_collider.gameObject.tag == "Ground")
+            if (collision.gameObject.tag == "Ground")
                 onGround = false;
         }
 
