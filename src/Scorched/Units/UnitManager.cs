@@ -43,10 +43,10 @@ namespace Scorched.Units
             Units = new List<Unit>();
             var defs = level.Units;
             int count = defs.Count;
-            bool cbChallenge = false;
+            bool hasCastle = false;
             if (Objective.Instance.Challenge.Type == ChallengeType.Destroy)
             {
-                cbChallenge = true;
+                hasCastle = true;
                 count++;
             }
 
@@ -58,10 +58,10 @@ namespace Scorched.Units
             for (int i = 0; i < count; i++)
             {
                 // The castle slot does not use a def, so n only advances for real units.
-                if (cbChallenge && i == count / 2)
+                if (hasCastle && i == count / 2)
                 {
-                    var box = (DestroyChallenge)Objective.Instance.Challenge;
-                    CastleBuilder.Build(box.BoxCount, x);
+                    var challenge = (DestroyChallenge)Objective.Instance.Challenge;
+                    CastleBuilder.Build(challenge.BoxCount, x);
                 }
                 else
                 {
@@ -192,13 +192,13 @@ namespace Scorched.Units
         /// A negative min means the weapon starts empty. Otherwise the starting ammo is
         /// Rnd.Range(min, max), and Maximum is always max.
         /// </summary>
-        public static void AddWeapon(UnitDef unit, int grade, string name, int min, int max)
+        public static void AddWeapon(UnitDef def, int grade, string name, int min, int max)
         {
             Weapon weapon = Armament.WeaponFactory.Instance.GetWeapon(name);
             weapon.Ammo.Maximum = max;
             weapon.Ammo.Value = min < 0 ? 0 : Rnd.Range(min, (int)weapon.Ammo.Maximum);
             weapon.Grade = grade;
-            unit.Weapons.Add(weapon);
+            def.Weapons.Add(weapon);
         }
     }
 }
