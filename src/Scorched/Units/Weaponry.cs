@@ -67,14 +67,14 @@ namespace Scorched.Units
             // The aim point in texture pixels around the centre, with y mirrored. DrawTarget
             // negates it back.
             float py = extradius - (point.y - transform.position.y) - extradius / 2;    // local point
-            float px = point.x - transform.position.x + extradius / 2; ;
+            float px = point.x - transform.position.x + extradius / 2;
 
             // calculate angle
-            float a = Mathf.Atan2(py - oy, ox - px) * Mathf.Rad2Deg;
+            float angle = Mathf.Atan2(py - oy, ox - px) * Mathf.Rad2Deg;
 
             // rotate point to match orientation
             Vector3 rot = new Vector3(ox, oy);
-            // Rotating by the unit's tilt makes pa relative to the unit's body. a stays the
+            // Rotating by the unit's tilt makes pa relative to the unit's body. angle stays the
             // unrotated angle, and that is what is stored and applied.
             point = Quaternion.Euler(unit.transform.eulerAngles) * (new Vector3(px, py) - rot) + rot;
             px = point.x;
@@ -121,7 +121,7 @@ namespace Scorched.Units
                 RemovePrediction();
             }
 
-            float l = Mathf.Sqrt(Mathf.Pow(px - ox, 2) + Mathf.Pow(py - oy, 2));
+            float length = Mathf.Sqrt(Mathf.Pow(px - ox, 2) + Mathf.Pow(py - oy, 2));
 
 
             TextureUtil.FillUp(texture, Color.clear);
@@ -136,41 +136,41 @@ namespace Scorched.Units
             }
 
             // guide dots along the aim line
-            if (l > 50f)
+            if (length > 50f)
             {
-                // s is the fraction of the line where a dot 50 pixels out lies. Example: l = 200
+                // s is the fraction of the line where a dot 50 pixels out lies. Example: length = 200
                 // gives s = 0.25.
-                float s = 50 / l;
+                float s = 50 / length;
                 float x = (1f - s) * ox + s * px;
                 float y = (1f - s) * oy + s * py;
                 TextureUtil.DrawCircle(texture, (int)x, (int)y, 3, Color.yellow);
             }
-            if (l > 100f)
+            if (length > 100f)
             {
-                float s = 100 / l;
+                float s = 100 / length;
                 float x = (1f - s) * ox + s * px;
                 float y = (1f - s) * oy + s * py;
                 TextureUtil.DrawCircle(texture, (int)x, (int)y, 3, Color.yellow);
             }
-            if (l > 150f)
+            if (length > 150f)
             {
-                float s = 150 / l;
+                float s = 150 / length;
                 float x = (1f - s) * ox + s * px;
                 float y = (1f - s) * oy + s * py;
                 TextureUtil.DrawCircle(texture, (int)x, (int)y, 3, Color.yellow);
             }
 
-            // Power grows linearly up to 200 pixels, so l = 100 gives 50. Longer aims are cut to
+            // Power grows linearly up to 200 pixels, so length = 100 gives 50. Longer aims are cut to
             // 200 pixels at power 100.
-            if (l <= radius / 2)
+            if (length <= radius / 2)
             {
                 TextureUtil.DrawLine(texture, (int)ox, (int)oy, (int)px, (int)py, endpointColor, 3, 10, 5);
                 DrawTarget(Target, px, py, radius / 2, endpointColor);
                 // An invalid aim leaves the last valid angle, power and point stored.
                 if (target.Valid)
                 {
-                    target.Angle = a;
-                    target.Power = (l / (radius / 2) * 100);
+                    target.Angle = angle;
+                    target.Power = (length / (radius / 2) * 100);
                     target.tx = px;
                     target.ty = py;
                 }
@@ -178,14 +178,14 @@ namespace Scorched.Units
             else
             {
 
-                float s = 1f * (radius / 2) / l;
+                float s = (radius / 2) / length;
                 float x = (1 - s) * ox + s * px;
                 float y = (1 - s) * oy + s * py;
                 TextureUtil.DrawLine(texture, (int)ox, (int)oy, (int)x, (int)y, endpointColor, 3, 10, 5);
                 DrawTarget(Target, x, y, radius / 2, endpointColor);
                 if (target.Valid)
                 {
-                    target.Angle = a;
+                    target.Angle = angle;
                     target.Power = 100;
                     target.tx = x;
                     target.ty = y;
@@ -197,9 +197,9 @@ namespace Scorched.Units
             {
                 // A left-facing unit is given the angle shifted by 180.
                 if (unit.Direction == Unit.UnitDirection.Left)
-                    unit.SetAngle(a - 180);
+                    unit.SetAngle(angle - 180);
                 else
-                    unit.SetAngle(a);
+                    unit.SetAngle(angle);
             }
 
             if (target.Valid)
