@@ -36,8 +36,8 @@ namespace Scorched.Units.AI
             Unit.UnsubscribeForUpdate(Update);
             if (Unit.Alive)
             {
-                var Projectile = ObjectPool.Instance.Spawn<Projectile>(Unit.ActiveWeapon.PrefabName, Ground.Instance.transform);
-                Projectile.Shoot(Unit, Unit.Direction == Unit.UnitDirection.Left ? -Power : Power, false);
+                var projectile = ObjectPool.Instance.Spawn<Projectile>(Unit.ActiveWeapon.PrefabName, Ground.Instance.transform);
+                projectile.Shoot(Unit, Unit.Direction == Unit.UnitDirection.Left ? -Power : Power, false);
             }
             Unit.ClearActiveCommand(this);
             SceneController.Instance<BattleSceneController>().Controller.Next(false);

@@ -49,8 +49,7 @@ namespace Scorched.Units.AI
             float power = Rnd.Range(40f, 100f);
 
             Unit.ActiveWeapon = Unit.Weapons[Rnd.Range(0, Unit.Weapons.Count)];
-            var c = new FireCommand() { Angle = angle, Power = power };
-            SendCommand(c);
+            SendCommand(new FireCommand() { Angle = angle, Power = power });
         }
 
         public override void Notify(Notification notification, Vector3 position = default(Vector3))

@@ -11,8 +11,7 @@ namespace Scorched.Units.AI
         {
             if (!Moved)
             {
-                var m = new MoveCommand() { Position = 20f };
-                SendCommand(m);
+                SendCommand(new MoveCommand() { Position = 20f });
                 Moved = true;
             }
         }
