@@ -25,8 +25,7 @@ namespace Scorched.Units.Armament
         protected override void HitZenith()
         {
             base.HitZenith();
-            var sprite = Resources.Load<Sprite>("Images/Weapons/rocket");
-            render.sprite = sprite;
+            render.sprite = Resources.Load<Sprite>("Images/Weapons/rocket");
 
             // Rockets are made in pairs around the parent's velocity: factors 1.2 and 0.8, then
             // 1.4 and 0.6. An odd count skips the last slower one.
@@ -51,10 +50,10 @@ namespace Scorched.Units.Armament
             }
         }
 
-        private void CreateSubRocket(Guid UID, Vector2 velocity, float kick)
+        private void CreateSubRocket(Guid uid, Vector2 velocity, float factor)
         {
             var projectile = CyviLin.Util.ObjectPool.Instance.Spawn<Projectile>("Rocket", Ground.Instance.transform);
-            projectile.UID = UID;
+            projectile.UID = uid;
             projectile.Unit = Unit;
             // Takes the unit's current active weapon, not this projectile's Weapon.
             projectile.Weapon = Unit.ActiveWeapon;
@@ -67,7 +66,7 @@ namespace Scorched.Units.Armament
             projectile.transform.rotation = transform.rotation;
             projectile.body.simulated = true;
 
-            projectile.body.velocity = new Vector2(velocity.x * kick, velocity.y * kick);
+            projectile.body.velocity = new Vector2(velocity.x * factor, velocity.y * factor);
         }
         protected override void Dissolve()
         {
