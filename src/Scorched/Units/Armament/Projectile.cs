@@ -122,7 +122,7 @@ namespace Scorched.Units.Armament
             // Speed is scaled by 10 along local x and then rotated to the muzzle angle. For
             // example, speed 5 at 30° gives about (43.3, 25).
             Vector2 force = new Vector2(speed * 10, 0);
-            Vector2 q = Quaternion.AngleAxis(transform.eulerAngles.z, Vector3.forward) * (Vector3)force;
+            Vector2 q = Quaternion.AngleAxis(transform.eulerAngles.z, Vector3.forward) * force;
             body.velocity = new Vector2(q.x, q.y);
 
 
