@@ -196,7 +196,7 @@ namespace Scorched.Units.Armament
 
 
             // Truncated to int. For example, Dashboard.Height 100 with camera y 0 gives 599.
-            screenTopEdge = (int)(700f - Dashboard.Height + Camera.main.transform.localPosition.y - 0.25f);
+            screenTopEdge = (int)(Config.MaintainedGameAreaHeight - Dashboard.Height + Camera.main.transform.localPosition.y - 0.25f);
 
             // While the shell is above the visible top, a tracker marks its x at the edge. It is
             // recycled once the shell comes back down.
