@@ -122,7 +122,7 @@ namespace Scorched.Units.Armament
             // Speed is scaled by 10 along local x and then rotated to the muzzle angle. For
             // example, speed 5 at 30° gives about (43.3, 25).
             Vector2 force = new Vector2(speed * 10, 0);
-            Vector2 q = Quaternion.AngleAxis(transform.eulerAngles.z, Vector3.forward) * (Vector3)force;
+            Vector2 q = Quaternion.AngleAxis(transform.eulerAngles.z, Vector3.forward) * force;
             body.velocity = new Vector2(q.x, q.y);
 
 
@@ -196,7 +196,7 @@ namespace Scorched.Units.Armament
 
 
             // Truncated to int. For example, Dashboard.Height 100 with camera y 0 gives 599.
-            screenTopEdge = (int)(700f - Dashboard.Height + Camera.main.transform.localPosition.y - 0.25f);
+            screenTopEdge = (int)(Config.MaintainedGameAreaHeight - Dashboard.Height + Camera.main.transform.localPosition.y - 0.25f);
 
             // While the shell is above the visible top, a tracker marks its x at the edge. It is
             // recycled once the shell comes back down.
