@@ -83,11 +83,11 @@ namespace Scorched.Core.Data
 			localData.BattleHelpFoilNeeded = true;
 			localData.HangarHelpFoilNeeded = true;
 
-			localData.Language		    = (Language)Enum.Parse(typeof(Language), "English");
+			localData.Language		    = (Language)Enum.Parse(typeof(Language), Config.DefaultLanguage);
 			localData.GamePurchased		= false;
 			localData.SpentMoney		= 0;
-			localData.MusicVolume		= 0.7f;
-			localData.SoundVolume		= 0.6f;
+			localData.MusicVolume		= Config.DefaultMusicVolume;
+			localData.SoundVolume		= Config.DefaultSoundVolume;
             localData.MissionNames      = new List<string>();
 			localData.MissionNames.Add(Mission.ReadFromDefault("career").PersistentName);
 			localData.GameStarts		= 0;
