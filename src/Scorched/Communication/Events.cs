@@ -46,7 +46,7 @@ namespace Scorched.Communication
 			container.Add(obj);
 			// The check runs after adding, so a batch goes out on the 26th event. Fewer events
 			// stay in memory until Send is called directly.
-			if (container.Count > 25)
+			if (container.Count > Config.EventContainerMaxCapacity)
 			{
 				Send();
 			}
@@ -68,7 +68,7 @@ namespace Scorched.Communication
 			JObject info = new JObject();
 			info.Add ("Start", start.ToString ());
 			info.Add ("Started", LocalData.Instance.GameStarts);
-			info.Add ("Version", "1.4." + 522);
+			info.Add ("Version", Config.Version + "." + Config.Revision);
 			info.Add ("Defaults", Defaults.Get<string>("Version"));
 			// ExternalIp is recorded only when localIp is present.
 			if (localIp != null)
