@@ -173,7 +173,7 @@ namespace Scorched.Core.Data
 			for (int i = 0; i < text.Length; i++)
 			{
 				int unicode = Convert.ToInt32(text[i]);
-				unicode ^= 1970;
+				unicode ^= Config.CryptKey;
 				newText += char.ConvertFromUtf32(unicode);
 			}
 			return newText;
