@@ -44,7 +44,7 @@ namespace Scorched.Core {
         public string Description { get; set; }
 
         [JsonIgnore]
-        public string PersistentName { get { return string.Format("/scorched_{0}.mission", Id); } }
+        public string PersistentName { get { return string.Format(Config.MissionFilePrefix, Id); } }
 
         public bool MultiplayerEnabled { get; set; }
 

@@ -37,13 +37,13 @@ namespace Scorched.Core.Data
 
 		public static void Update()
 		{
-			instance = Persistent.Load<Defaults>("/defaults18529.data", false);
+			instance = Persistent.Load<Defaults>(Config.DefaultsFileName, false);
 			if(instance==null || Config.Development) 
 			{
 				instance = new Defaults();
 			}
 
-			instance.Save("/defaults18529.data", false);
+			instance.Save(Config.DefaultsFileName, false);
 		}
 
 		public static T Get<T>(string id)

@@ -50,11 +50,11 @@ namespace Scorched.Core.Data
 		{
 			instantiation = true;
 
-            instance = Load<LocalData>("/scorched_local.data", true);			
+            instance = Load<LocalData>(Config.LocalDataFileName, true);			
 			if (instance == null)
 			{
 				instance = CreateNew();
-				instance.Save("/scorched_local.data", true);
+				instance.Save(Config.LocalDataFileName, true);
 			}
 
             instance.ValuesUpgrade();
