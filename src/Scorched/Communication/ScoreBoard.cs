@@ -455,8 +455,8 @@ namespace Scorched.Communication
             if (this.LevelScores == null) return null;
 
             // get the level indexes allocated to this Rank
-            int minLevel = ((int)rank * 10);
-            int maxLevel = minLevel + 10;
+            int minLevel = ((int)rank * Scorched.Core.Battle.LevelData.LevelPerRank);
+            int maxLevel = minLevel + Scorched.Core.Battle.LevelData.LevelPerRank;
 
             var collectors = new Dictionary<string, ScoreCollector>();
             for (int i = minLevel; i < maxLevel; i++)
