@@ -26,8 +26,7 @@ namespace Scorched.Core {
                     playerUnits++;
                 }
             }
-            float ltime = Defaults.Get<float>("Calculation.TimePerUnit") * (level.Units.Count - playerUnits);
-            return ltime;
+            return Defaults.Get<float>("Calculation.TimePerUnit") * (level.Units.Count - playerUnits);
         }
 
         public static Booty CareerBattlePrizeCalculation(List<Unit> playerUnits) {
@@ -62,9 +61,8 @@ namespace Scorched.Core {
 
         public static float CalcWeaponPower(int grade, float power) {
             // Grade 1 is the base power, and each further grade adds one increment.
-            float ctotal = (grade - 1) * Defaults.Get<float>("Calculation.WeaponPowerIncrement");
-            float ctotal2 = ctotal + power;
-            return ctotal2;
+            float gradePower = (grade - 1) * Defaults.Get<float>("Calculation.WeaponPowerIncrement");
+            return gradePower + power;
         }
 
         public static float GetPriceOfNextGrade(Weapon weapon) {
@@ -78,8 +76,7 @@ namespace Scorched.Core {
             if (grade == 0) {
                 return price * Defaults.Get<float>("Calculation.DevelopmentMultiplier");
             }
-            float cost = price * Defaults.Get<float>("Calculation.DevelopmentMultiplier") * Mathf.Pow(Defaults.Get<float>("Calculation.PriceIncrementMultiplier"), grade);
-            return cost;
+            return price * Defaults.Get<float>("Calculation.DevelopmentMultiplier") * Mathf.Pow(Defaults.Get<float>("Calculation.PriceIncrementMultiplier"), grade);
         }
 
         public static float GetPriceOfFilling(Weapon weapon) {
