@@ -45,8 +45,7 @@ namespace Scorched.Core {
 		}
 		
 		public static CareerMission Create(JObject data) {
-			CareerMission mission = data.ToObject<CareerMission>();
-			return mission;
+			return data.ToObject<CareerMission>();
 		}
 
 		protected override void StartScene() {

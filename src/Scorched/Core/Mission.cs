@@ -205,8 +205,7 @@ namespace Scorched.Core {
         }
 
         public ChallengeType GetChallengeOf(int index) {
-            var ctype = index < UpperGap ? ChallengeType.Time : Challenges[index % maxChallengeCount];
-            return ctype;
+            return index < UpperGap ? ChallengeType.Time : Challenges[index % maxChallengeCount];
         }
 
         protected void InitLevel(int index) {
