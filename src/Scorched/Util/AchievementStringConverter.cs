@@ -29,8 +29,7 @@ namespace Scorched.Util
             // Expects exactly that order. Fewer than three parts throws IndexOutOfRangeException,
             // and text that is not a number throws FormatException.
             string[] data = reader.Value.ToString().Split(new char[] { ',' });
-            Achievement achievement = new Achievement(float.Parse(data[0], CultureInfo.InvariantCulture), float.Parse(data[1], CultureInfo.InvariantCulture), float.Parse(data[2], CultureInfo.InvariantCulture));
-            return achievement;
+            return new Achievement(float.Parse(data[0], CultureInfo.InvariantCulture), float.Parse(data[1], CultureInfo.InvariantCulture), float.Parse(data[2], CultureInfo.InvariantCulture));
         }
     }
 }

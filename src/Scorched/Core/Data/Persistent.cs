@@ -144,8 +144,7 @@ namespace Scorched.Core.Data
 			if (File.Exists(Application.persistentDataPath + filename))
 			{
 				string fileText = Crypt(File.ReadAllText(Application.persistentDataPath + filename), true);
-				JObject json = JObject.Parse(fileText);
-				return json;
+				return JObject.Parse(fileText);
 			}
 			return null;
 		}

@@ -10,8 +10,7 @@ namespace Scorched.Core.Player
             get
             {
                 // Counts every declared Rank member, including any that share a value.
-                Array array = Enum.GetValues(typeof(Rank));
-                return array.Length;
+                return Enum.GetValues(typeof(Rank)).Length;
             }
         }
     }
