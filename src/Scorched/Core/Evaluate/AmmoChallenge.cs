@@ -22,7 +22,7 @@ namespace Scorched.Core.Evaluate {
         /// </summary>
         public override void Init() {
             // End when Ammo reaches zero.
-            int maxValue = (int) Session.Instance.ActiveMission.ActiveLevel.Units.Count * 10; // 10x # enemies
+            int maxValue = Session.Instance.ActiveMission.ActiveLevel.Units.Count * 10; // 10x # enemies
             int newMaxValue = (int) GameMechanics.GetDifficultyModifiedValue(maxValue, Session.Instance.ActiveMission.Player.Rank, false);
             Progress.MaxValue = newMaxValue;
             Progress.Value = Progress.MaxValue;
