@@ -73,11 +73,11 @@ namespace Scorched.Core {
 			
 			// Every prize item is added to the stash, to lifetime earnings and to this battle's
 			// total in one pass, so the three always agree.
-			foreach(Booty.Item i in prize.Items) {
-				this.Player.Stash += i.Value;
-				this.Player.AllTimeEarnings += i.Value;
-				earning += i.Value;
-				bootyItems.Add(i.Label, i.Value);
+			foreach(Booty.Item item in prize.Items) {
+				this.Player.Stash += item.Value;
+				this.Player.AllTimeEarnings += item.Value;
+				earning += item.Value;
+				bootyItems.Add(item.Label, item.Value);
 			}
 			
 			prize.Earning = earning;
@@ -132,16 +132,16 @@ namespace Scorched.Core {
 		void ResetUnitWeapons() {
 			foreach(UnitDef unitDef in this.Player.Units) {
 				List<Weapon> weaponList = new List<Weapon>();
-				foreach(Weapon swp in unitDef.Weapons) {
-					Weapon w = WeaponFactory.Instance.GetWeapon(swp.Name);
+				foreach(Weapon savedWeapon in unitDef.Weapons) {
+					Weapon weapon = WeaponFactory.Instance.GetWeapon(savedWeapon.Name);
 					
-					if(!w.UnitType.Contains(unitDef.Type))
+					if(!weapon.UnitType.Contains(unitDef.Type))
 						continue;
 					
-					w.Ammo.Maximum = swp.Ammo.Maximum;
-					w.Ammo.Value = swp.Ammo.Value;
-					w.Grade = swp.Grade;
-					weaponList.Add(w);
+					weapon.Ammo.Maximum = savedWeapon.Ammo.Maximum;
+					weapon.Ammo.Value = savedWeapon.Ammo.Value;
+					weapon.Grade = savedWeapon.Grade;
+					weaponList.Add(weapon);
 				}
 				unitDef.Weapons = weaponList;
 			}
