@@ -270,8 +270,8 @@ namespace Scorched.Core {
         private static float Distance(Vector3 prevPos, Vector3 pos) {
             // The previous stop is shifted back one slice width before measuring, to match level
             // spacing.
-            var pp = new Vector3(prevPos.x - LevelBasics.SliceWidth, prevPos.y, prevPos.z);
-            return Vector3.Distance(pp, pos);
+            var shifted = new Vector3(prevPos.x - LevelBasics.SliceWidth, prevPos.y, prevPos.z);
+            return Vector3.Distance(shifted, pos);
         }
 
         private static float HeightDifference(float value1, float value2) {
