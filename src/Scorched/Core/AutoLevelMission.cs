@@ -47,8 +47,8 @@ namespace Scorched.Core
 			}
 			//Order of the battle
 			BattleOrder order;
-			// Above Colonel any order except Default is allowed, drawn again until it differs.
-			// Lower ranks get Turned when the roll is above 50, otherwise Timed.
+			// Above Colonel any order except Random is allowed, drawn again until it differs.
+			// Lower ranks get Sequential when the roll is above 50, otherwise Timed.
 			if (rank > Rank.Colonel)
 			{
 				do
