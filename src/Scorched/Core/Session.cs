@@ -9,8 +9,8 @@ using Scorched.Core.Data;
 namespace Scorched.Core
 {
     /// <summary>
-    /// Awake, Start and the application callbacks are Unity message names; they only run if
-    /// IPRequester derives from MonoBehaviour.
+    /// Awake, Start and the application callbacks are Unity message names, called by the engine
+    /// because IPRequester derives from MonoBehaviour.
     /// </summary>
     public class Session : IPRequester
     {
@@ -26,7 +26,7 @@ namespace Scorched.Core
         public string UID { get { return LocalData.Instance.LocalPlayer.UserKey == null ? UnityEngine.SystemInfo.deviceUniqueIdentifier : LocalData.Instance.LocalPlayer.UserKey; } }
 
         /// <summary>
-        /// The first nags come after a random count; Rnd.Range bounds come from an unshown helper.
+        /// The first nags come after a random count; Rnd.Range leaves out its upper bound.
         /// </summary>
         private int shopFormNagCounter = Rnd.Range(2, 5);
         private int adNagCounter = 2;
