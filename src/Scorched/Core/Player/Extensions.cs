@@ -10,8 +10,8 @@ namespace Scorched.Core.Player
     {
         public static string GetName(this Rank rank)
         {
-            // Underscores in enum names become spaces, e.g. a member named First_Lieutenant
-            // becomes "First Lieutenant".
+            // Underscores in enum names become spaces, e.g. Second_Lieutenant becomes
+            // "Second Lieutenant".
             return rank.ToString().Replace('_', ' ');
         }
 
