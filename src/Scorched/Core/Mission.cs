@@ -44,7 +44,7 @@ namespace Scorched.Core {
         public string Description { get; set; }
 
         [JsonIgnore]
-        public string PersistentName { get { return string.Format("/scorched_{0}.mission", Id); } }
+        public string PersistentName { get { return string.Format(Config.MissionFilePrefix, Id); } }
 
         public bool MultiplayerEnabled { get; set; }
 
@@ -205,8 +205,7 @@ namespace Scorched.Core {
         }
 
         public ChallengeType GetChallengeOf(int index) {
-            var ctype = index < UpperGap ? ChallengeType.Time : Challenges[index % maxChallengeCount];
-            return ctype;
+            return index < UpperGap ? ChallengeType.Time : Challenges[index % maxChallengeCount];
         }
 
         protected void InitLevel(int index) {
@@ -271,8 +270,8 @@ namespace Scorched.Core {
         private static float Distance(Vector3 prevPos, Vector3 pos) {
             // The previous stop is shifted back one slice width before measuring, to match level
             // spacing.
-            var pp = new Vector3(prevPos.x - LevelBasics.SliceWidth, prevPos.y, prevPos.z);
-            return Vector3.Distance(pp, pos);
+            var shifted = new Vector3(prevPos.x - LevelBasics.SliceWidth, prevPos.y, prevPos.z);
+            return Vector3.Distance(shifted, pos);
         }
 
         private static float HeightDifference(float value1, float value2) {

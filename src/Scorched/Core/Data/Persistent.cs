@@ -144,8 +144,7 @@ namespace Scorched.Core.Data
 			if (File.Exists(Application.persistentDataPath + filename))
 			{
 				string fileText = Crypt(File.ReadAllText(Application.persistentDataPath + filename), true);
-				JObject json = JObject.Parse(fileText);
-				return json;
+				return JObject.Parse(fileText);
 			}
 			return null;
 		}
@@ -173,7 +172,7 @@ namespace Scorched.Core.Data
 			for (int i = 0; i < text.Length; i++)
 			{
 				int unicode = Convert.ToInt32(text[i]);
-				unicode ^= 1970;
+				unicode ^= Config.CryptKey;
 				newText += char.ConvertFromUtf32(unicode);
 			}
 			return newText;
