@@ -94,7 +94,7 @@ namespace Scorched.Scenes.Story
             if (!Running)
                 return;
 
-            if ((Time.time - prevTime) > (float)DeltaTime / 100.0f)
+            if ((Time.time - prevTime) > DeltaTime / 100.0f)
             {
                 prevTime = Time.time;
                 var position = transform.localPosition;

@@ -25,8 +25,8 @@ namespace Scorched.Scenes.Story
 
             SetTransparency(0);
 
-            float opaqueValue = ((float)OpaqueZone / 100.0F) * Camera.main.orthographicSize;
-            float fadeValue = ((float)FadeZone / 100.0F) * Camera.main.orthographicSize;
+            float opaqueValue = (OpaqueZone / 100.0F) * Camera.main.orthographicSize;
+            float fadeValue = (FadeZone / 100.0F) * Camera.main.orthographicSize;
 
             FadingInTop = -Camera.main.orthographicSize + opaqueValue;
             FadingInBottom = -Camera.main.orthographicSize + fadeValue;

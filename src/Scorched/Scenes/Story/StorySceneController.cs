@@ -137,30 +137,30 @@ namespace Scorched.Scenes.Story
             float diff = 0;
             if (Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Moved)
             {
-                Vector3 moveDelta = Input.GetTouch(0).position;
+                Vector3 pointerPosition = Input.GetTouch(0).position;
                 if (dragPosition == Vector3.zero)
                 {
-                    dragPosition = moveDelta;
+                    dragPosition = pointerPosition;
                     return false;
                 }
                 else
                 {
-                    diff = (Camera.main.ScreenToWorldPoint(moveDelta) - Camera.main.ScreenToWorldPoint(dragPosition)).y;
-                    dragPosition = moveDelta;
+                    diff = (Camera.main.ScreenToWorldPoint(pointerPosition) - Camera.main.ScreenToWorldPoint(dragPosition)).y;
+                    dragPosition = pointerPosition;
                 }
             }
             else if (Input.GetMouseButton(0) && IsMouseInView())
             {
-                Vector3 moveDelta = Input.mousePosition;
+                Vector3 pointerPosition = Input.mousePosition;
                 if (dragPosition == Vector3.zero)
                 {
-                    dragPosition = moveDelta;
+                    dragPosition = pointerPosition;
                     return false;
                 }
                 else
                 {
-                    diff = (Camera.main.ScreenToWorldPoint(moveDelta) - Camera.main.ScreenToWorldPoint(dragPosition)).y;
-                    dragPosition = moveDelta;
+                    diff = (Camera.main.ScreenToWorldPoint(pointerPosition) - Camera.main.ScreenToWorldPoint(dragPosition)).y;
+                    dragPosition = pointerPosition;
                 }
             }
             else
