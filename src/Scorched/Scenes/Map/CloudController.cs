@@ -19,7 +19,7 @@ namespace Scorched.Scenes.Map
 
 			// Activate runs once until Deactivate clears the array. Example: 13 clouds at 70
 			// percent coverage round to 9.
-			cloudCountCoverage = Mathf.RoundToInt((float)CloudCount * coverage / 100.0f);
+			cloudCountCoverage = Mathf.RoundToInt(CloudCount * coverage / 100.0f);
 			Clouds = new Cloud[cloudCountCoverage];
 
 			float start = Camera.main.orthographicSize;

@@ -99,7 +99,7 @@ namespace Scorched.Scenes.Map
 				float halfWidth = this.slices[SliceCount - 1].slice.bounds.size.x / 2.0f;
 				// The right end is the last level or the fully clouded slice ten past the top
 				// available level; nothing beyond it is shown.
-				if (this.slices[SliceCount - 1].Level.Index == mission.LevelCount - 1 || this.slices[SliceCount - 1].Level.Index == mission.TopAvailableLevel + 10)
+				if (this.slices[SliceCount - 1].Level.Index == mission.LevelCount - 1 || this.slices[SliceCount - 1].Level.Index == mission.TopAvailableLevel + SliceCount)
 				{
 					if (newCameraPos.x + this.cameraHalfWidth >= this.slices[SliceCount - 1].transform.position.x + halfWidth)
 					{

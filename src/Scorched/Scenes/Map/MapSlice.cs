@@ -111,17 +111,17 @@ namespace Scorched.Scenes.Map
 		{
 			// The three slices ending ten past the top available level fade more and cloud more
 			// the farther they are.
-			if (this.Level.Index == Scorched.Core.Session.Instance.ActiveMission.TopAvailableLevel + 10)
+			if (this.Level.Index == Scorched.Core.Session.Instance.ActiveMission.TopAvailableLevel + Scorched.Scenes.Map.Map.SliceCount)
 			{
 				SetSliceTransparency(0.25f, -1);
 				this.Clouds.Activate(100);
 			}
-			else if (this.Level.Index == Scorched.Core.Session.Instance.ActiveMission.TopAvailableLevel + 10 - 1)
+			else if (this.Level.Index == Scorched.Core.Session.Instance.ActiveMission.TopAvailableLevel + Scorched.Scenes.Map.Map.SliceCount - 1)
 			{
 				SetSliceTransparency(0.45f, -1);
 				this.Clouds.Activate(70);
 			}
-			else if (this.Level.Index == Scorched.Core.Session.Instance.ActiveMission.TopAvailableLevel + 10 - 2)
+			else if (this.Level.Index == Scorched.Core.Session.Instance.ActiveMission.TopAvailableLevel + Scorched.Scenes.Map.Map.SliceCount - 2)
 			{
 				SetSliceTransparency(0.6f, -1);
 				this.Clouds.Activate(55);
@@ -133,7 +133,7 @@ namespace Scorched.Scenes.Map
 			}
 		}
 
-		private void SetSliceTransparency(float transparency, float specBackround = -1)
+		private void SetSliceTransparency(float transparency, float specBackground = -1)
 		{
 			SpriteRenderer[] renderers = GetComponentsInChildren<SpriteRenderer>();
 			foreach (SpriteRenderer renderer in renderers)
@@ -144,9 +144,9 @@ namespace Scorched.Scenes.Map
 
 				var color = renderer.color;
 
-				if (specBackround >= 0 && renderer.gameObject.name == "Background")
+				if (specBackground >= 0 && renderer.gameObject.name == "Background")
 				{
-					color.a = specBackround;
+					color.a = specBackground;
 				}
 				else if (renderer.gameObject.name == "InfoBlock")
 				{
@@ -248,10 +248,10 @@ namespace Scorched.Scenes.Map
 			int deltaX = width - (int)this.stopGroup.transform.localPosition.x;
 			int half_height = height / 2;
 
-			Vector3 refelction = Bezier.PointReflection(this.stopGroup.transform.localPosition, this.Level.ControlPoint);
+			Vector3 reflection = Bezier.PointReflection(this.stopGroup.transform.localPosition, this.Level.ControlPoint);
 			// Y is flipped around half height because the texture grows upward while level data
 			// grows downward.
-			points.Add(new IntVector2(deltaX + (int)refelction.x, half_height - (int)refelction.y));
+			points.Add(new IntVector2(deltaX + (int)reflection.x, half_height - (int)reflection.y));
 			points.Add(new IntVector2(deltaX + (int)this.stopGroup.transform.localPosition.x, half_height - (int)this.stopGroup.transform.localPosition.y));
 
 			return points;
