@@ -110,8 +110,8 @@ namespace Scorched.Scenes.Title
             float leftPos = -(tw / 2) + sw / 2 + cw / 2; //position of the first letter
 
             //calculate center for angle calculation
-            Vector3 c = new Vector3(transform.position.x, -Radius, transform.position.z);
-            float distance = Vector3.Distance(new Vector3(0, transform.position.y, 0), c);
+            Vector3 center = new Vector3(transform.position.x, -Radius, transform.position.z);
+            float distance = Vector3.Distance(new Vector3(0, transform.position.y, 0), center);
 
 
             for (int i = 0; i < Text.Length; i++)
@@ -121,35 +121,35 @@ namespace Scorched.Scenes.Title
                 else
                 {
                     //create a character
-                    GameObject c2 = Instantiate(Character, transform);
-                    c2.name = "Character_" + Text[i].ToString().ToUpper();
-                    c2.transform.localPosition = new Vector3(leftPos, 0, 0);
+                    GameObject charObject = Instantiate(Character, transform);
+                    charObject.name = "Character_" + Text[i].ToString().ToUpper();
+                    charObject.transform.localPosition = new Vector3(leftPos, 0, 0);
                     leftPos += sw + cw;
 
                     //Rotate the char on a circle
                     if (Radius > 0)
                     {
-                        float angle = GetAngle(c, c2.transform.position) - 90;
+                        float angle = GetAngle(center, charObject.transform.position) - 90;
 
-                        c2.transform.eulerAngles = new Vector3(0, 0, angle);
-                        c2.transform.position = CalculateCharacterPositionOnCircle(c2.transform.position, c, distance);
+                        charObject.transform.eulerAngles = new Vector3(0, 0, angle);
+                        charObject.transform.position = CalculateCharacterPositionOnCircle(charObject.transform.position, center, distance);
                     }
                     else if (Radius < 0)
                     {
-                        float angle = GetAngle(c, c2.transform.position) + 90;
+                        float angle = GetAngle(center, charObject.transform.position) + 90;
 
-                        c2.transform.eulerAngles = new Vector3(0, 0, angle);
-                        c2.transform.position = CalculateCharacterPositionOnCircle(c2.transform.position, c, distance);
+                        charObject.transform.eulerAngles = new Vector3(0, 0, angle);
+                        charObject.transform.position = CalculateCharacterPositionOnCircle(charObject.transform.position, center, distance);
                     }
 
                     //set initial data for the character
-                    TitleCharacter ch = c2.GetComponent<TitleCharacter>();
+                    TitleCharacter ch = charObject.GetComponent<TitleCharacter>();
                     characters.Add(ch);
                     ch.SetText(Text[i]);
 
                     //when we are playing, do not display any character
                     if (playing)
-                        c2.SetActive(false);
+                        charObject.SetActive(false);
                 }
             }
         }
