@@ -15,7 +15,7 @@ namespace Scorched.UI
 
         public void Init()
         {
-            var version = "1.4." + 522 + "." + Defaults.Get<string>("Version");
+            var version = Config.Version + "." + Config.Revision + "." + Defaults.Get<string>("Version");
 
             if (Wellaren.Uplink.Uplink.Ready && Wellaren.Uplink.Uplink.Instance.Server != Wellaren.Uplink.Uplink.UplinkServer.Production)
             {

@@ -190,7 +190,7 @@ namespace Scorched.Scenes.Title
         private void CheckingVersion()
         {
             CheckVersion = false;
-            if (Defaults.Get<int>("App.Revision") > 522)
+            if (Defaults.Get<int>("App.Revision") > Config.Revision)
                 ConfirmForm.Show(LangManager.GetText("Title.NewVersion"), LangManager.GetText("Hangar.MultiEnabled"), LangManager.GetText("Hangar.MultiDisabled"), UpdateCallBack);
         }
 
