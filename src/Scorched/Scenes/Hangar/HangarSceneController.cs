@@ -372,7 +372,7 @@ namespace Scorched.Scenes.Hangar
 		// </summary>
 		IEnumerator WaitForDoubleClick()
 		{
-			yield return new WaitForSeconds(.25f);
+			yield return new WaitForSeconds(Config.DoubleClickGap);
 			crWaitForDoubleClick = null;
 		}
 
@@ -393,27 +393,27 @@ namespace Scorched.Scenes.Hangar
 		{
 			bool isKeyAction = false;
 			Vector2 panPoints = Vector2.zero;
-			Vector3 iosPosition = default(Vector3);
+			Vector3 pointerPosition = default(Vector3);
 			if (Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Moved)
 			{
-				Vector3 id1 = new Vector3(Input.GetTouch(0).position.x, Input.GetTouch(0).position.y, 0);
-				iosPosition = id1;
+				Vector3 touchPosition = new Vector3(Input.GetTouch(0).position.x, Input.GetTouch(0).position.y, 0);
+				pointerPosition = touchPosition;
 				// Zero marks the start of a drag, so the first moved frame only records the
 				// position and gives no delta.
 				if (panPosition == Vector3.zero)
-					panPosition = id1;
+					panPosition = touchPosition;
 				else
 				{
-					Vector3 panDistance = Camera.main.ScreenToWorldPoint(id1) - Camera.main.ScreenToWorldPoint(panPosition);
+					Vector3 panDistance = Camera.main.ScreenToWorldPoint(touchPosition) - Camera.main.ScreenToWorldPoint(panPosition);
 					panPoints.x = panDistance.x;
 					panPoints.y = panDistance.y;
-					panPosition = id1;
+					panPosition = touchPosition;
 				}
 			}
 			else if (Input.GetMouseButton(0) && IsMouseInView())
 			{
 				Vector3 press = Input.mousePosition;
-				iosPosition = press;
+				pointerPosition = press;
 				if (panPosition == Vector3.zero)
 					panPosition = press;
 				else
@@ -449,17 +449,17 @@ namespace Scorched.Scenes.Hangar
 
 			// Pointer pans are routed by what lies under the pointer, so a drag can move the unit
 			// carousel, a card's filling and the features carousel together.
-			if (iosPosition != default(Vector3))
+			if (pointerPosition != default(Vector3))
 			{
-				RaycastHit2D unitHit = RaycastForCollider(iosPosition, "Unit");
+				RaycastHit2D unitHit = RaycastForCollider(pointerPosition, "Unit");
 				if (unitHit && panPoints.x != 0)
 					UnitCarouselPan(panPoints.x / 1);
 				
-				RaycastHit2D fillingHit = RaycastForCollider(iosPosition, "Filling");
+				RaycastHit2D fillingHit = RaycastForCollider(pointerPosition, "Filling");
 				if (fillingHit)
 					FeatureCardFillingPan(panPoints.x, fillingHit);
 
-				RaycastHit2D featureCardHit = RaycastForCollider(iosPosition, "FeatureCard");
+				RaycastHit2D featureCardHit = RaycastForCollider(pointerPosition, "FeatureCard");
 				if (featureCardHit)
 					Features.PanCarousel(panPoints.x);
 			}
