@@ -218,8 +218,8 @@ namespace Scorched.Scenes.Hangar
 
 			Events.ReportEvent ("PlayerForm", "Change password");   
 			
-			var perRequest = new ModifyPassword ();
-			var response = perRequest.Send(LocalData.Instance.LocalPlayer.Email, MathUtil.Md5(OldPassword.text), MathUtil.Md5(NewPassword.text));
+			var passwordRequest = new ModifyPassword ();
+			var response = passwordRequest.Send(LocalData.Instance.LocalPlayer.Email, MathUtil.Md5(OldPassword.text), MathUtil.Md5(NewPassword.text));
 			if (response.code != 0)
 			{
 				string message = LangManager.GetText("Error." + response.code);
