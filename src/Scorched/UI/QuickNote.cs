@@ -109,7 +109,7 @@ namespace Scorched.UI
 
         private IEnumerator StartFading()
         {
-            yield return new WaitForSeconds(4f);
+            yield return new WaitForSeconds(Config.NoteDisplayLength);
             animTransparency.StartAnimation(Animaton.AnimType.ConstantTime, 255, 0, 2f, ClearCoroutine);
         }
 
