@@ -73,7 +73,7 @@ namespace Scorched.Tests
             Game.Run("wait 5");
             var abort = Live<AbortForm>();
             // a landslide's sound pauses with the battle and goes on after it
-            Tasid landslide = AudioController.Instance.PlayTimescaleDependantSound(Sound.landslide);
+            SoundHandle landslide = AudioController.Instance.PlayTimescaleDependantSound(Sound.landslide);
             Game.Run("press AbortButton");
             Game.Run("wait 0.5");
             float time = Time.time;

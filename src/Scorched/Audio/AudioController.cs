@@ -205,7 +205,7 @@ namespace Scorched.Audio
 		}
 
 		// Plays the sound on one of the AudioSources
-		public Tasid PlaySound(Sound sound, float dynaRange=0)
+		public SoundHandle PlaySound(Sound sound, float dynaRange=0)
 		{
 			bool played = false;
 			AudioPlayer player = null;
@@ -258,11 +258,11 @@ namespace Scorched.Audio
 
 				Debug.Log("No AudioSource available: " + sound );
 				// A void handle has no player, so IsExpired is true for the caller.
-				return Tasid.CreateVoid();
+				return SoundHandle.CreateVoid();
 			}
 
 			// Creating the handle expires the previous handle held by this player.
-			return new Tasid(player);
+			return new SoundHandle(player);
 		}
 
 		/// <summary>
@@ -270,9 +270,9 @@ namespace Scorched.Audio
 		/// </summary>
 		/// <param name="sound"></param>
 		/// <returns></returns>
-		public Tasid PlayTimescaleDependantSound(Sound sound, float dynaRange = 0f)
+		public SoundHandle PlayTimescaleDependantSound(Sound sound, float dynaRange = 0f)
 		{
-			Tasid id = PlaySound(sound, dynaRange);
+			SoundHandle id = PlaySound(sound, dynaRange);
 			if (id.Player != null)
 				id.Player.TimeDependant = true;
 			return id;

@@ -12,19 +12,19 @@ namespace Scorched.Audio
 	{
 		public AudioSource Source { get; set; }
 
-		private Tasid tasid = null;
-		public Tasid Tasid
+		private SoundHandle handle = null;
+		public SoundHandle Handle
 		{
-			get { return tasid; }
+			get { return handle; }
 			set
 			{
 				// Only the newest handle refers to this player. Older handles are expired so they
 				// see the player as gone.
-				if (this.tasid != null)
+				if (this.handle != null)
 				{
-					this.tasid.Expire();
+					this.handle.Expire();
 				}
-				this.tasid = value;
+				this.handle = value;
 			}
 		}
 

@@ -845,6 +845,6 @@ namespace Scorched.Scenes.Battle {
     public bool done { get; set; }
     public int begin { get; set; }
     public int end { get; set; }
-    public Tasid landslideTasid { get; set; }
+    public SoundHandle landslideTasid { get; set; }
   }
 }

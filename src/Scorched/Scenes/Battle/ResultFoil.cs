@@ -47,7 +47,7 @@ namespace Scorched.Scenes.Battle
         private const float KeepAnchor = -9.8765434e+08f;
 
         private EndBattleFoil Foil;
-        private Audio.Tasid endSound;
+        private Audio.SoundHandle endSound;
         private int bootyIndex;
         private Core.Player.Booty.Item activeItem;
         private Vector3 earnValuePosition;

@@ -62,7 +62,7 @@ namespace Scorched.Scenes.Battle
         private void RunShadow()
         {
             // plays short clink sound
-            Tasid tasid = AudioController.Instance.PlaySound(Sound.clink);
+            SoundHandle tasid = AudioController.Instance.PlaySound(Sound.clink);
             tasid.Player.Source.pitch = 1.75f;
 
             // compute shadow end position. x, y represent target positon scaling and z takes z coordinate actual position

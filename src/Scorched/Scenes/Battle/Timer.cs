@@ -13,7 +13,7 @@ namespace Scorched.Scenes.Battle
         private float startTime = 0f;
         private float length = 0f;
         private Action expiredCallback;
-        private Tasid Tasid;
+        private SoundHandle Tasid;
         private bool playTicks = false;
 
     private void Start()

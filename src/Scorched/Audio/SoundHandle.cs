@@ -4,16 +4,16 @@ namespace Scorched.Audio
 	/// Handle to a sound on a pooled player. It expires once that player starts another sound, so a
 	/// stale handle cannot reach a different sound.
 	/// </summary>
-	public class Tasid
+	public class SoundHandle
 	{
 		public AudioPlayer Player { get; set; }
 
-		public Tasid(AudioPlayer player)
+		public SoundHandle(AudioPlayer player)
 		{
 			this.Player = player;
 			if (this.Player != null)
 			{
-				this.Player.Tasid = this;
+				this.Player.Handle = this;
 			}
 		}
 		
@@ -22,9 +22,9 @@ namespace Scorched.Audio
 			get  {  return this.Player == null;  }
 		}
 
-		public static Tasid CreateVoid()
+		public static SoundHandle CreateVoid()
 		{
-			return new Tasid(null);
+			return new SoundHandle(null);
 		}
 
 		public void Expire()
