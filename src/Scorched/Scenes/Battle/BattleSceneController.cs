@@ -474,7 +474,7 @@ namespace Scorched.Scenes.Battle
 
         private IEnumerator WaitForDoubleClick()
         {
-            yield return new WaitForSeconds(0.25f);
+            yield return new WaitForSeconds(Config.DoubleClickGap);
 
             crWaitForDoubleClick = null;
         }
@@ -551,8 +551,8 @@ namespace Scorched.Scenes.Battle
                 // full axis gives 70 units per frame.
                 panning = true;
                 panPosition = Vector3.zero;
-                cameraDisplace.x = Input.GetAxis("Horizontal") * Camera.main.orthographicSize / 5f;
-                cameraDisplace.y = Input.GetAxis("Vertical") * Camera.main.orthographicSize / 5f;
+                cameraDisplace.x = Input.GetAxis("Horizontal") * Camera.main.orthographicSize / Config.CameraSpeedByKey;
+                cameraDisplace.y = Input.GetAxis("Vertical") * Camera.main.orthographicSize / Config.CameraSpeedByKey;
             }
 
             // With no vertical movement the weapon roller stops. If there is also no horizontal
@@ -791,11 +791,11 @@ namespace Scorched.Scenes.Battle
                 // tolerance to allow for finger jitter.
                 if (Vector2.Distance(mousePos, stationaryPos) <= 1f)
                 {
-                    if ((Time.timeSinceLevelLoad - stationaryStart > 0.3f) && !animateAimZoom)
+                    if ((Time.timeSinceLevelLoad - stationaryStart > Config.AimZoomStationaryWaiting) && !animateAimZoom)
                     {
                         animateAimZoom = true;
                         cameraOrigPos = Camera.main.transform.position;
-                        this.animAimZoomSize.StartAnimation(Animaton.AnimType.ConstantTime, Camera.main.orthographicSize, 200, animAimTime, null);
+                        this.animAimZoomSize.StartAnimation(Animaton.AnimType.ConstantTime, Camera.main.orthographicSize, Config.AimZoomCameraSize, animAimTime, null);
                         this.animAimZoomPos.StartAnimation(Animaton.AnimType.ConstantTime, cameraOrigPos, activeUnit.transform.position, animAimTime, null);
                     }
                 }
@@ -862,11 +862,11 @@ namespace Scorched.Scenes.Battle
                 switch (Input.GetTouch(0).phase)
                 {
                     case TouchPhase.Stationary:
-                        if ((Time.timeSinceLevelLoad - stationaryStart > 0.3f) && !animateAimZoom && (Vector2.Distance(touchPos, stationaryPos) <= 10f))
+                        if ((Time.timeSinceLevelLoad - stationaryStart > Config.AimZoomStationaryWaiting) && !animateAimZoom && (Vector2.Distance(touchPos, stationaryPos) <= 10f))
                         {
                             animateAimZoom = true;
                             cameraOrigPos = Camera.main.transform.position;
-                            this.animAimZoomSize.StartAnimation(Animaton.AnimType.ConstantTime, Camera.main.orthographicSize, 200, animAimTime, null);
+                            this.animAimZoomSize.StartAnimation(Animaton.AnimType.ConstantTime, Camera.main.orthographicSize, Config.AimZoomCameraSize, animAimTime, null);
                             this.animAimZoomPos.StartAnimation(Animaton.AnimType.ConstantTime, cameraOrigPos, activeUnit.transform.position, animAimTime, null);
                         }
                         return true;
