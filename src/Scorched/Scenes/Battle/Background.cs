@@ -15,7 +15,7 @@ namespace Scorched.Scenes.Battle
         /// </summary>
         private void Init()
         {
-            var height = 700;
+            var height = Config.MaintainedGameAreaHeight;
             var width = (int) (height * Camera.main.aspect);
 
             var backgroundCollider = GetComponent<BoxCollider2D>();

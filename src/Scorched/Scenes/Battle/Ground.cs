@@ -65,7 +65,7 @@ namespace Scorched.Scenes.Battle {
           } else {
             // After terrain changes a column can be much taller or shorter, so the search may
             // cover the full 700 rows.
-            nextHeight = GetNextHeightReal(i, nextHeight, 700);
+            nextHeight = GetNextHeightReal(i, nextHeight, Config.MaintainedGameAreaHeight);
           }
           colHeights[i] = nextHeight;
         }
@@ -393,25 +393,25 @@ namespace Scorched.Scenes.Battle {
       definition = def;
 
       // Height is 700 for all cases
-      int width = (int)(1000 * definition.Width);
+      int width = (int)(Config.MaintainedGameAreaBaseWidth * definition.Width);
       // Initialize overview camera
       OverviewCamera overview = Core.SceneController.Instance<BattleSceneController>().OverviewCamera.gameObject.GetComponent<OverviewCamera>();
-      overview.SetCamera(OverviewPane, width, 700);
+      overview.SetCamera(OverviewPane, width, Config.MaintainedGameAreaHeight);
       // Set basic ground info
       this.colBottoms = new int[width];
       this.colHeights = new int[width];
 
       // ""-ground column
-      this.nullColor = new Color[700];
+      this.nullColor = new Color[Config.MaintainedGameAreaHeight];
       nullColor.Populate(Color.clear);
 
       // Start with empty texture
-      this.texture = new Texture2D(width, 700,TextureFormat.ARGB32,false);
+      this.texture = new Texture2D(width, Config.MaintainedGameAreaHeight,TextureFormat.ARGB32,false);
       this.texture.filterMode = FilterMode.Point;
       this.texture.wrapMode = TextureWrapMode.Clamp;
       this.GetComponent<SpriteRenderer>().sprite = Sprite.Create(
         this.texture, 
-        new Rect(0.0f, 0.0f, width, 700), 
+        new Rect(0.0f, 0.0f, width, Config.MaintainedGameAreaHeight), 
         new Vector2(0.0f,0.0f), 
         1.0f
       );

@@ -12,7 +12,7 @@ namespace Scorched.Scenes.Battle {
     public void Initialize(float orthographicSize) { 
       // Sized against 700, the ground texture height, so the pane spans the main camera's view at
       // that height.
-      int width = (int)(700 * Camera.main.aspect);
+      int width = (int)(Config.MaintainedGameAreaHeight * Camera.main.aspect);
       int height = (int)orthographicSize * 2;
 
       // Paint this thing at the right height, so that the breastwork
