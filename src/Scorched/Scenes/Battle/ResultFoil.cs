@@ -44,7 +44,7 @@ namespace Scorched.Scenes.Battle
         /// Sentinel passed to SetAnchor for an anchor component that must keep its current value;
         /// only the one real number in each call is changed.
         /// </summary>
-        private const float KeepAnchor = -9.8765434e+08f;
+        private const float KeepAnchor = TransformUtil.NC;
 
         private EndBattleFoil Foil;
         private Audio.Tasid endSound;
