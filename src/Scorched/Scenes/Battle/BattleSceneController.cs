@@ -570,7 +570,7 @@ namespace Scorched.Scenes.Battle
             {
                 // The keyboard path pans with the opposite sign to the drag path below, because
                 // for a drag the world delta already points opposite to the desired camera move.
-                CameraPan(-cameraDisplace.x * 1f);
+                CameraPan(-cameraDisplace.x);
                 if (cameraDisplace.y != 0)
                 {
                     RollerPan(cameraDisplace.y);
@@ -584,7 +584,7 @@ namespace Scorched.Scenes.Battle
                 var hit = RaycastForCollider(touch, "Background", "Box");
                 if (hit != default(RaycastHit2D) && cameraDisplace.x != 0)
                 {
-                    CameraPan(cameraDisplace.x * 1f);
+                    CameraPan(cameraDisplace.x);
                 }
 
                 hit = RaycastForCollider(touch, "Roller");

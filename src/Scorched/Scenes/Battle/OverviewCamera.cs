@@ -19,7 +19,7 @@ namespace Scorched.Scenes.Battle {
       Vector3 pos = cam.transform.localPosition;
       // Moves the view up and to the centre so its bottom-left meets the ground origin.
       pos.y = cam.orthographicSize;
-      pos.x = (int)(width / 2);
+      pos.x = width / 2;
       cam.transform.localPosition = pos;
 
       overview.Initialize(cam.orthographicSize);

@@ -18,7 +18,7 @@ namespace Scorched.Scenes.Battle {
       // Paint this thing at the right height, so that the breastwork
       // is located above the ground
       Vector3 pos = this.transform.localPosition;
-      pos.x = - (int)(width / 2);
+      pos.x = - (width / 2);
       // Placed with the same vertical offset as the ground so both share one baseline.
       pos.y = - (Camera.main.orthographicSize - Dashboard.Height);
       this.transform.localPosition = pos;

@@ -29,7 +29,7 @@ namespace Scorched.Scenes.Battle
 
         var timePast = Time.time - startTime;
         // Fraction left, e.g. length 30 after 15 seconds gives 0.5.
-        var percent = (1f - (float)(timePast / length));
+        var percent = 1f - timePast / length;
 
         // Ticks begin once ten seconds remain; clearing playTicks makes them start only once per
         // timer.
