@@ -620,7 +620,7 @@ namespace Scorched.Scenes.Battle
 
             // Every offset starts from the camera x before the move; after clamping, each one
             // becomes the signed distance actually travelled.
-            float cloudOffset = camPos.x, starOffset = camPos.x, sun = camPos.x, landscape = camPos.x, ground = camPos.x;
+            float cloudOffset = camPos.x, starOffset = camPos.x, sun = camPos.x, landscape = camPos.x;
             camPos.x -= delta;
             // The camera centre is clamped so the visible half-width, orthographicSize times
             // aspect, never shows past either end of the ground. For example, a width of 4000 with
@@ -646,7 +646,6 @@ namespace Scorched.Scenes.Battle
 
             cloudOffset -= camPos.x;
             starOffset -= camPos.x;
-            ground -= camPos.x;
             landscape -= camPos.x;
             sun -= camPos.x;
             Camera.main.transform.position = camPos;

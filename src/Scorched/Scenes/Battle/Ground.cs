@@ -468,8 +468,7 @@ namespace Scorched.Scenes.Battle {
       // with lower left origin
       // However we only need one color so this simplified
       // func should be better
-      var color = texture.GetPixel(x, colHeights[x] - 5);
-      return color;
+      return texture.GetPixel(x, colHeights[x] - 5);
     } // endfunc
 
     /// <summary>
@@ -791,9 +790,8 @@ namespace Scorched.Scenes.Battle {
         if (height <= sprite.texture.height) {
           gcolors = sprite.texture.GetPixels(x, 0, 1, height);
         } else {
-          int amount = height;
           int ptr = 0;
-          gcolors = new Color[amount];
+          gcolors = new Color[height];
           Color[] pattern = sprite.texture.GetPixels(x, 0, 1, sprite.texture.height);
 
           // Repeats the sprite's column vertically until it covers the full column height.

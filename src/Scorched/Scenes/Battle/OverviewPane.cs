@@ -32,9 +32,6 @@ namespace Scorched.Scenes.Battle {
         1.0f
       );
 
-      Color[] array = new Color[height];
-      array.Populate(Color.white);
-
       // A faint white fill marks the pane without hiding what is behind it.
       texture.FillUp(new Color(1, 1, 1, 0.15f));
       texture.Apply();

@@ -14,8 +14,7 @@ namespace Scorched.Scenes.Battle.Admin
         {
             get
             {
-                var stops = GetComponentsInChildren<GroundPoint>();
-                return stops.Length;
+                return GetComponentsInChildren<GroundPoint>().Length;
             }
         }
 
