@@ -123,8 +123,8 @@ namespace Scorched.Scenes.Battle
             AudioController.Instance.PlaySound(Sound.bootyjoy, 0f);
 
             // The current z is kept in both endpoints so only x and y animate.
-            float x = BootyCrate.transform.localPosition.z;
-            animCrateMove.StartAnimation(Animaton.AnimType.ConstantTime, new Vector3(Rnd.Range(-300f, 300f), Rnd.Range(-300f, 300f), x), new Vector3(0, 0, x), 0.6f);
+            float z = BootyCrate.transform.localPosition.z;
+            animCrateMove.StartAnimation(Animaton.AnimType.ConstantTime, new Vector3(Rnd.Range(-300f, 300f), Rnd.Range(-300f, 300f), z), new Vector3(0, 0, z), 0.6f);
             animCrateScale.BindAnimation(animCrateMove, new Vector3(0.1f, 0.1f, 1), new Vector3(1, 1, 1));
             animCrateTransparency.BindAnimation(animCrateMove, 0, 255);
             // Applied once here so the first visible frame already shows the start state, before

@@ -45,7 +45,7 @@ namespace Scorched.Scenes.Battle
             BoxImage.gameObject.SetActive(false);
         }
 
-        public void Drop(BoxType type, int value, float verticalPosition, bool putBackLost)
+        public void Drop(BoxType type, int value, float horizontalPosition, bool putBackLost)
         {
             uid = SceneController.GetNextUid;
 
@@ -57,8 +57,8 @@ namespace Scorched.Scenes.Battle
             PutBackLost = putBackLost;
 
             BoxImage.sprite = type == BoxType.Booty ? Booty : Crate;
-            // verticalPosition is a percentage of the ground width: 50 drops mid-field.
-            float x = Ground.Instance.Width * verticalPosition / 100f;
+            // horizontalPosition is a percentage of the ground width: 50 drops mid-field.
+            float x = Ground.Instance.Width * horizontalPosition / 100f;
             // Starts one sprite height above the top of the camera view.
             float y = Camera.main.orthographicSize * 2 + BoxImage.sprite.bounds.size.y;
             transform.localPosition = new Vector3(x, y, 0);

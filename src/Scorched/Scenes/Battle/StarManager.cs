@@ -53,31 +53,31 @@ namespace Scorched.Scenes.Battle
             int starPosition;
             // Stars are drawn only on every ColumnFrequency-th column, each column getting
             // StarsPerColumn random stars.
-            for (var width2 = 0; width2 < this.texture.width; width2 += def.ColumnFrequency)
+            for (var column = 0; column < this.texture.width; column += def.ColumnFrequency)
             {
                 for (var star = 0; star < def.StarsPerColumn; star++)
                 {
                     // Random.Range with ints excludes the upper bound, so alpha is 64 to 254.
                     color.a = (byte)Rnd.Range(64, 255);
                     starPosition = Rnd.Range(0, this.texture.height);
-                    this.texture.SetPixel(width2, starPosition, color);
+                    this.texture.SetPixel(column, starPosition, color);
                     // Above the first threshold a star becomes a plus sign, above the second a 3x3
                     // block; neighbours past the texture edge rely on SetPixel's handling of
                     // out-of-range coordinates.
                     if (color.a > def.BigStarThreshold)
                     {
-                        this.texture.SetPixel(width2 + 1, starPosition, color);
-                        this.texture.SetPixel(width2, starPosition + 1, color);
-                        this.texture.SetPixel(width2, starPosition - 1, color);
-                        this.texture.SetPixel(width2 - 1, starPosition, color);
+                        this.texture.SetPixel(column + 1, starPosition, color);
+                        this.texture.SetPixel(column, starPosition + 1, color);
+                        this.texture.SetPixel(column, starPosition - 1, color);
+                        this.texture.SetPixel(column - 1, starPosition, color);
                     }
 
                     if (color.a > def.VeryBigStarThreshold)
                     {
-                        this.texture.SetPixel(width2 + 1, starPosition + 1, color);
-                        this.texture.SetPixel(width2 + 1, starPosition - 1, color);
-                        this.texture.SetPixel(width2 - 1, starPosition + 1, color);
-                        this.texture.SetPixel(width2 - 1, starPosition - 1, color);
+                        this.texture.SetPixel(column + 1, starPosition + 1, color);
+                        this.texture.SetPixel(column + 1, starPosition - 1, color);
+                        this.texture.SetPixel(column - 1, starPosition + 1, color);
+                        this.texture.SetPixel(column - 1, starPosition - 1, color);
                     }
                 }
             }
