@@ -110,9 +110,9 @@ namespace Scorched.Scenes.Battle
         {
             prizes = new List<JObject>();
 
-            TextAsset ta = Resources.Load<TextAsset>("BootyPrizes");
-            JObject o = JObject.Parse(ta.text);
-            JArray array = o["Prizes"].ToObject<JArray>();
+            TextAsset asset = Resources.Load<TextAsset>("BootyPrizes");
+            JObject catalogue = JObject.Parse(asset.text);
+            JArray array = catalogue["Prizes"].ToObject<JArray>();
 
             remainingCard = Rnd.Range(35, 50);
             while (prizes.Count < remainingCard)
@@ -267,9 +267,9 @@ namespace Scorched.Scenes.Battle
 
                     Events.ReportEvent("BootyPrize", "Type", "Coin", "Value", jprize["Value"].ToString());
 
-                    float num = jprize["Value"].ToObject<float>();
-                    Booty.Stash += num;
-                    Session.Instance.ActiveMission.Player.Stash += num;
+                    float coins = jprize["Value"].ToObject<float>();
+                    Booty.Stash += coins;
+                    Session.Instance.ActiveMission.Player.Stash += coins;
                     break;
                 case "Refill":
 

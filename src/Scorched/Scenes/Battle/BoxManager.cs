@@ -87,11 +87,10 @@ namespace Scorched.Scenes.Battle {
                 BootyCount++;
                 boxType = BoxType.Booty;
             }
-            int u;
-            u = Rnd.Range(definition.Types[j].Amount[0], definition.Types[j].Amount[1]);
+            int amount = Rnd.Range(definition.Types[j].Amount[0], definition.Types[j].Amount[1]);
             Box box = ObjectPool.Instance.Spawn<Box>("Box", transform);
             box.BoxBlower = this.BoxBlower;
-            box.Drop(boxType, u, x, definition.PutBackLost);
+            box.Drop(boxType, amount, x, definition.PutBackLost);
         }
     }
 }

@@ -593,8 +593,8 @@ namespace Scorched.Scenes.Battle {
       int hlimiter = (int)((texture.height / 100f)) * definition.InitialRange;
       int llimiter = texture.height - hlimiter;
 
-      int neth = texture.height - definition.GroundLow;
-      int highl = definition.GroundHigh;
+      int lowLimit = texture.height - definition.GroundLow;
+      int highLimit = definition.GroundHigh;
       int maxDelta = definition.MaxDelta;
 
       float amountOfPoints = (texture.width / 50f);
@@ -614,8 +614,8 @@ namespace Scorched.Scenes.Battle {
           ControlPoints.Add(new IntVector2((int)acx, y));
           // Each next y may move at most maxDelta from the last, clamped to GroundHigh and to
           // height - GroundLow.
-          hlimiter = (y - maxDelta < highl ? highl : y - maxDelta);
-          llimiter = (y + maxDelta > neth ? neth : y + maxDelta);
+          hlimiter = (y - maxDelta < highLimit ? highLimit : y - maxDelta);
+          llimiter = (y + maxDelta > lowLimit ? lowLimit : y + maxDelta);
           y = Rnd.Range(llimiter, hlimiter);
 
           acx += stepby;
@@ -643,8 +643,8 @@ namespace Scorched.Scenes.Battle {
             ControlPoints.Add(last);
           }
 
-          hlimiter = (y - maxDelta < highl ? highl : y - maxDelta);
-          llimiter = (y + maxDelta > neth ? neth : y + maxDelta);
+          hlimiter = (y - maxDelta < highLimit ? highLimit : y - maxDelta);
+          llimiter = (y + maxDelta > lowLimit ? lowLimit : y + maxDelta);
           y = Rnd.Range(llimiter, hlimiter);
           xstep++;
 

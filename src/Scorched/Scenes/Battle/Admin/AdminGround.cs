@@ -32,7 +32,7 @@ namespace Scorched.Scenes.Battle.Admin
 
             int pointIndex = 0;
 
-            IntVector2 temp = null;
+            IntVector2 incomingHandle = null;
             GroundPoint gp = null;
 
             // Control points come in groups of three: an anchor, its outgoing handle, and the next
@@ -50,8 +50,8 @@ namespace Scorched.Scenes.Battle.Admin
                     gp.transform.localPosition = new Vector3(Ground.Instance.ControlPoints[i].x, texture.height - Ground.Instance.ControlPoints[i].y, 0);
                     // The first anchor has no incoming handle, so its ControlPoint1 keeps the
                     // prefab position.
-                    if (temp != null)
-                        gp.ControlPoint1.transform.localPosition = new Vector3(temp.x - gp.transform.localPosition.x, texture.height - temp.y - gp.transform.localPosition.y);
+                    if (incomingHandle != null)
+                        gp.ControlPoint1.transform.localPosition = new Vector3(incomingHandle.x - gp.transform.localPosition.x, texture.height - incomingHandle.y - gp.transform.localPosition.y);
                 }
                 else if (i % 3 == 1)
                 {
@@ -59,7 +59,7 @@ namespace Scorched.Scenes.Battle.Admin
                 }
                 else
                 {
-                    temp = Ground.Instance.ControlPoints[i];
+                    incomingHandle = Ground.Instance.ControlPoints[i];
                 }
             }
 
