@@ -120,10 +120,10 @@ namespace Scorched.Scenes.Battle {
             var shade = Rnd.Range(clouds.ShadeLow, clouds.ShadeHigh);
             render.color = new Color(shade, shade, shade, 0f);
 
-	        bool plusMinus = Rnd.Range(1 , 100) > 50;
+	        bool mirrored = Rnd.Range(1 , 100) > 50;
 	        var scale = Rnd.Range(clouds.ScaleLow, clouds.ScaleHigh);
             // Negative x scale mirrors the sprite at random.
-            if (plusMinus) transform.localScale = new Vector3(-scale, scale, 1);
+            if (mirrored) transform.localScale = new Vector3(-scale, scale, 1);
             else transform.localScale = new Vector3(scale, scale, 1);
 
             Vector3 size = render.transform.GetWorldSize(render);

@@ -189,9 +189,9 @@ namespace Scorched.Scenes.Battle
             this.WeaponImage.transform.localScale = scale;
 
             // Sets the world rotation angle, not the local one.
-            Vector3 scaleAngle = this.WeaponImage.transform.eulerAngles;
-            scaleAngle.z = weapon.Rotation;
-            this.WeaponImage.transform.eulerAngles = scaleAngle;
+            Vector3 angles = this.WeaponImage.transform.eulerAngles;
+            angles.z = weapon.Rotation;
+            this.WeaponImage.transform.eulerAngles = angles;
         }
     }
 }
