@@ -55,7 +55,7 @@ namespace Scorched.Scenes.Battle
 
             Shaker = BootyCrate.GetComponent<Shaker>();
             audioPlayer = AudioPlayer.CreatePlayer(gameObject);
-            audioPlayer.Source.loop = true; ;
+            audioPlayer.Source.loop = true;
             audioPlayer.Source.playOnAwake = false;
             audioPlayer.Source.clip = AudioController.LoadSound(Sound.rattle);
             Shaker.AudioSource = audioPlayer.Source;

@@ -120,7 +120,7 @@ namespace Scorched.Scenes.Battle
             }
             else
             {
-                this.Content += "  " + line + string.Empty;
+                this.Content += "  " + line;
             }
         }
 
