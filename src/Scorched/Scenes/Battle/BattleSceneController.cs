@@ -474,7 +474,7 @@ namespace Scorched.Scenes.Battle
 
         private IEnumerator WaitForDoubleClick()
         {
-            yield return new WaitForSeconds(0.25f);
+            yield return new WaitForSeconds(Config.DoubleClickGap);
 
             crWaitForDoubleClick = null;
         }
@@ -551,8 +551,8 @@ namespace Scorched.Scenes.Battle
                 // full axis gives 70 units per frame.
                 panning = true;
                 panPosition = Vector3.zero;
-                cameraDisplace.x = Input.GetAxis("Horizontal") * Camera.main.orthographicSize / 5f;
-                cameraDisplace.y = Input.GetAxis("Vertical") * Camera.main.orthographicSize / 5f;
+                cameraDisplace.x = Input.GetAxis("Horizontal") * Camera.main.orthographicSize / Config.CameraSpeedByKey;
+                cameraDisplace.y = Input.GetAxis("Vertical") * Camera.main.orthographicSize / Config.CameraSpeedByKey;
             }
 
             // With no vertical movement the weapon roller stops. If there is also no horizontal
@@ -570,7 +570,7 @@ namespace Scorched.Scenes.Battle
             {
                 // The keyboard path pans with the opposite sign to the drag path below, because
                 // for a drag the world delta already points opposite to the desired camera move.
-                CameraPan(-cameraDisplace.x * 1f);
+                CameraPan(-cameraDisplace.x);
                 if (cameraDisplace.y != 0)
                 {
                     RollerPan(cameraDisplace.y);
@@ -584,7 +584,7 @@ namespace Scorched.Scenes.Battle
                 var hit = RaycastForCollider(touch, "Background", "Box");
                 if (hit != default(RaycastHit2D) && cameraDisplace.x != 0)
                 {
-                    CameraPan(cameraDisplace.x * 1f);
+                    CameraPan(cameraDisplace.x);
                 }
 
                 hit = RaycastForCollider(touch, "Roller");
@@ -620,7 +620,7 @@ namespace Scorched.Scenes.Battle
 
             // Every offset starts from the camera x before the move; after clamping, each one
             // becomes the signed distance actually travelled.
-            float cloudOffset = camPos.x, starOffset = camPos.x, sun = camPos.x, landscape = camPos.x, ground = camPos.x;
+            float cloudOffset = camPos.x, starOffset = camPos.x, sun = camPos.x, landscape = camPos.x;
             camPos.x -= delta;
             // The camera centre is clamped so the visible half-width, orthographicSize times
             // aspect, never shows past either end of the ground. For example, a width of 4000 with
@@ -646,7 +646,6 @@ namespace Scorched.Scenes.Battle
 
             cloudOffset -= camPos.x;
             starOffset -= camPos.x;
-            ground -= camPos.x;
             landscape -= camPos.x;
             sun -= camPos.x;
             Camera.main.transform.position = camPos;
@@ -791,11 +790,11 @@ namespace Scorched.Scenes.Battle
                 // tolerance to allow for finger jitter.
                 if (Vector2.Distance(mousePos, stationaryPos) <= 1f)
                 {
-                    if ((Time.timeSinceLevelLoad - stationaryStart > 0.3f) && !animateAimZoom)
+                    if ((Time.timeSinceLevelLoad - stationaryStart > Config.AimZoomStationaryWaiting) && !animateAimZoom)
                     {
                         animateAimZoom = true;
                         cameraOrigPos = Camera.main.transform.position;
-                        this.animAimZoomSize.StartAnimation(Animaton.AnimType.ConstantTime, Camera.main.orthographicSize, 200, animAimTime, null);
+                        this.animAimZoomSize.StartAnimation(Animaton.AnimType.ConstantTime, Camera.main.orthographicSize, Config.AimZoomCameraSize, animAimTime, null);
                         this.animAimZoomPos.StartAnimation(Animaton.AnimType.ConstantTime, cameraOrigPos, activeUnit.transform.position, animAimTime, null);
                     }
                 }
@@ -862,11 +861,11 @@ namespace Scorched.Scenes.Battle
                 switch (Input.GetTouch(0).phase)
                 {
                     case TouchPhase.Stationary:
-                        if ((Time.timeSinceLevelLoad - stationaryStart > 0.3f) && !animateAimZoom && (Vector2.Distance(touchPos, stationaryPos) <= 10f))
+                        if ((Time.timeSinceLevelLoad - stationaryStart > Config.AimZoomStationaryWaiting) && !animateAimZoom && (Vector2.Distance(touchPos, stationaryPos) <= 10f))
                         {
                             animateAimZoom = true;
                             cameraOrigPos = Camera.main.transform.position;
-                            this.animAimZoomSize.StartAnimation(Animaton.AnimType.ConstantTime, Camera.main.orthographicSize, 200, animAimTime, null);
+                            this.animAimZoomSize.StartAnimation(Animaton.AnimType.ConstantTime, Camera.main.orthographicSize, Config.AimZoomCameraSize, animAimTime, null);
                             this.animAimZoomPos.StartAnimation(Animaton.AnimType.ConstantTime, cameraOrigPos, activeUnit.transform.position, animAimTime, null);
                         }
                         return true;

@@ -65,7 +65,7 @@ namespace Scorched.Scenes.Battle {
           } else {
             // After terrain changes a column can be much taller or shorter, so the search may
             // cover the full 700 rows.
-            nextHeight = GetNextHeightReal(i, nextHeight, 700);
+            nextHeight = GetNextHeightReal(i, nextHeight, Config.MaintainedGameAreaHeight);
           }
           colHeights[i] = nextHeight;
         }
@@ -393,25 +393,25 @@ namespace Scorched.Scenes.Battle {
       definition = def;
 
       // Height is 700 for all cases
-      int width = (int)(1000 * definition.Width);
+      int width = (int)(Config.MaintainedGameAreaBaseWidth * definition.Width);
       // Initialize overview camera
       OverviewCamera overview = Core.SceneController.Instance<BattleSceneController>().OverviewCamera.gameObject.GetComponent<OverviewCamera>();
-      overview.SetCamera(OverviewPane, width, 700);
+      overview.SetCamera(OverviewPane, width, Config.MaintainedGameAreaHeight);
       // Set basic ground info
       this.colBottoms = new int[width];
       this.colHeights = new int[width];
 
       // ""-ground column
-      this.nullColor = new Color[700];
+      this.nullColor = new Color[Config.MaintainedGameAreaHeight];
       nullColor.Populate(Color.clear);
 
       // Start with empty texture
-      this.texture = new Texture2D(width, 700,TextureFormat.ARGB32,false);
+      this.texture = new Texture2D(width, Config.MaintainedGameAreaHeight,TextureFormat.ARGB32,false);
       this.texture.filterMode = FilterMode.Point;
       this.texture.wrapMode = TextureWrapMode.Clamp;
       this.GetComponent<SpriteRenderer>().sprite = Sprite.Create(
         this.texture, 
-        new Rect(0.0f, 0.0f, width, 700), 
+        new Rect(0.0f, 0.0f, width, Config.MaintainedGameAreaHeight), 
         new Vector2(0.0f,0.0f), 
         1.0f
       );
@@ -468,8 +468,7 @@ namespace Scorched.Scenes.Battle {
       // with lower left origin
       // However we only need one color so this simplified
       // func should be better
-      var color = texture.GetPixel(x, colHeights[x] - 5);
-      return color;
+      return texture.GetPixel(x, colHeights[x] - 5);
     } // endfunc
 
     /// <summary>
@@ -594,8 +593,8 @@ namespace Scorched.Scenes.Battle {
       int hlimiter = (int)((texture.height / 100f)) * definition.InitialRange;
       int llimiter = texture.height - hlimiter;
 
-      int neth = texture.height - definition.GroundLow;
-      int highl = definition.GroundHigh;
+      int lowLimit = texture.height - definition.GroundLow;
+      int highLimit = definition.GroundHigh;
       int maxDelta = definition.MaxDelta;
 
       float amountOfPoints = (texture.width / 50f);
@@ -615,8 +614,8 @@ namespace Scorched.Scenes.Battle {
           ControlPoints.Add(new IntVector2((int)acx, y));
           // Each next y may move at most maxDelta from the last, clamped to GroundHigh and to
           // height - GroundLow.
-          hlimiter = (y - maxDelta < highl ? highl : y - maxDelta);
-          llimiter = (y + maxDelta > neth ? neth : y + maxDelta);
+          hlimiter = (y - maxDelta < highLimit ? highLimit : y - maxDelta);
+          llimiter = (y + maxDelta > lowLimit ? lowLimit : y + maxDelta);
           y = Rnd.Range(llimiter, hlimiter);
 
           acx += stepby;
@@ -644,8 +643,8 @@ namespace Scorched.Scenes.Battle {
             ControlPoints.Add(last);
           }
 
-          hlimiter = (y - maxDelta < highl ? highl : y - maxDelta);
-          llimiter = (y + maxDelta > neth ? neth : y + maxDelta);
+          hlimiter = (y - maxDelta < highLimit ? highLimit : y - maxDelta);
+          llimiter = (y + maxDelta > lowLimit ? lowLimit : y + maxDelta);
           y = Rnd.Range(llimiter, hlimiter);
           xstep++;
 
@@ -791,9 +790,8 @@ namespace Scorched.Scenes.Battle {
         if (height <= sprite.texture.height) {
           gcolors = sprite.texture.GetPixels(x, 0, 1, height);
         } else {
-          int amount = height;
           int ptr = 0;
-          gcolors = new Color[amount];
+          gcolors = new Color[height];
           Color[] pattern = sprite.texture.GetPixels(x, 0, 1, sprite.texture.height);
 
           // Repeats the sprite's column vertically until it covers the full column height.

@@ -12,13 +12,13 @@ namespace Scorched.Scenes.Battle {
     public void Initialize(float orthographicSize) { 
       // Sized against 700, the ground texture height, so the pane spans the main camera's view at
       // that height.
-      int width = (int)(700 * Camera.main.aspect);
+      int width = (int)(Config.MaintainedGameAreaHeight * Camera.main.aspect);
       int height = (int)orthographicSize * 2;
 
       // Paint this thing at the right height, so that the breastwork
       // is located above the ground
       Vector3 pos = this.transform.localPosition;
-      pos.x = - (int)(width / 2);
+      pos.x = - (width / 2);
       // Placed with the same vertical offset as the ground so both share one baseline.
       pos.y = - (Camera.main.orthographicSize - Dashboard.Height);
       this.transform.localPosition = pos;
@@ -31,9 +31,6 @@ namespace Scorched.Scenes.Battle {
         new Vector2(0.0f,0.0f), 
         1.0f
       );
-
-      Color[] array = new Color[height];
-      array.Populate(Color.white);
 
       // A faint white fill marks the pane without hiding what is behind it.
       texture.FillUp(new Color(1, 1, 1, 0.15f));
