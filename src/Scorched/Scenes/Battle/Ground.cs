@@ -243,7 +243,7 @@ namespace Scorched.Scenes.Battle {
 
       // This is the only place we re calling
       // a landslide
-      maintenance.landslideTasid = AudioController.Instance.PlayTimescaleDependantSound(Sound.landslide, 0);
+      maintenance.landslideHandle = AudioController.Instance.PlayTimescaleDependantSound(Sound.landslide, 0);
 
       maintenances.Add(maintenance);
     }
@@ -325,8 +325,8 @@ namespace Scorched.Scenes.Battle {
         }
 
         this.UpdateEdgeCollider();
-        if (info.landslideTasid.Player != null) {
-          info.landslideTasid.Player.FadeOut(1.0f);
+        if (info.landslideHandle.Player != null) {
+          info.landslideHandle.Player.FadeOut(1.0f);
         }
 
       }
@@ -843,6 +843,6 @@ namespace Scorched.Scenes.Battle {
     public bool done { get; set; }
     public int begin { get; set; }
     public int end { get; set; }
-    public SoundHandle landslideTasid { get; set; }
+    public SoundHandle landslideHandle { get; set; }
   }
 }

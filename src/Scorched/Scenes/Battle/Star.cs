@@ -62,8 +62,8 @@ namespace Scorched.Scenes.Battle
         private void RunShadow()
         {
             // plays short clink sound
-            SoundHandle tasid = AudioController.Instance.PlaySound(Sound.clink);
-            tasid.Player.Source.pitch = 1.75f;
+            SoundHandle handle = AudioController.Instance.PlaySound(Sound.clink);
+            handle.Player.Source.pitch = 1.75f;
 
             // compute shadow end position. x, y represent target positon scaling and z takes z coordinate actual position
             var current = this.transform.position;

@@ -13,7 +13,7 @@ namespace Scorched.Scenes.Battle
         private float startTime = 0f;
         private float length = 0f;
         private Action expiredCallback;
-        private SoundHandle Tasid;
+        private SoundHandle tickHandle;
         private bool playTicks = false;
 
     private void Start()
@@ -36,7 +36,7 @@ namespace Scorched.Scenes.Battle
         if (playTicks && (startTime + length - 10f) <= Time.time)
         {
             playTicks = false;
-            Tasid = AudioController.Instance.PlaySound(Sound.timer_clock, 0f);
+            tickHandle = AudioController.Instance.PlaySound(Sound.timer_clock, 0f);
         }
         fullImage.fillAmount = percent;
 
@@ -80,11 +80,11 @@ namespace Scorched.Scenes.Battle
             if(expiredCallback != null)
                 expiredCallback();
         }
-        if(Tasid != null)
+        if(tickHandle != null)
         {
-            if(!Tasid.IsExpired)
+            if(!tickHandle.IsExpired)
             {
-                Tasid.Player.FadeOut(0.5f);
+                tickHandle.Player.FadeOut(0.5f);
             }
         }
     }
